@@ -367,7 +367,7 @@ namespace GarsaLio
                     break;
                 }
             }
-            for (i = 0; i < formatValue.Length - 1; i++)
+            for (i = 0; i < formatValue.Length; i++)
             {
                 if (formatValue[i] == ',')//是否千分位
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
+using ESBasic.Helpers;
 
 namespace GarsaLio
 {

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using ESBasic;
 
 namespace GarsaLio.Utility.GarsaLioCore
 {

@@ -1,0 +1,54 @@
+using System.Collections;
+using GarsaLio;
+using GarsaLio.Utility.GarsaLioCore;
+using Xunit;
+
+namespace ESWebbook8.Tests
+{
+    public class FormatTests
+    {
+        static string Custom(string value, string format)
+        {
+            Hashtable style = null;
+            string msg = "";
+            string text = new CellCustomStyle().TransForm(value, format, ref style, ref msg);
+            Assert.Equal("", msg);
+            return text;
+        }
+
+        [Fact]
+        public void CustomFormatPicksTheSectionByCondition()
+        {
+            Assert.Equal("12.50", Custom("12.5", "[>0]0.00;[<0]-0.0"));
+            Assert.Equal("-3.0", Custom("-3", "[>0]0.00;[<0]-0.0"));
+        }
+
+        [Fact]
+        public void CustomFormatOfDateAndText()
+        {
+            Assert.Equal("2024年3月5日", Custom("2024/3/5", "yyyy年M月d日"));
+            Assert.Equal("abc", Custom("abc", "0;-0;0;@"));
+            Assert.Equal("", Custom("abc", "0;-0;0"));
+        }
+
+        [Fact]
+        public void NumberFormat()
+        {
+            Assert.Equal("1,234,567.89", Number.numberFormat("1234567.891", "#,##0.00"));
+            Assert.Equal("12.5%", Number.numberFormat("0.125", "0.0%"));
+            Assert.Equal("(5.00)", Number.numberFormat("-5", "0.00;(0.00)"));
+            Assert.Equal("abc", Number.numberFormat("abc", "0.00"));
+        }
+
+        [Fact]
+        public void CellAddresses()
+        {
+            int r = 0, c = 0;
+            Assert.True(VBFuncs.CellInterpreter("$AB$12", ref r, ref c));
+            Assert.Equal(12, r);
+            Assert.Equal(28, c);
+            Assert.Equal(28, VBFuncs.ColInterpreter("AB"));
+            Assert.False(VBFuncs.CellInterpreter("12A", ref r, ref c));
+        }
+    }
+}
