@@ -2,7 +2,6 @@ using CESTBase;
 using CLDBCommon;
 using GarsaLio.Models;
 using GarsaLio.Utility.ESWebCore;
-using ESWebCore;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -353,7 +352,7 @@ namespace GarsaLio
         /// Replaces each "@" after the first character, in order, with "[name]" from param. It
         /// stops when no "@" remains, and a leading "@" is never replaced.
         /// </summary>
-        public static string RmFunc(string s, string[] param)
+        public static string RmFunc(this string s, params string[] param)
         {
             int pos;
             foreach (string fop in param)

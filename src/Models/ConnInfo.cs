@@ -1,5 +1,4 @@
 using CLDBCommon;
-using ESCalCln10;
 using GarsaLio.Utility.ESWebCore;
 using System;
 

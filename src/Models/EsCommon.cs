@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using System.Xml;
-using ESCalCln10;
 
 namespace GarsaLio.Models
 {

@@ -1,4 +1,3 @@
-using CldbCln2;
 using GarsaLio.Utility.GarsaLioCore;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Web;
-using CldbCln2;
 using GarsaLio.Utility.GarsaLioCore;
 
 namespace GarsaLio.Models

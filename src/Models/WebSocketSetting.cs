@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using System.IO;
 using System.Web;
 using System.Xml;
-using CldbCln2;
 
 namespace GarsaLio.Models{
     /// <summary>

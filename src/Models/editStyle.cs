@@ -1,4 +1,3 @@
-using EsSEL.WebBook;
 using System.Web;
 namespace GarsaLio.Models
 {

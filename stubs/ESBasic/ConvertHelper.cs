@@ -47,3 +47,11 @@ namespace ESBasic.Helpers
         }
     }
 }
+
+namespace ESBasic
+{
+    public static class ConvertExtensions
+    {
+        public static int ToInt32(this string s) { return Helpers.ConvertHelper.ToInt32(s); }
+    }
+}

@@ -2,28 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
-using CDLL.Wf.datCase;
 
 using ESBasic;
 using ESBasic.Helpers;
-using ESCal;
-using ESCore3.wf.rule;
-using ESCore3.wf.rule.alert;
 using System.IO;
-using GarsaLio.Utility.Net;
 using Newtonsoft.Json;
-using CDLL.Xl.datCal;
-using ESCore3.wf;
-using ESCore3.OfficeStyle.ES;
 using System.Linq;
 using ESCore3;
-using ESCore3.wf.alert;
-using ESCore3.wf.rule.conf;
-using ESCore3.wf.form;
-using ESCore3.wf.runtime.instance.task;
-using ESCore3.wf.runtime;
-using ESCore3.wf.rule.exec;
-using ESCore3.wf.define;
 using CLDBCommon;
 
 namespace GarsaLio.Utility.ESWebCore

@@ -5,14 +5,6 @@ using System.Text;
 using System.Xml;
 using System.Resources;
 
-using ES;
-using ESENCRYPT;
-using ESCAL;
-using ESO;
-using ESQC;
-using ESF;
-using ESFZ;
-using ESKL;
 using CLDBCommon;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
@@ -595,7 +587,7 @@ namespace GarsaLio.Utility.ESWebCore
 
             //ts
             oCell.ts = ((int)oFld.Parent.Style).ToString();
-            bt = oFld.BaseType;
+            bt = (GarsaLio.Models.Enum_baseType)oFld.BaseType;
             oCell.bt = ((int)bt).ToString();
             oCell.sbt = oFld.SpecialBaseType + "";
 			oCell.fpb = (oFld.FilePropBinds != null && oFld.FilePropBinds.Count > 0) ? "1" : null;

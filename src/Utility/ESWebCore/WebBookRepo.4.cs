@@ -104,7 +104,7 @@ namespace GarsaLio.Utility.ESWebCore{
                     // values are collected per cell and registered as formulas after the grid is
                     // filled.
                     isNoOp = Util.ItemExists(formulaFlds, fld, ",");
-                    fldSeq = oFld.BaseType;
+                    fldSeq = (int)oFld.BaseType;
                     if (lockFlds.Length > 0)
                     {
                         isLockCol = Pubfunc.f_itemExists(fld, lockFlds, ",");
@@ -687,7 +687,7 @@ namespace GarsaLio.Utility.ESWebCore{
                     oFld = t.Fld(tmpField);
                     if (oFld == null) { continue; }
 
-                    int fldSeq = oFld.BaseType;
+                    int fldSeq = (int)oFld.BaseType;
                     isFormulaCol = Pubfunc.f_itemExists(tmpField, formulaFlds, ",");
 
                     if (lockFlds.Length > 0)
@@ -853,7 +853,7 @@ namespace GarsaLio.Utility.ESWebCore{
             {
                 // Rows and columns without an explicit size use the sheet's default height or
                 // width. For example, two default rows of 20 give a height of 40.
-                r = oSheet.rowsHeight.Where(row => row.idx == i).FirstOrDefault();
+                r = oSheet.rowsHeight.Where(row => row.r1 <= i && i <= row.r2).FirstOrDefault();
                 if (r == null)
                 {
                     h += oSheet.rowHeight;
@@ -867,7 +867,7 @@ namespace GarsaLio.Utility.ESWebCore{
             ColWidth c;
             for (int i = c1; i <= c2; i++)
             {
-                c = oSheet.colsWidth.Where(col => col.idx == i).FirstOrDefault();
+                c = oSheet.colsWidth.Where(col => col.c1 <= i && i <= col.c2).FirstOrDefault();
                 if (c == null)
                 {
                     w += oSheet.colWidth;
@@ -1027,7 +1027,7 @@ namespace GarsaLio.Utility.ESWebCore{
             }
             if (!string.IsNullOrEmpty(fldsLimit))
             {
-                this.showDataOnFlds(fldsLimit, withmark: false, forceWrite: true, oldSyle: false, isBarCode: true, noClear: false);
+                this.showDataOnFlds(fldsLimit, withmark: false, callForEncode: true);
             }
         }
     }

@@ -8,7 +8,6 @@ using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;
-using ESNetDisk;
 using System.Collections;
 
 namespace GarsaLio.Utility.ESWebCore

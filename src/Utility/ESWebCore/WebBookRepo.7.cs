@@ -8,18 +8,12 @@ using System.Web;
 using System.Web.Configuration;
 using System.Xml;
 using System.IO;
-using System.Web.DataVisualization.Charting;
 using System.Reflection;
 using System.Resources;
 
 using CLDBCommon;
-using ESCal3;
-using ESCalExpr;
-using ESCalCln10;
 using Newtonsoft.Json;
 using GarsaLio.Models;
-using GarsaLio.Utility.Util;
-using ESServerObject;
 
 namespace GarsaLio.Utility.ESWebCore
 {

@@ -8,7 +8,6 @@ using System.Data;
 using CLDBCommon;
 using Newtonsoft.Json.Linq;
 using GarsaLio.Models;
-using EsWeb.Controllers;
 
 namespace GarsaLio.Utility.ESWebCore
 {

@@ -183,7 +183,7 @@ namespace GarsaLio.Utility.ESWebCore
             if (pCacheCellsChanged)
             {
                 this.mhResult = new Dictionary<string, Dictionary<string, object>>();
-                this.m_oPushResult = new EsWebPushResult();
+                this.m_oPushResult = new GarsaLioPushResult();
             }
 
             // The old root is loaded only when a current root exists. Otherwise both stay null,
@@ -202,7 +202,7 @@ namespace GarsaLio.Utility.ESWebCore
 
         private void Init(CESTypeConnState conn)
         {
-            this.m_oPushResult = new EsWebPushResult();
+            this.m_oPushResult = new GarsaLioPushResult();
             this.m_conn = conn;
             this.m_oLocalDba = DBHelper.CreateDba2Local(Util.localDbKey(m_conn), "");
 

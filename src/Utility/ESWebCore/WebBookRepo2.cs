@@ -7,7 +7,6 @@ using System.Web;
 using System.Xml;
 using CLDBCommon;
 using GarsaLio.Models;
-using GarsaLio.Utility.ESConstruct;
 
 namespace GarsaLio.Utility.ESWebCore
 {
@@ -863,7 +862,7 @@ namespace GarsaLio.Utility.ESWebCore
       moFormat = new ESFormat(moStsRoot);
 
       string sLockIds = "";
-      string sWftAcl = case_FillPropFromLocal_(thisBook.RtId, thisBook.wftId, out sLockIds);
+      string sWftAcl = case_FillPropFromLocal_(thisBook.RtId, thisBook.wftId, ref sLockIds);
       ESRtTableRepo repoTS = new ESRtTableRepo();
       repoTS.ConnectLocal(Util.localDbKey(m_conn), "");
       string ts = repoTS.GenerateXML(m_oESTabs, true, thisBook.wftId, sWftAcl, thisBook.RtId, sLockIds);

@@ -1,4 +1,3 @@
-using CldbCln2;
 using GarsaLio.Models;
 using GarsaLio.Utility.GarsaLioCore;
 using System;

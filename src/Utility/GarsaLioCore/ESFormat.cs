@@ -8,7 +8,6 @@ using System.Text;
 using System.Xml;
 using Newtonsoft.Json.Linq;
 using CLDBCommon;
-using CLDBProc;
 using System.Resources;
 using System.Globalization;
 
@@ -29,7 +28,7 @@ namespace GarsaLio.Utility.GarsaLioCore
         Dictionary<string, ESFormatProp> m_hFormat;
         private string[] m_arrColor = new string[] { "[黑色]", "[白色]", "[红色]", "[青色]", "[蓝色]", "[黄色]", "[洋红]", "[绿色]"
             , "[black]", "[white]", "[red]", "[cyan]", "[blue]", "[yellow]", "[fuchsia]", "[green]" };
-        System.Resources.ResourceManager rm = GarsaLio.Utility.GarsaLioCore.Resources.res.ResourceManager;
+        System.Resources.ResourceManager rm = Resources.res.ResourceManager;
 
         public ESFormat(IESRecordset rs)
         {

@@ -1132,7 +1132,7 @@ namespace GarsaLio.Utility.GarsaLioCore
 
             // For a time-scale category axis, the base and major or minor unit scales set the
             // interval types. Unknown or missing scales keep the axis's current type.
-            if (isX && Util.GetXmlAttrInt(axisNode, "CategoryType", 2) == (int)XlAxisCategoryType.xlTimeScale)
+            if (isX && Util.GetXmlAttrInt(axisNode, "CategoryType", 2) == (int)XlCategoryType.xlTimeScale)
             {
                 ax.LabelStyle.IntervalType = XlUnitScale2IntervalType(Util.GetXmlAttrInt(axisNode, "BaseUnit", -1), ax.LabelStyle.IntervalType);
                 ax.MajorGrid.IntervalType = XlUnitScale2IntervalType(Util.GetXmlAttrInt(axisNode, "MajorUnitScale", -1), ax.MajorGrid.IntervalType);

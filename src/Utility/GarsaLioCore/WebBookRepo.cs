@@ -13,34 +13,20 @@ using ESBasic.Helpers;
 using System.Net.Mail;
 using ESBasic;
 using System.Web.Security;
-using Microsoft.Owc;
 using System.Drawing.Imaging;
 using System.Web.UI.DataVisualization.Charting;
 using System.Web.UI;
 using System.Threading;
 using System.Data.Common;
-using EmaillLib;
 using System.Web.UI.WebControls;
 using System.Globalization;
 using ICSharpCode.SharpZipLib.Zip;
-using ESBasic.Caches;
-using ESBasic.Loggers;
-using NCalc;
 using System.Collections.Concurrent;
-using CLDBAccess;
-using ADODB;
-using ESBaseWeb.Content.Controls.T_Page.Model;
 using System.Web.UI.DataVisualization.Charting;
-using CaseSvr.Service;
-using Owc;
-using ExcelIo;
 using System.Security.Cryptography;
-using thrTask1;
-using ESBaseWeb.Content.CertifyInfo;
-using thrCert;
 using System.Security.Cryptography.X509Certificates;
 
-namespace GarsaLio.Utility.GarsaLioCore
+namespace GarsaLio.Utility.ESWebCore
 {
     public partial class WebBookRepo : ESBaseObj
     {
@@ -272,7 +258,7 @@ namespace GarsaLio.Utility.GarsaLioCore
             // The collected changes are not used after the loop; only the calculator's own side
             // effects count.
             Dictionary<string, Dictionary<string, object>> arrChanges = new Dictionary<string, Dictionary<string, object>>();
-            Dictionary<string, GarsaLioFmtCond> allFc = WebContentHelper.GetAllFcs(this.m_oLocalDba, this.thisBook.kk);
+            Dictionary<string, ESWebFmtCond> allFc = WebContentHelper.GetAllFcs(this.m_oLocalDba, this.thisBook.kk);
             foreach (string sheetId in allFc.Keys)
             {
                 moCalculator.calFormatConditions(allFc[sheetId], ref arrChanges);
