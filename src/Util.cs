@@ -1275,7 +1275,7 @@ namespace GarsaLio
             var iSize = 0;
             if (!string.IsNullOrEmpty(size))
             {
-                var r = Regex.Match(size, @"(?<v>\d+)(?<u>.*?)$");
+                var r = Regex.Match(size, @"(?<v>\d+)(?<u>.*?)[Bb]?$");
                 if (r.Success)
                 {
                     iSize = int.Parse(r.Result("${v}"));

@@ -9,7 +9,7 @@ using GarsaLio.Utility.GarsaLioCore;
 
 namespace Example
 {
-    static class Program
+    static partial class Program
     {
         static readonly Dictionary<string, Func<string[], string>> Jobs = new Dictionary<string, Func<string[], string>>
         {
@@ -31,8 +31,16 @@ namespace Example
             },
         };
 
+        // Each issue's jobs are added by a part of Program in a file of its own.
+        static partial void ServerJobs(Dictionary<string, Func<string[], string>> jobs);
+        static partial void UtilJobs(Dictionary<string, Func<string[], string>> jobs);
+        static partial void CaseJobs(Dictionary<string, Func<string[], string>> jobs);
+
         static int Main(string[] args)
         {
+            ServerJobs(Jobs);
+            UtilJobs(Jobs);
+            CaseJobs(Jobs);
             if (args.Length == 0 || !Jobs.ContainsKey(args[0]))
             {
                 Console.WriteLine("jobs: " + string.Join(" ", Jobs.Keys));

@@ -44,7 +44,7 @@ namespace ESBasic.Helpers
         {
             Reach(server, port);
             if (string.IsNullOrEmpty(db)) throw new ArgumentException("No database of the server " + server + " is named.");
-            string schema = Path.Combine(Path.GetDirectoryName(typeof(DBHelper).Assembly.Location), "Server", "schema.sql");
+            string schema = Path.Combine(Path.GetDirectoryName(new Uri(typeof(DBHelper).Assembly.CodeBase).LocalPath), "Server", "schema.sql");
             return new cSqliteDBAccessor(Path.Combine(ServerDir, FileName(db)), schema);
         }
 

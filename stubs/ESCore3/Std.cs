@@ -95,6 +95,7 @@ namespace ESCore3
     {
         public List<ESStdListFld> Flds = new List<ESStdListFld>();
         public List<ESStdListFld> GetStdFlds() { return Flds; }
-        public ESStdListFld ListFld(string name) { return Flds.FirstOrDefault(f => f.RealName == name); }
+        /// <summary>A field of the list by its id.</summary>
+        public ESStdListFld ListFld(string id) { return Flds.FirstOrDefault(f => f.FldId.ToString() == id); }
     }
 }

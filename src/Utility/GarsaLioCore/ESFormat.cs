@@ -516,11 +516,9 @@ namespace GarsaLio.Utility.GarsaLioCore
                 s += sV[int.Parse(t[i].ToString())];
                 if (hasUnit)
                 {
-                    // With units, each digit is followed by its place unit, counted from the left
-                    // by remaining length. So 1234 reads as digit plus thousand, hundred, ten, and
-                    // then u[1] again, which is ten, after the last digit because l - i is 1
-                    // there.
-                    s += u[l - i];
+                    // With units, each digit is followed by its place unit, so 1234 reads as digit
+                    // plus thousand, hundred, ten, and nothing after the last digit.
+                    s += u[l - i - 1];
                 }
             }
             // A leading "one ten" is shortened by one character, so 15 reads as "ten five" rather
