@@ -48,7 +48,7 @@ namespace ESCore3
         public cRepCase GetOne(string rcId) { throw NotYet.Case(); }
     }
 
-    public class cESM : ESRepo
+    public partial class cESM : ESRepo
     {
         public IDBAccessor dba { get { return m_dba; } }
 
@@ -118,9 +118,6 @@ namespace ESCore3
         public string GetSignFldsValues(string kk, string rtId, string rtfIds) { throw NotYet.WorkItems(); }
         public bool CreAutoIdBeforeSave(string kk, string rtId, int wftId, string rcId, string wiId, ref string flds, string userDefinedFields = "") { throw NotYet.Calc(); }
         public bool CreBarcode(string kk, string rtId, int wftId, string rcId, string flds) { throw NotYet.Calc(); }
-        public bool InitMaxAutoId(string rtId) { throw NotYet.Import(); }
-        public bool GetBenchTmpTable(ref ESRtTables rtts, ref cUserTmpAcl acl, string rtId, int userId) { throw NotYet.Import(); }
-        public bool initData(string xml, ESRtTables rtts, ref string insertRcIds, ref string modifyRcIds, ref string createRcIds, int batch, int userId) { throw NotYet.Import(); }
         public bool CaseDelete(string rcId, string rtId, ref cSaveResult result, bool option, string reason, bool keepFile, bool checkAcl) { throw NotYet.WorkItems(); }
         public bool DealWis(string rtId, string wiIds, string xml, string rcIds) { throw NotYet.WorkItems(); }
         public bool BatchBackWorkItem(string rtId, string wiIds, string xml, string rcIds, ref string parasNeedModifies, ref cSaveResult dataToSave) { throw NotYet.WorkItems(); }
