@@ -29,14 +29,21 @@ namespace Example
             st.loginInfo.userId = 1;
             st.loginInfo.userName = "demo";
             st.loginInfo.sesId = "s1";
-            IDBAccessor dba = DBHelper.CreateDba(st);
-            using (IESRecordset rs = dba.ExecQuery("select count(1) from rt where id='1'"))
-                if (rs.get_fieldsInt(0) == 0)
-                {
-                    string sql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server", "sample.sql"));
-                    dba.ExecSql(ref sql);
-                }
+            LoadSample(db);
             return st;
+        }
+
+        /// <summary>The sample template (stubs/Server/sample*.sql) loaded into server database db when it is not there.</summary>
+        static void LoadSample(string db)
+        {
+            IDBAccessor dba = DBHelper.CreateDba(DBHelper.GetConnBeforeLogin("127.0.0.1", Port, "", db));
+            using (IESRecordset rs = dba.ExecQuery("select count(1) from rt where id='1'"))
+                if (rs.get_fieldsInt(0) > 0) return;
+            foreach (string file in new[] { "sample.sql", "sample_form.sql" })
+            {
+                string sql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server", file));
+                dba.ExecSql(ref sql);
+            }
         }
 
         static string Show(DataTable t)

@@ -18,13 +18,18 @@ namespace CESTBase
         public enum CESEnum_TabStyle
         {
             None = 0, NotTable = 0,
-            OneRow = 1, SingleRecord0 = 1, eTsOneRow = 1, esTabStyle_1 = 1,
-            Rows = 2, row = 2, ListInCol = 2, NRrecordsFiledYdirection = 2, eStMulRow = 2, CESRow = 2, Vertical = 2,
-            Columns = 3, col = 3, ListInRow = 3, NRecordsFiledXdirection = 3, CESColumn = 3, Horizontal = 3,
-            Crosstab = 4, VertiHori = 4, BiComplex = 4, esTabStyle_x = 4,
-            HeatMap = 5, MundaneMatrix = 6, block = 7, arrow = 8, sm1 = 9, sm2 = 10, sm3 = 11,
-            CommonTabHasRow = 12, CommonTabHasCol = 13, CommonTabHasColAndRow = 14, CommonTabHasColId = 15,
-            Estl_NoneMultiRow = 16, Estl_MultiColNone = 17, Estl_Perpendicular = 18, Estl_PerpendiculasTwo = 19,
+            // one record
+            OneRow = 1, SingleRecord0 = 1, eTsOneRow = 1, esTabStyle_1 = 1, sm1 = 1, block = 1, Estl_Perpendicular = 1,
+            // records down the rows, a field a column
+            Rows = 2, row = 2, ListInCol = 2, NRrecordsFiledYdirection = 2, eStMulRow = 2, CESRow = 2, Horizontal = 2,
+            CommonTabHasCol = 2, sm2 = 2, Estl_NoneMultiRow = 2,
+            // records across the columns, a field a row
+            Columns = 3, col = 3, ListInRow = 3, NRecordsFiledXdirection = 3, CESColumn = 3, Vertical = 3,
+            CommonTabHasRow = 3, sm3 = 3, Estl_MultiColNone = 3,
+            // cross tables: a left head, a top head and a body
+            Crosstab = 4, VertiHori = 4, BiComplex = 4, esTabStyle_x = 4, HeatMap = 4, MundaneMatrix = 4, arrow = 4,
+            Estl_PerpendiculasTwo = 4, CommonTabHasColAndRow = 4,
+            CommonTabHasColId = 5,
         }
 
         public enum CESEnum_StdType

@@ -45,76 +45,245 @@ namespace ESCore3
 
     public class cRepCaseRepo : ESRepo
     {
-        public cRepCase GetOne(string rcId) { throw NotYet.Case(); }
+        /// <summary>The case rcId as the server keeps it; null, with the error set, when there is none.</summary>
+        public cRepCase GetOne(string rcId)
+        {
+            using (IESRecordset rs = Query(Server, "select rtId, lockSes from rc where id=?", rcId))
+            {
+                if (rs.eof)
+                {
+                    SetErr(-1, "The case " + rcId + " does not exist.");
+                    return null;
+                }
+                return new cRepCase { RcId = rcId, RtId = rs.get_fieldsText(0), Locked = rs.get_fieldsText(1) != "" };
+            }
+        }
     }
 
     public partial class cESM : ESRepo
     {
-        public IDBAccessor dba { get { return m_dba; } }
+        public IDBAccessor dba { get { return Server; } }
+
+        private static readonly string[] DefinitionTables = { "rt", "rtt", "rtf", "std", "wft", "rules" };
 
         /// <summary>
         /// Readies the session's local database: the case tables common to every book, a copy of
-        /// the server's template tables and fields, and a table of rows for each template table
-        /// (kk, rn, cn and a column F&lt;id&gt; for each field; a cross table has three, _0 to _2).
+        /// the server's template definitions, and a table of rows for each template table (kk,
+        /// rn, cn and a column F&lt;id&gt; for each field; a cross table has three, _0 to _2).
         /// </summary>
         public void OpenLocalDB()
         {
-            IDBAccessor local = DBHelper.CreateDba2Local(m_localKey), server = DBHelper.CreateDba(m_conn);
-            string sql = "create table if not exists rtt (id integer primary key, rtId text, name text, style integer, sheetId integer, refName text);"
-                + "create table if not exists rtf (id integer primary key, rttId integer, name text, alias text, baseType integer, isPk integer, headMark integer, l integer);"
-                + "create table if not exists case_dd (kk text, cboName text, waiting integer);"
+            IDBAccessor local = Local, server = Server;
+            string sql = "create table if not exists case_dd (kk text, cboName text, waiting integer);"
                 + "create table if not exists case_dd_rf (kk text, cboName text, rtfId integer);"
                 + "create table if not exists case_dd_v (kk text, cboName text, v text);"
+                + "create table if not exists Rt_FillProp (RtId text, TId integer, prop text, lockIds text, autoIdBeforeSave text);"
                 + "create table if not exists case_formcontrol (kk text, stdId integer, ct integer, maxOfRow integer, rtfId integer, data text);"
                 + "create table if not exists case_pic (kk text, no text, state text, name text, type text, path text, rtfId text, sh text, r text, c text);"
-                + "create table if not exists case_link (kk text, no text, state integer, name text, type text, path text, rtfId text, sh text, r text, c text, display text, fileName text);"
-                + "delete from rtt; delete from rtf;";
+                + "create table if not exists case_link (kk text, no text, state integer, name text, type text, path text, rtfId text, sh text, r text, c text, display text, fileName text);";
             local.ExecSql(ref sql);
-            foreach (string table in new[] { "rtt", "rtf" })
-            {
+            foreach (string table in DefinitionTables)
                 using (IESRecordset rs = server.ExecQuery("select * from " + table))
+                {
+                    string[] cols = new string[rs.fieldCount];
+                    for (int i = 0; i < cols.Length; i++) cols[i] = rs.get_fieldName(i);
+                    string create = "create table if not exists " + table + " (" + string.Join(", ", cols) + "); delete from " + table;
+                    local.ExecSql(ref create);
                     for (; !rs.eof; rs.MoveNext())
                     {
                         cESParams row = new cESParams();
-                        for (int i = 0; i < rs.fieldCount; i++) row.SetText(i, rs.get_fieldName(i), rs.get_fieldsText(i));
+                        for (int i = 0; i < cols.Length; i++)
+                        {
+                            object v = rs.get_fields(i);
+                            if (v == null) row.SetNull(i, cols[i], ESDataTypes.STRING);
+                            else if (v is long || v is int) row.SetInt(i, cols[i], Convert.ToInt32(v));
+                            else if (v is double) row.SetDouble(i, cols[i], (double)v);
+                            else row.SetText(i, cols[i], Convert.ToString(v));
+                        }
                         local.InsertTable(table, row);
                     }
-            }
-            using (IESRecordset rs = local.ExecQuery("select id,style from rtt"))
-                for (; !rs.eof; rs.MoveNext())
+                }
+            sql = "create view if not exists es_v_rtfs as select rtt.rtId as rtid, rtt.id as rttid, rtf.id as rtfid, rtf.name as name, rtf.baseType as basetype"
+                + " from rtt join rtf on rtf.rttId = rtt.id";
+            local.ExecSql(ref sql);
+            foreach (ESRtTable t in ESRtTableRepo.ReadAll(local))
+                foreach (string name in LocalNames(t))
                 {
-                    string id = rs.get_fieldsText(0), cols = "";
-                    cESParams p = new cESParams();
-                    p.SetText(0, "rttId", id);
-                    using (IESRecordset f = local.ExecQuery("select id from rtf where rttId=?", p))
-                        for (; !f.eof; f.MoveNext()) cols += ", F" + f.get_fieldsText(0);
-                    string[] names = rs.get_fieldsInt(1) == (int)CESEnum_TabStyle.VertiHori ? new[] { "T" + id + "_0", "T" + id + "_1", "T" + id + "_2" } : new[] { "T" + id };
-                    foreach (string name in names)
-                    {
-                        string create = "create table if not exists " + name + " (kk text, rn text, cn text" + cols + ")";
-                        local.ExecSql(ref create);
-                    }
+                    string create = "create table if not exists " + name + " (kk text, rn text, cn text";
+                    foreach (ESRtField f in t.Fields) create += ", F" + f.Id;
+                    create += ")";
+                    local.ExecSql(ref create);
                 }
         }
 
+        private static string[] LocalNames(ESRtTable t)
+        {
+            return t.Style == CESEnum_TabStyle.VertiHori ? new[] { "T" + t.Id + "_0", "T" + t.Id + "_1", "T" + t.Id + "_2" } : new[] { "T" + t.Id };
+        }
+
+        /// <summary>A new case of template rtId: its id on the server, checked out to this session, and its empty records in the local database under a new kk.</summary>
         public bool CaseNew(string rtId, ref string fileName, ref string rcId, ref string wiId, ref string piId, ref int wftId, ref string wftName,
             ref string kk, ref string lockFlds, ref string hideFlds, ref string changedFlds, ref bool logoutAfterCommit, int userId)
-        { throw NotYet.Case(); }
+        {
+            IDBAccessor server = Server;
+            using (IESRecordset rs = Query(server, "select count(1) from rt where id=?", rtId))
+                if (rs.get_fieldsInt(0) == 0) return Fail("The template " + rtId + " does not exist.");
+            using (IESRecordset rs = server.ExecQuery("select coalesce(max(cast(id as integer)), 0) + 1 from rc"))
+                rcId = rs.get_fieldsText(0);
+            Exec(server, "insert into rc (id, rtId, userId, createTime, lockSes) values (?, ?, ?, ?, ?)", rcId, rtId, userId, DateTime.Now, m_conn.loginInfo.sesId);
+            kk = Guid.NewGuid().ToString("N");
+            IDBAccessor local = Local;
+            foreach (ESRtTable t in ESRtTableRepo.Read(local, rtId))
+                if (t.Style == CESEnum_TabStyle.OneRow)
+                    Exec(local, "insert into T" + t.Id + " (kk) values (?)", kk);
+            FillDropdowns(local, rtId, kk);
+            return true;
+        }
 
+        /// <summary>Case rcId read from the server's data tables into the local database under a new kk.</summary>
         public bool CaseOpen(ref cOpenResult result, string rcId, bool readOnly, string wiId, bool noticeOrLink, bool onlyShowCompletedFlds,
             bool getFile, string localPath, bool forExport, bool ignoreNfsErr, bool enableShareDoc, bool option)
-        { throw NotYet.Case(); }
+        {
+            IDBAccessor server = Server, local = Local;
+            using (IESRecordset rs = Query(server, "select rtId from rc where id=?", rcId))
+            {
+                if (rs.eof) return Fail("The case " + rcId + " does not exist.");
+                result.rtId = rs.get_fieldsText(0);
+            }
+            result.kk = Guid.NewGuid().ToString("N");
+            result.openTime = DateTime.Now;
+            foreach (ESRtTable t in ESRtTableRepo.Read(local, result.rtId))
+            {
+                if (t.RefName == "" || LocalNames(t).Length > 1) continue;
+                bool any = false;
+                bool rows = HasRn(server, t);
+                using (IESRecordset rs = Query(server, "select * from " + t.RefName + " where rcId=?" + (rows ? " order by rn" : ""), rcId))
+                    for (int n = 1; !rs.eof; rs.MoveNext(), n++)
+                    {
+                        cESParams row = new cESParams();
+                        row.SetText(0, "kk", result.kk);
+                        row.SetText(1, "rn", rows ? rs.get_fieldsText("rn") : n.ToString());
+                        int i = 2;
+                        foreach (ESRtField f in t.Fields) row.SetText(i++, "F" + f.Id, rs.get_fieldsText(f.Name, null));
+                        local.InsertTable("T" + t.Id, row);
+                        any = true;
+                    }
+                if (!any && t.Style == CESEnum_TabStyle.OneRow)
+                    Exec(local, "insert into T" + t.Id + " (kk) values (?)", result.kk);
+            }
+            FillDropdowns(local, result.rtId, result.kk);
+            return true;
+        }
 
+        /// <summary>The options of the template's dropdown fields, from their code lists, as the case's dropdown values (named stdId_0 as the cells name them).</summary>
+        private void FillDropdowns(IDBAccessor local, string rtId, string kk)
+        {
+            Exec(local, "delete from case_dd_v where kk=?", kk);
+            foreach (ESRtTable t in ESRtTableRepo.Read(local, rtId))
+                foreach (ESRtField f in t.Fields)
+                {
+                    if (f.StdId == 0) continue;
+                    using (IESRecordset rs = Query(Server, "select v from std_v where stdId=? order by ord", f.StdId))
+                        for (; !rs.eof; rs.MoveNext())
+                            Exec(local, "insert into case_dd_v (kk, cboName, v) values (?, ?, ?)", kk, f.StdId + "_0", rs.get_fieldsText(0));
+                }
+        }
+
+        private static bool HasRn(IDBAccessor server, ESRtTable t)
+        {
+            using (IESRecordset rs = Query(server, "select count(1) from pragma_table_info(?) where name='rn'", t.RefName))
+                return rs.get_fieldsInt(0) > 0;
+        }
+
+        /// <summary>The case's records in the local database (kk) written into the server's data tables, replacing what they held for rcId.</summary>
         public bool CaseSave(string kk, string rtId, string rcId, ref string changedFlds, ref string savePrompt, ref string openIds, ref string currWfts,
             ref string msg, ref string updRuleDone, bool isNew, string wiId, int wftId, string wftName, bool saveTempWi, int userId, string nextWfts,
             bool wiReadOnly, string tmpFile, string location, bool option, DBAgent dbAgent, ESShareDocUpdStack updStack)
-        { throw NotYet.Case(); }
+        {
+            IDBAccessor server = Server, local = Local;
+            try
+            {
+                foreach (ESRtTable t in ESRtTableRepo.Read(local, rtId))
+                {
+                    if (t.RefName == "" || LocalNames(t).Length > 1) continue;
+                    string create = "create table if not exists " + t.RefName + " (rcId text, rn integer";
+                    foreach (ESRtField f in t.Fields) create += ", " + f.Name;
+                    create += ")";
+                    server.ExecSql(ref create);
+                    bool rows = HasRn(server, t);
+                    Exec(server, "delete from " + t.RefName + " where rcId=?", rcId);
+                    using (IESRecordset rs = Query(local, "select * from T" + t.Id + " where kk=? order by cast(rn as integer)", kk))
+                        for (; !rs.eof; rs.MoveNext())
+                        {
+                            cESParams row = new cESParams();
+                            row.SetText(0, "rcId", rcId);
+                            int i = 1;
+                            if (rows) row.SetText(i++, "rn", rs.get_fieldsText("rn"));
+                            foreach (ESRtField f in t.Fields)
+                            {
+                                string v = rs.get_fieldsText("F" + f.Id, null);
+                                if (v == null) row.SetNull(i++, f.Name, ESDataTypes.STRING);
+                                else row.SetText(i++, f.Name, v);
+                            }
+                            server.InsertTable(t.RefName, row);
+                        }
+                }
+                Exec(server, "update rc set saved=1 where id=?", rcId);
+                return true;
+            }
+            catch (Exception e)
+            {
+                return Fail(e.Message);
+            }
+        }
 
-        public bool MarkOpen(string rcId, string wiId, bool readOnly, ref bool preMarked) { throw NotYet.Case(); }
-        public bool CheckOut(ref DateTime aclTime, bool option, ref string rcId, ref string wiId, bool force) { throw NotYet.Case(); }
-        public bool CheckoutState(string rcId, string wiId, string sesId, ref bool checkedOut) { throw NotYet.Case(); }
-        public bool CheckIn(string rcId, string wiId, bool keepLock = false, bool option = true) { throw NotYet.Case(); }
-        public void SaveURecent(int userId, Enum_URecType type, string rtId, int num) { throw NotYet.Case(); }
+        public bool MarkOpen(string rcId, string wiId, bool readOnly, ref bool preMarked)
+        {
+            using (IESRecordset rs = Query(Server, "select lockSes from rc where id=?", rcId))
+            {
+                if (rs.eof) return Fail("The case " + rcId + " does not exist.");
+                preMarked = rs.get_fieldsText(0) != "";
+            }
+            return true;
+        }
+
+        /// <summary>Checks the case out to this session, unless another session has it.</summary>
+        public bool CheckOut(ref DateTime aclTime, bool option, ref string rcId, ref string wiId, bool force)
+        {
+            bool mine = false;
+            if (!CheckoutState(rcId, wiId, m_conn.loginInfo.sesId, ref mine)) return false;
+            if (!mine && !force) return Fail("The case " + rcId + " is checked out by another session.");
+            Exec(Server, "update rc set lockSes=? where id=?", m_conn.loginInfo.sesId, rcId);
+            aclTime = DateTime.Now;
+            return true;
+        }
+
+        /// <summary>checkedOut tells whether session sesId may write the case: it holds it, or nobody does.</summary>
+        public bool CheckoutState(string rcId, string wiId, string sesId, ref bool checkedOut)
+        {
+            using (IESRecordset rs = Query(Server, "select lockSes from rc where id=?", rcId))
+            {
+                if (rs.eof) return Fail("The case " + rcId + " does not exist.");
+                string ses = rs.get_fieldsText(0);
+                checkedOut = ses == "" || ses == sesId;
+            }
+            return true;
+        }
+
+        /// <summary>Releases the case that this session has checked out.</summary>
+        public bool CheckIn(string rcId, string wiId, bool keepLock = false, bool option = true)
+        {
+            if (!keepLock) Exec(Server, "update rc set lockSes=null where id=? and lockSes=?", rcId, m_conn.loginInfo.sesId);
+            return true;
+        }
+
+        public void SaveURecent(int userId, Enum_URecType type, string rtId, int num)
+        {
+            string sql = "create table if not exists urecent (userId integer, type integer, rtId text, num integer)";
+            Server.ExecSql(ref sql);
+            Exec(Server, "insert into urecent values (?, ?, ?, ?)", userId, (int)type, rtId, num);
+        }
+
         public string GetSignFldsValues(string kk, string rtId, string rtfIds) { throw NotYet.WorkItems(); }
         public bool CreAutoIdBeforeSave(string kk, string rtId, int wftId, string rcId, string wiId, ref string flds, string userDefinedFields = "") { throw NotYet.Calc(); }
         public bool CreBarcode(string kk, string rtId, int wftId, string rcId, string flds) { throw NotYet.Calc(); }

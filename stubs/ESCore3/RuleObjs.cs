@@ -2,6 +2,7 @@
 // update rules in cRules, rule mails cRuleInsDT) as read by their repositories, and the rule
 // agent that runs a rule's condition.
 using System.Collections.Generic;
+using System.Linq;
 using CLDBCommon;
 using Es.Types;
 using ESW.CSTR.RT;
@@ -46,12 +47,38 @@ namespace ESCore3
 
     public class cRuleQryRepo : ESRepo
     {
-        public cRuleQrys GetAll(CESType_FilterRule filter) { throw NotYet.Rules(); }
+        /// <summary>The query rules of the filter's template (and flow step, when it names one).</summary>
+        public cRuleQrys GetAll(CESType_FilterRule filter)
+        {
+            cRuleQrys rules = new cRuleQrys();
+            rules.AddRange(Read(Db, "qry", filter));
+            return rules;
+        }
+
+        internal static IEnumerable<cRuleQry> Read(IDBAccessor db, string kind, CESType_FilterRule filter)
+        {
+            List<cRuleQry> rules = new List<cRuleQry>();
+            using (IESRecordset rs = Query(db, "select id, name, ruleType, op, spec from rules where rtId=? and kind=? and (wftId=0 or ?=0 or wftId=?) order by id",
+                filter.rtIds, kind, filter.wftId, filter.wftId))
+                for (; !rs.eof; rs.MoveNext())
+                    rules.Add(new cRuleQry
+                    {
+                        RuleId = rs.get_fieldsText(0), RuleName = rs.get_fieldsText(1), RuleType = (Enum_RuleType)rs.get_fieldsInt(2),
+                        Op = rs.get_fieldsText(3), RuleSpec = rs.get_fieldsText(4)
+                    });
+            return rules;
+        }
     }
 
     public class cRuleUpdRepo : ESRepo
     {
-        public cRules GetAll(CESType_FilterRule filter) { throw NotYet.Rules(); }
+        /// <summary>The update rules of the filter's template (and flow step, when it names one).</summary>
+        public cRules GetAll(CESType_FilterRule filter)
+        {
+            cRules rules = new cRules();
+            rules.AddRange(cRuleQryRepo.Read(Db, "upd", filter));
+            return rules;
+        }
     }
 
     public class cRuleInsDT
@@ -73,7 +100,11 @@ namespace ESCore3
         public void InitForApp(string rtId, int userId, string rcId, string kk, string wftName, ESRtTables tables, object vars, bool option = false) { throw NotYet.Rules(); }
         public IESRecordset ApplySimple(string cond, int maxRows, object format, string a, string b, object rtId, object kk, object vars, bool distinct) { throw NotYet.Rules(); }
         public string getRepVar(string cond) { throw NotYet.Rules(); }
-        public string getInputVar(string spec) { throw NotYet.Rules(); }
+        /// <summary>The input variables that a rule's spec asks for, as "name:bt" comma-separated: each {name:bt} in the spec.</summary>
+        public string getInputVar(string spec)
+        {
+            return string.Join(",", System.Text.RegularExpressions.Regex.Matches(spec ?? "", @"\{(\w+:\d+)\}").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value));
+        }
     }
 }
 

@@ -35,8 +35,26 @@ namespace ESCore3
 
     public class ESSignRcRepo : ESRepo
     {
-        public ESSignRcInfos GetListByRcId(string rcId) { throw NotYet.WorkItems(); }
-        public bool Save(ESSignRcInfo info) { throw NotYet.WorkItems(); }
+        /// <summary>The signatures that the server keeps for case rcId, keyed by their field's local name.</summary>
+        public ESSignRcInfos GetListByRcId(string rcId)
+        {
+            ESSignRcInfos infos = new ESSignRcInfos();
+            using (CLDBCommon.IESRecordset rs = Query(Server, "select rtId, rttId, rtfId, signId, bindRtfIds, protectContent from sign_rc where rcId=?", rcId))
+                for (; !rs.eof; rs.MoveNext())
+                    infos.Add("F" + rs.get_fieldsInt(2), new ESSignRcInfo
+                    {
+                        RcId = rcId, RtId = rs.get_fieldsText(0), RttId = rs.get_fieldsInt(1), RtfId = rs.get_fieldsInt(2), SignId = rs.get_fieldsInt(3),
+                        BindRtfIds = rs.get_fieldsText(4), ProtectContent = rs.get_fieldsText(5)
+                    });
+            return infos;
+        }
+
+        public bool Save(ESSignRcInfo info)
+        {
+            Exec(Server, "insert or replace into sign_rc (rcId, rtId, rttId, rtfId, signId, bindRtfIds, protectContent) values (?, ?, ?, ?, ?, ?, ?)",
+                info.RcId, info.RtId, info.RttId, info.RtfId, info.SignId, info.BindRtfIds, info.ProtectContent);
+            return true;
+        }
     }
 
     public class ESStd2dBarCodePart

@@ -1,7 +1,8 @@
 // Stands in for the maker's ESCore3 template objects: a template (cTmp) with its properties
 // (cTmpProp), the template repository (cTmpRepo), a template's protection (ESTmpSafe), sheet
 // properties, a user's rights on a template (cACMgr, cUserTmpAcl) and its watermark (MbFuncInfo).
-using Stubs;
+using System;
+using CLDBCommon;
 using static CESTBase.CESEnum;
 
 namespace ESCore3
@@ -54,12 +55,47 @@ namespace ESCore3
 
     public class cTmpRepo : ESRepo
     {
-        public cTmp GetOne_Local(string rtId, string localKey) { throw NotYet.Case(); }
-        public bool GetProp_Local(string localKey, ref cTmp tmp) { throw NotYet.Case(); }
-        public string GetCss(string rtId, bool fromLocal) { throw NotYet.Case(); }
-        public bool SaveCss(string rtId, string css) { throw NotYet.Case(); }
-        public void GetDesigners(ref cTmp tmp, string name) { throw NotYet.Case(); }
-        public bool GetTmpFile(string rtId, ref string path, ref string guideFile, CESEnum_fileFormat format) { throw NotYet.WorkItems(); }
+        /// <summary>The template from the local database's copy of the templates; null, with the error set, when it is not there.</summary>
+        public cTmp GetOne_Local(string rtId, string localKey)
+        {
+            m_localKey = localKey;
+            using (IESRecordset rs = Query(Local, "select name, designerIds from rt where id=?", rtId))
+            {
+                if (rs.eof)
+                {
+                    SetErr(-1, "The template " + rtId + " does not exist.");
+                    return null;
+                }
+                return new cTmp { RtId = rtId, Name = rs.get_fieldsText(0), RtName = rs.get_fieldsText(0), DesignerIds = rs.get_fieldsText(1) };
+            }
+        }
+
+        public bool GetProp_Local(string localKey, ref cTmp tmp)
+        {
+            if (tmp == null) return Fail("No template to read the properties of.");
+            return true;
+        }
+
+        /// <summary>The template's form (its WebContent XML), as the server keeps it.</summary>
+        public string GetCss(string rtId, bool fromLocal)
+        {
+            using (IESRecordset rs = Query(Server, "select cssXml from rt where id=?", rtId))
+                return rs.eof ? "" : rs.get_fieldsText(0);
+        }
+
+        public bool SaveCss(string rtId, string css)
+        {
+            Exec(Server, "update rt set cssXml=? where id=?", css, rtId);
+            return true;
+        }
+
+        public void GetDesigners(ref cTmp tmp, string name)
+        {
+            using (IESRecordset rs = Query(Server, "select designerIds from rt where id=?", tmp.RtId))
+                tmp.DesignerIds = rs.eof ? "" : rs.get_fieldsText(0);
+        }
+
+        public bool GetTmpFile(string rtId, ref string path, ref string guideFile, CESEnum_fileFormat format) { throw Stubs.NotYet.WorkItems(); }
     }
 
     public class ESTmpSafe
@@ -69,15 +105,25 @@ namespace ESCore3
 
     public class ESTmpSafeRepo : ESRepo
     {
-        public ESTmpSafe GetOne() { throw NotYet.Case(); }
-        public bool GetPwd(string sesId, out string pwd) { throw NotYet.Case(); }
+        /// <summary>The system's protection settings: this server lets no one lift a template's protection.</summary>
+        public ESTmpSafe GetOne() { return new ESTmpSafe(); }
+        public bool GetPwd(string sesId, out string pwd) { throw Stubs.NotYet.Case(); }
     }
 
+    /// <summary>A template's print properties.</summary>
     public class ESSheetPropRepo : ESRepo
     {
-        public void Init(string rtId, int sheetId) { throw NotYet.Case(); }
-        public void Load() { throw NotYet.Case(); }
-        public string Prop() { throw NotYet.Case(); }
+        private string m_rtId = "", m_prop = "";
+
+        public void Init(string rtId, int sheetId) { m_rtId = rtId; }
+
+        public void Load()
+        {
+            using (IESRecordset rs = Query(Server, "select printProp from rt where id=?", m_rtId))
+                m_prop = rs.eof ? "" : rs.get_fieldsText(0);
+        }
+
+        public string Prop() { return m_prop; }
     }
 
     public class cUserTmpAcl
@@ -90,9 +136,14 @@ namespace ESCore3
         public bool canUnLock;
     }
 
+    /// <summary>A user's rights on templates: this server gives every user the rights that cUserTmpAcl starts with.</summary>
     public class cACMgr : ESRepo
     {
-        public bool UserTmpAcl(int userId, string rtId, out cUserTmpAcl acl) { throw NotYet.Case(); }
+        public bool UserTmpAcl(int userId, string rtId, out cUserTmpAcl acl)
+        {
+            acl = new cUserTmpAcl();
+            return true;
+        }
     }
 
     public class MbFuncInfo

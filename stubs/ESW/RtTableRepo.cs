@@ -4,7 +4,6 @@
 using CLDBCommon;
 using ESBasic.Helpers;
 using ESCore3;
-using Stubs;
 using static CESTBase.CESEnum;
 
 namespace ESW.CSTR.RT
@@ -24,33 +23,42 @@ namespace ESW.CSTR.RT
         }
 
         /// <summary>The tables of template rtId with their fields, as the rtt and rtf tables of dba hold them.</summary>
-        internal static ESRtTables Read(IDBAccessor dba, string rtId)
+        internal static ESRtTables Read(IDBAccessor dba, string rtId) { return Select(dba, "where rtId=?", rtId); }
+
+        internal static ESRtTables ReadAll(IDBAccessor dba) { return Select(dba, ""); }
+
+        private static ESRtTables Select(IDBAccessor dba, string where, params object[] args)
         {
             ESRtTables tables = new ESRtTables();
-            cESParams p = new cESParams();
-            p.SetText(0, "rtId", rtId);
-            using (IESRecordset rs = dba.ExecQuery("select id,name,style,sheetId,refName from rtt where rtId=? order by id", p))
+            using (IESRecordset rs = Query(dba, "select id,name,style,sheetId,refName,r1,c1,r2,c2,ev,eh from rtt " + where + " order by id", args))
                 for (; !rs.eof; rs.MoveNext())
                     tables.Add(new ESRtTable
                     {
                         Id = rs.get_fieldsInt(0), Name = rs.get_fieldsText(1), Style = (CESEnum_TabStyle)rs.get_fieldsInt(2),
-                        SheetId = rs.get_fieldsInt(3), RefName = rs.get_fieldsText(4)
+                        SheetId = rs.get_fieldsInt(3), RefName = rs.get_fieldsText(4), R1 = rs.get_fieldsInt(5), C1 = rs.get_fieldsInt(6),
+                        R2 = rs.get_fieldsInt(7), C2 = rs.get_fieldsInt(8), Ev = rs.get_fieldsInt(9) != 0, Eh = rs.get_fieldsInt(10) != 0
                     });
             foreach (ESRtTable t in tables)
-            {
-                p.Clear();
-                p.SetInt(0, "rttId", t.Id);
-                using (IESRecordset rs = dba.ExecQuery("select id,name,alias,baseType,isPk,headMark,l from rtf where rttId=? order by id", p))
+                using (IESRecordset rs = Query(dba, "select id,name,alias,baseType,isPk,headMark,l,r1,c1,r2,c2,stdId,mustFill from rtf where rttId=? order by id", t.Id))
                     for (; !rs.eof; rs.MoveNext())
-                        t.Fields.Add(new ESRtField
+                    {
+                        ESRtField f = new ESRtField
                         {
                             Id = rs.get_fieldsInt(0), Name = rs.get_fieldsText(1), Alias = rs.get_fieldsText(2), BaseType = (CESEnum_BaseType)rs.get_fieldsInt(3),
-                            IsPk = rs.get_fieldsInt(4) != 0, HeadMark = rs.get_fieldsInt(5), L = rs.get_fieldsInt(6), RttId = t.Id, SheetId = t.SheetId
-                        });
-            }
+                            IsPk = rs.get_fieldsInt(4) != 0, HeadMark = rs.get_fieldsInt(5), L = rs.get_fieldsInt(6), R1 = rs.get_fieldsInt(7), C1 = rs.get_fieldsInt(8),
+                            R2 = rs.get_fieldsInt(9), C2 = rs.get_fieldsInt(10), StdId = rs.get_fieldsInt(11), NotNull = rs.get_fieldsInt(12) != 0, RttId = t.Id, SheetId = t.SheetId
+                        };
+                        if (f.StdId != 0)
+                            using (IESRecordset std = Query(dba, "select stdType from std where id=?", f.StdId))
+                                f.FldStdList.Add(new ESRtFldStd { StdType = std.eof ? CESEnum_StdType.esStdTypeDropDown : (CESEnum_StdType)std.get_fieldsInt(0) });
+                        t.Fields.Add(f);
+                    }
             return tables;
         }
 
-        public string GenerateXML(ESRtTables tables, bool withFields, int wftId, string wftAcl, string rtId, string lockIds) { throw NotYet.Case(); }
+        public string GenerateXML(ESRtTables tables, bool withFields, int wftId, string wftAcl, string rtId, string lockIds)
+        {
+            return tables.GenerateXML(withFields, wftAcl, lockIds, null);
+        }
     }
 }

@@ -3,6 +3,7 @@
 // lists, barcodes, signatures, OCR), the fields a standard fills and the file properties bound.
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using static CESTBase.CESEnum;
 
 namespace ESW.CSTR.RT
@@ -15,7 +16,37 @@ namespace ESW.CSTR.RT
         public ESRtTable this[string key] { get { return Item(key); } }
         public ESRtTable Item(int index) { return this[index]; }
         public ESRtTable ItemById(int id) { return this.FirstOrDefault(t => t.Id == id); }
-        public string GenerateXML(bool withFields, string wftAcl, string lockIds, System.Collections.Generic.Dictionary<string, string> props) { throw Stubs.NotYet.Case(); }
+        /// <summary>
+        /// The tables as the template's ts XML: a t element for each table (i, n, s: its style, sh,
+        /// r1 c1 r2 c2: its cells, ev and eh: whether it grows down or right) holding, with
+        /// withFields, an f element for each field (i, n, bt: its base type, sh, r1 c1 r2 c2, hm:
+        /// its head mark, std, sn and sdt: its code list and that list's type, nn: must be
+        /// filled, l: its longest text). The fields in lockIds get s="-1": not editable.
+        /// </summary>
+        public string GenerateXML(bool withFields, string wftAcl, string lockIds, Dictionary<string, string> props)
+        {
+            List<string> locked = (lockIds ?? "").Split(',').ToList();
+            XElement ts = new XElement("ts");
+            foreach (ESRtTable t in this)
+            {
+                XElement te = new XElement("t", new XAttribute("i", t.Id), new XAttribute("n", t.Name), new XAttribute("s", (int)t.Style),
+                    new XAttribute("sh", t.SheetId), new XAttribute("r1", t.R1), new XAttribute("c1", t.C1), new XAttribute("r2", t.R2),
+                    new XAttribute("c2", t.C2), new XAttribute("ev", t.Ev ? 1 : 0), new XAttribute("eh", t.Eh ? 1 : 0));
+                if (withFields)
+                    foreach (ESRtField f in t.Fields)
+                    {
+                        XElement fe = new XElement("f", new XAttribute("i", f.Id), new XAttribute("n", f.Name), new XAttribute("bt", (int)f.BaseType),
+                            new XAttribute("sh", t.SheetId), new XAttribute("r1", f.R1), new XAttribute("c1", f.C1), new XAttribute("r2", f.R2),
+                            new XAttribute("c2", f.C2), new XAttribute("hm", f.HeadMark), new XAttribute("nn", f.NotNull ? 1 : 0), new XAttribute("l", f.L));
+                        if (f.StdId != 0)
+                            fe.Add(new XAttribute("std", f.StdId), new XAttribute("sn", f.StdId + "_0"), new XAttribute("sdt", (int)f.FldStdList[0].StdType));
+                        if (locked.Contains(f.Id.ToString())) fe.Add(new XAttribute("s", -1));
+                        te.Add(fe);
+                    }
+                ts.Add(te);
+            }
+            return ts.ToString(SaveOptions.DisableFormatting);
+        }
 
         public ESRtField FindFld(int fldId)
         {
@@ -31,6 +62,9 @@ namespace ESW.CSTR.RT
         public string RefName = "";
         public int SheetId;
         public CESEnum_TabStyle Style;
+        /// <summary>The table's cells on its sheet, and whether it grows down (Ev) or right (Eh).</summary>
+        public int R1, C1, R2, C2;
+        public bool Ev, Eh;
         public ESRtFields Fields = new ESRtFields();
     }
 
@@ -62,6 +96,10 @@ namespace ESW.CSTR.RT
         public string IgnoreChar = "";
         public Enum_LinkType LinkType;
         public string OpCondSpecLinkRt = "";
+        /// <summary>The field's cells on its table's sheet, its code list and whether it must be filled.</summary>
+        public int R1, C1, R2, C2;
+        public int StdId;
+        public bool NotNull;
         public ESRtFldLinks FldLinks = new ESRtFldLinks();
         public ESRtFldStds FldStdList = new ESRtFldStds();
     }

@@ -2,14 +2,23 @@
 -- plain SQLite. DBHelper makes each new server database from this file.
 
 -- Templates: the template's css and template XML, and its properties.
-create table rt (id text primary key, name text, cssXml text, tpXml text, props text);
+create table rt (id text primary key, name text, cssXml text, tpXml text, props text, printProp text, designerIds text);
 
 -- A template's data tables and their fields.
 -- A table's rows are kept in the server table refName; its style is a CESEnum_TabStyle value.
+-- r1, c1, r2 and c2 give the cells of a table and of each field (one record's cells; a field of a
+-- repeating table spans its initial records); ev and eh tell whether the table grows down or
+-- right. A field's stdId names its code list (std); mustFill tells that it must be filled.
 create table rtt (id integer primary key, rtId text not null references rt(id), name text, style integer,
-    sheetId integer not null default 1, refName text);
+    sheetId integer not null default 1, refName text, r1 integer, c1 integer, r2 integer, c2 integer,
+    ev integer not null default 0, eh integer not null default 0);
 create table rtf (id integer primary key, rttId integer not null references rtt(id), name text, alias text, baseType integer,
-    isPk integer not null default 0, headMark integer not null default 0, l integer not null default 0);
+    isPk integer not null default 0, headMark integer not null default 0, l integer not null default 0,
+    r1 integer, c1 integer, r2 integer, c2 integer, stdId integer not null default 0, mustFill integer not null default 0);
+
+-- Code lists (the options of dropdown fields).
+create table std (id integer primary key, name text, stdType integer);
+create table std_v (stdId integer not null references std(id), v text, ord integer);
 
 -- The fields of each template, with the table they are in.
 create view es_v_rtfs as
@@ -17,8 +26,22 @@ create view es_v_rtfs as
     from rtt join rtf on rtf.rttId = rtt.id;
 
 -- Cases (filled templates) and the work items on them.
-create table rc (id text primary key, rtId text not null references rt(id), userId integer, createTime datetime);
-create table wi (id text primary key, rcId text not null references rc(id), userId integer, state integer);
+-- Cases; lockSes is the session that has checked the case out, saved is 0 until its first save.
+create table rc (id text primary key, rtId text not null references rt(id), userId integer, createTime datetime,
+    saved integer not null default 0, lockSes text);
+-- A template's flow steps, and the work items of its cases (state 0 open, 1 done).
+create table wft (id integer primary key, rtId text not null references rt(id), name text, step integer,
+    canReturn integer not null default 0, noTempSave integer not null default 0, saveCaption text not null default '',
+    prtEnabled integer not null default 1, prtReadEnabled integer not null default 1);
+create table wi (id text primary key, rcId text not null references rc(id), wftId integer, userId integer, state integer);
+
+-- A template's rules: kind qry (query), upd (update) or ins (insert); op lists CESEnum_RuleOp values.
+create table rules (id text primary key, rtId text not null references rt(id), kind text not null, name text,
+    ruleType integer, op text not null default '', spec text not null default '', wftId integer not null default 0);
+
+-- The signatures of cases: a signed field, the signature used and the content it protects.
+create table sign_rc (rcId text not null, rtId text, rttId integer, rtfId integer not null, signId integer,
+    bindRtfIds text, protectContent text, primary key (rcId, rtfId));
 
 create table users (id integer primary key, name text not null, pw text);
 

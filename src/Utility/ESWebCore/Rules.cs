@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Xml;
 using CLDBCommon;
@@ -22,11 +23,43 @@ namespace GarsaLio.Utility.ESWebCore
             m_conn = conn;
         }
 
-        public static List<RuleInputParam> GetInputParaInRules(cRuleQrys rules) { throw NotYet.Rules(); }
+        /// <summary>The input variables ("name:bt") that the rules' specs ask the user for.</summary>
+        public static List<RuleInputParam> GetInputParaInRules(cRuleQrys rules)
+        {
+            List<RuleInputParam> inputs = new List<RuleInputParam>();
+            cRuleAgent agent = new cRuleAgent();
+            foreach (cRuleQry rule in rules ?? new cRuleQrys())
+                foreach (string v in agent.getInputVar(rule.RuleSpec).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    inputs.Add(new RuleInputParam { Id = rule.RuleId, Name = v.Split(':')[0], Val = "" });
+            return inputs;
+        }
 
-        public static void GetOpenDoRule_(ref cRuleQrys rules, CaseBookInfo book, XmlElement tsRoot, ref string autoCompleteFlds, string changedFlds) { throw NotYet.Rules(); }
+        /// <summary>
+        /// The rules to run as the book opens: those that run on opening a case (a new one, when
+        /// the book is new), and those that the fields changed on opening trigger.
+        /// </summary>
+        public static void GetOpenDoRule_(ref cRuleQrys rules, CaseBookInfo book, XmlElement tsRoot, ref string ruleIds, string changedFlds)
+        {
+            string op = ((int)(book.IsNew ? CESEnum_RuleOp.OpenNewCase : CESEnum_RuleOp.OpenCase)).ToString();
+            foreach (cRuleQry rule in rules ?? new cRuleQrys())
+                if (Pubfunc.f_itemExists(op, rule.Op, ","))
+                    Pubfunc.f_appItemToList(rule.RuleId, ref ruleIds, ",", false);
+            if (!string.IsNullOrEmpty(changedFlds))
+                GetRules(ref ruleIds, changedFlds, tsRoot);
+        }
 
-        public static void GetRules(ref string ruleIds, string fldIds, XmlElement tsNode) { throw NotYet.Rules(); }
+        /// <summary>Adds to ruleIds the rules that the fields fldIds ("T1:F11,F12;T2:F21", or bare field names) trigger, as their rules attributes in ts name them.</summary>
+        public static void GetRules(ref string ruleIds, string fldIds, XmlElement tsNode)
+        {
+            foreach (string part in (fldIds ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                foreach (string fld in part.Substring(part.IndexOf(':') + 1).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    XmlElement f = (XmlElement)tsNode.SelectSingleNode("t/f[@i='" + fld.TrimStart('F') + "']");
+                    if (f == null) continue;
+                    foreach (string id in f.GetAttribute("rules").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                        Pubfunc.f_appItemToList(id, ref ruleIds, ",", false);
+                }
+        }
 
         public bool Rule_Apply(string useBy, List<string> ruleIds, object para, ref bool hasOps, ref bool expanded, ref string msg, ref string url,
             bool refreshCells, int sh, int r, int c, int r2 = -1, int c2 = -1, bool option = false)

@@ -144,7 +144,7 @@ namespace GarsaLio.Utility.ESWebCore
           m_oLocalDba.RollbackTrans();
         }
         if (hFld.Count > 0)
-          changedFlds = joinHash(ref hFld, ";", ":");
+          changedFlds = joinHash(ref hFld, ";", ":", true);
         #endregion
         return true;
       }
@@ -279,7 +279,7 @@ namespace GarsaLio.Utility.ESWebCore
           }
         }
         if (hFld.Count > 0)
-          changedFlds = joinHash(ref hFld, ";", ":");
+          changedFlds = joinHash(ref hFld, ";", ":", true);
         if (hMultiKeys.Count == 0)
         {
           if (bTrans)
