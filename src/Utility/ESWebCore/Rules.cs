@@ -67,7 +67,24 @@ namespace GarsaLio.Utility.ESWebCore
 
         public void Rule_GetRepVar(string repVar, int rttId, bool scoped, XlRng rng, bool option) { throw NotYet.Rules(); }
 
-        public void Rule_TriggerRule(string fldIds, XlTable table) { throw NotYet.Rules(); }
+        /// <summary>
+        /// Keeps in TriggerList what the fields fldIds of table (all its fields when empty) trigger
+        /// when they change: the rules that their rules attributes in ts name, and the auto
+        /// numbers and codes ("table.field") that they feed.
+        /// </summary>
+        public void Rule_TriggerRule(string fldIds, XlTable table)
+        {
+            XmlElement tsNode = m_book.GetTsNode();
+            foreach (XlField f in table.Flds)
+            {
+                if (!string.IsNullOrEmpty(fldIds) && !Pubfunc.f_itemExists(f.LocalName, fldIds, ",")) continue;
+                XmlElement fNode = (XmlElement)tsNode.SelectSingleNode("t/f[@i='" + f.fldId + "']");
+                foreach (string id in (fNode == null ? "" : fNode.GetAttribute("rules")).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    if (!TriggerList.Rules.Contains(id)) TriggerList.Rules.Add(id);
+                if (!string.IsNullOrEmpty(f.TriggerAutoId) && !TriggerList.AutoIds.Contains(f.TriggerAutoId)) TriggerList.AutoIds.Add(f.TriggerAutoId);
+                if (!string.IsNullOrEmpty(f.TriggerEncode) && !TriggerList.Brcodes.Contains(f.TriggerEncode)) TriggerList.Brcodes.Add(f.TriggerEncode);
+            }
+        }
 
         public void Rule_TriggerRule(List<string> fldIds, XlTable table) { Rule_TriggerRule(string.Join(",", fldIds), table); }
     }

@@ -1,5 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
+using NCalc;
 using GarsaLio.Models;
 using Stubs;
 
@@ -39,10 +44,105 @@ namespace GarsaLio.Utility.GarsaLioCore
 
         public void SetXlTables(XlTables tables) { m_tables = tables; }
 
-        public bool cellHasFormula(int sh, int r, int c) { throw NotYet.Calc(); }
-        public void getNeedCalCellsByParam(int sh, int r, int c, ESWebAllFormula all, ref Dictionary<string, ESWebFormula> need) { throw NotYet.Calc(); }
-        public void getNeedCalCellsByFlds(string fldIds, ESWebAllFormula all, ref Dictionary<string, ESWebFormula> need) { throw NotYet.Calc(); }
-        public void doCalculate(Dictionary<string, ESWebFormula> cells, ref Dictionary<string, Dictionary<string, object>> result) { throw NotYet.Calc(); }
+        /// <summary>Whether the cell (sheet from 1) holds a formula.</summary>
+        public bool cellHasFormula(int sh, int r, int c) { return m_allFormula.ContainsKey(joinId(sh, r, c)); }
+
+        /// <summary>Adds to need the formulas that the cell (sheet from 1) feeds, and the ones that those feed in turn.</summary>
+        public void getNeedCalCellsByParam(int sh, int r, int c, ESWebAllFormula all, ref Dictionary<string, ESWebFormula> need)
+        {
+            foreach (ESWebFormula f in all.GetFsByParam(sh, r, c))
+            {
+                string k = joinId(f.sh, f.r, f.c);
+                if (need.ContainsKey(k)) continue;
+                need.Add(k, f);
+                getNeedCalCellsByParam(f.sh, f.r, f.c, all, ref need);
+            }
+        }
+
+        /// <summary>Adds to need the formulas that the cells of the fields fldIds (comma-separated ids) feed.</summary>
+        public void getNeedCalCellsByFlds(string fldIds, ESWebAllFormula all, ref Dictionary<string, ESWebFormula> need)
+        {
+            foreach (string id in (fldIds ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                XlField f = m_tables.GetFld(id.TrimStart('F'));
+                if (f == null) continue;
+                for (int r = f.Rng.r1; r <= f.Rng.r2; r++)
+                    for (int c = f.Rng.c1; c <= f.Rng.c2; c++)
+                        getNeedCalCellsByParam(f.sheetId, r, c, all, ref need);
+            }
+        }
+
+        /// <summary>
+        /// Evaluates the formulas, shallowest first, on the book's current cell values, writes
+        /// each value and its text into its cell and pushes them into result (keyed as joinId with
+        /// the sheet from 0).
+        /// </summary>
+        public void doCalculate(Dictionary<string, ESWebFormula> cells, ref Dictionary<string, Dictionary<string, object>> result)
+        {
+            if (result == null) result = new Dictionary<string, Dictionary<string, object>>();
+            foreach (ESWebFormula f in cells.Values.OrderBy(x => x.deep).ToList())
+            {
+                string v = Evaluate(f), txt = v, style = "";
+                XmlElement fNode = (XmlElement)m_tpRoot.SelectSingleNode("ts/t/f[@sh='" + f.sh + "' and @r1<=" + f.r + " and @r2>=" + f.r + " and @c1<=" + f.c + " and @c2>=" + f.c + "]");
+                int fId = fNode == null ? 0 : Convert.ToInt32(fNode.GetAttribute("i"));
+                if (fId != 0) m_format.getValByStyle(fId.ToString(), ref v, ref txt, ref style);
+                cell oCell = m_cells[f.sh - 1][f.r - 1][f.c - 1];
+                oCell.v = v;
+                oCell.txt = txt;
+                m_oPushResult.PushV(ref result, f.sh - 1, f.r, f.c, v, txt, fId);
+            }
+        }
+
+        private static readonly Regex RefPattern = new Regex(@"'[^']*'|""[^""]*""|\$?([A-Z]{1,3})\$?(\d+)(?::\$?([A-Z]{1,3})\$?(\d+))?");
+
+        /// <summary>
+        /// The formula's value as text. Its k-th cell or range reference reads the cells of its
+        /// k-th parameter range (which moves when rows or columns are inserted) or, where it has
+        /// none, the cells that the reference names; a range becomes the list of its values.
+        /// </summary>
+        internal string Evaluate(ESWebFormula f)
+        {
+            string text = (f.txt ?? "").TrimStart('=');
+            int k = 0;
+            text = RefPattern.Replace(text, m =>
+            {
+                if (!m.Groups[1].Success) return m.Value.StartsWith("'") ? m.Value : "'" + m.Value.Trim('"') + "'";
+                ESWebFormulaPa pa = f.pas.FirstOrDefault(p => p.i == k + 1);
+                k++;
+                int r1 = int.Parse(m.Groups[2].Value), c1 = VBFuncs.ColInterpreter(m.Groups[1].Value), sh = f.sh;
+                int r2 = m.Groups[3].Success ? int.Parse(m.Groups[4].Value) : r1, c2 = m.Groups[3].Success ? VBFuncs.ColInterpreter(m.Groups[3].Value) : c1;
+                if (pa != null) { sh = pa.sh; r1 = pa.r1_pc; c1 = pa.c1_pc; r2 = pa.r2_pc; c2 = pa.c2_pc; }
+                List<string> vals = new List<string>();
+                for (int r = r1; r <= r2; r++)
+                    for (int c = c1; c <= c2; c++)
+                        vals.Add(Literal(r - 1 < m_cells[sh - 1].Count && c - 1 < m_cells[sh - 1][r - 1].Count ? m_cells[sh - 1][r - 1][c - 1].v : ""));
+                return string.Join(", ", vals);
+            });
+            Expression e = new Expression(text, ExpressionOptions.IgnoreCaseAtBuiltInFunctions);
+            e.EvaluateFunction += (name, args) =>
+            {
+                List<double> nums = Enumerable.Range(0, args.Parameters.Count).Select(i => args.Parameters.Evaluate(i)).Where(x => x is IConvertible && !(x is string) && !(x is bool)).Select(x => Convert.ToDouble(x)).ToList();
+                switch (name.ToUpperInvariant())
+                {
+                    case "SUM": args.Result = nums.Sum(); break;
+                    case "AVERAGE": args.Result = nums.Count == 0 ? 0 : nums.Average(); break;
+                    case "COUNT": args.Result = nums.Count; break;
+                    case "MAX": args.Result = nums.Count == 0 ? 0 : nums.Max(); break;
+                    case "MIN": args.Result = nums.Count == 0 ? 0 : nums.Min(); break;
+                }
+            };
+            object v = e.Evaluate();
+            if (v is bool b) return b ? "TRUE" : "FALSE";
+            if (v is string str) return str;
+            return Convert.ToDouble(v).ToString("0.##########", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A cell value as a literal: its number, 0 when empty, else quoted text.</summary>
+        private static string Literal(string v)
+        {
+            if (string.IsNullOrEmpty(v)) return "0";
+            return double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d.ToString("R", CultureInfo.InvariantCulture) : "'" + v.Replace("'", "\\'") + "'";
+        }
         public ESWebFormula InsertFormula(string formula, int sh, int r, int c) { throw NotYet.Rows(); }
         public void appFmtCondition(Dictionary<string, ESWebFmtCond> fcs, ref Dictionary<string, Dictionary<string, object>> result) { throw NotYet.Calc(); }
         public void calFormatConditions(ESWebFmtCond fc, ref Dictionary<string, Dictionary<string, object>> result) { throw NotYet.Calc(); }
