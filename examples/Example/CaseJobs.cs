@@ -1,8 +1,13 @@
 // The jobs on cases: creating, opening and saving them.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using CLDBCommon;
+using ESCore3;
+using GarsaLio.Models;
+using GarsaLio.Utility.ESWebCore;
+using GarsaLio.Utility.GarsaLioCore;
 using ESBasic.Helpers;
 using GarsaLio;
 using GarsaLio.Utility;
@@ -17,8 +22,86 @@ namespace Example
                 return Show(rs.ToDataTable());
         }
 
+        /// <summary>A web page's session (sesId page) on database db, with the sample template loaded.</summary>
+        static WebBookRepo Page(string db, out CESTypeConnState st)
+        {
+            LoadSample(db);
+            st = DBHelper.GetConnBeforeLogin("127.0.0.1", Port, "", db);
+            st.loginInfo.userId = 1;
+            st.loginInfo.sesId = "page";
+            st.loginInfo.workDir = Path.Combine(Path.GetTempPath(), "eswebpage");
+            Directory.CreateDirectory(st.loginInfo.workDir);
+            localDB.NewDB(st);
+            return new WebBookRepo(st);
+        }
+
+        /// <summary>What the page shows of the open book: its caption, the cells that hold values (by address), the dropdowns' options and the count of css styles.</summary>
+        static string Content(WebBookRepo repo)
+        {
+            XlBookData b = repo.m_oXlBookData;
+            List<string> lines = new List<string> { "caption: " + b.caption, "template: " + repo.GetBookProp.TpXml.Length + " characters of XML" };
+            for (int sh = 0; sh < b.cells.Count; sh++)
+                for (int r = 0; r < b.cells[sh].Count; r++)
+                    for (int c = 0; c < b.cells[sh][r].Count; c++)
+                        if (!string.IsNullOrEmpty(b.cells[sh][r][c].v))
+                            lines.Add(b.sheets[sh].name + "!" + xlFunc.CellCombiner(r + 1, c + 1) + " = " + b.cells[sh][r][c].v + (b.cells[sh][r][c].txt != b.cells[sh][r][c].v ? " (" + b.cells[sh][r][c].txt + ")" : ""));
+            lines.Add("dropdowns: " + string.Join("; ", b.cboDatas.Select(d => d.Key + ": " + string.Join(",", d.Value.Where(v => v != "")))));
+            lines.Add("css styles: " + b.cssLst.Count);
+            return string.Join(Environment.NewLine, lines);
+        }
+
+        /// <summary>The page's edits ("A1=text" on the first sheet) put into the book, its cells stored in the local database, and the case saved.</summary>
+        static string Save(WebBookRepo repo, CESTypeConnState st, IEnumerable<string> edits)
+        {
+            List<PostCell> ps = new List<PostCell>();
+            foreach (string edit in edits)
+            {
+                int r = 0, c = 0;
+                VBFuncs.CellInterpreter(edit.Substring(0, edit.IndexOf('=')), ref r, ref c);
+                ps.Add(new PostCell { t = 0, r = r - 1, c = c - 1, v = edit.Substring(edit.IndexOf('=') + 1), txt = "" });
+            }
+            repo.UpdateArrV(ps, true);
+            XlCaseBook book = new XlCaseBook(Util.localDbKey(st)) { m_oXlBookData = repo.m_oXlBookData, thisBook = repo.GetBookProp, m_oTabs = repo.Tabs, moCalculator = repo.moCalculator };
+            if (!book.xl_2_localDb()) return "failed: " + book.ErrDescription;
+            string openIds = "", prompt = "", err = "";
+            return repo.CaseSave(false, "", ref openIds, ref prompt, 0, ref err, 1) ? "saved case " + repo.GetBookProp.RcId : "failed: " + err;
+        }
+
         static partial void CaseJobs(Dictionary<string, Func<string[], string>> jobs)
         {
+            // pageopen DB RCID: a saved case opened read-only for the web page, and the page's content
+            jobs["pageopen"] = a =>
+            {
+                WebBookRepo repo = Page(a[0], out CESTypeConnState st);
+                return repo.CaseOpen(a[1]) ? Content(repo) : "failed: " + repo.ErrDescription;
+            };
+            // pageedit DB RCID CELL=VALUE...: a saved case opened for editing, the cells changed and saved, and the case checked in
+            jobs["pageedit"] = a =>
+            {
+                WebBookRepo repo = Page(a[0], out CESTypeConnState st);
+                if (!repo.CaseOpen(a[1], IsReadOnly: false)) return "failed: " + repo.ErrDescription;
+                string saved = Save(repo, st, a.Skip(2));
+                WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
+                return saved + Environment.NewLine + ServerRows(a[0], "select * from sample_main where rcId='" + a[1] + "'")
+                    + Environment.NewLine + ServerRows(a[0], "select id, lockSes from rc where id='" + a[1] + "'");
+            };
+            // pagenew DB CELL=VALUE...: a new case opened for the page, filled and saved
+            jobs["pagenew"] = a =>
+            {
+                WebBookRepo repo = Page(a[0], out CESTypeConnState st);
+                if (!repo.CaseNew("1")) return "failed: " + repo.ErrDescription;
+                string saved = Save(repo, st, a.Skip(1));
+                WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
+                return saved + Environment.NewLine + ServerRows(a[0], "select * from sample_main where rcId='" + repo.GetBookProp.RcId + "'");
+            };
+            // resave DB RCIDS: saved cases opened, saved and checked in again by id (ESWebBook.ReSave)
+            jobs["resave"] = a =>
+            {
+                LoadSample(a[0]);
+                ESWebBook book = new ESWebBook();
+                book.conn("127.0.0.1", Port);
+                return book.ReSave(a[0], a[1], 1) ? "resaved " + a[1] : "failed: " + book.errDesc();
+            };
             // newcase DB TRANSFERXML [notnull]: a new case of the sample template, with initial values (<d><f i="F11" v="..."/></d>), saved
             jobs["newcase"] = a =>
             {

@@ -145,10 +145,16 @@ namespace ESCore3
             bool getFile, string localPath, bool forExport, bool ignoreNfsErr, bool enableShareDoc, bool option)
         {
             IDBAccessor server = Server, local = Local;
-            using (IESRecordset rs = Query(server, "select rtId from rc where id=?", rcId))
+            using (IESRecordset rs = Query(server, "select rtId, lockSes from rc where id=?", rcId))
             {
                 if (rs.eof) return Fail("The case " + rcId + " does not exist.");
                 result.rtId = rs.get_fieldsText(0);
+                result.locked = rs.get_fieldsText(1) != "" && rs.get_fieldsText(1) != m_conn.loginInfo.sesId;
+            }
+            if (!readOnly)
+            {
+                if (result.locked) return Fail("The case " + rcId + " is checked out by another session.");
+                Exec(server, "update rc set lockSes=? where id=?", m_conn.loginInfo.sesId, rcId);
             }
             result.kk = Guid.NewGuid().ToString("N");
             result.openTime = DateTime.Now;

@@ -1,12 +1,12 @@
 -- The sample template's form: where its tables and fields stand on its one sheet, its labels,
 -- number styles and formula (the WebContent that the project reads), and the code list of its
--- dropdown field. The example loads it after sample.sql.
+-- dropdown field; Title must be filled. The example loads it after sample.sql.
 --   A1 Title  B1 [Title]      A5 Double  B5 =B2*2
 --   A2 Amount B2 [Amount]     A6 Item    B6 Qty
 --   A3 Day    B3 [Day]        A7:A9 [Item] (a dropdown)  B7:B9 [Qty]
 update rtt set r1 = 1, c1 = 2, r2 = 3, c2 = 2 where id = 1;
 update rtt set r1 = 7, c1 = 1, r2 = 9, c2 = 2, ev = 1 where id = 2;
-update rtf set r1 = 1, c1 = 2, r2 = 1, c2 = 2 where id = 11;
+update rtf set r1 = 1, c1 = 2, r2 = 1, c2 = 2, mustFill = 1 where id = 11;
 update rtf set r1 = 2, c1 = 2, r2 = 2, c2 = 2 where id = 12;
 update rtf set r1 = 3, c1 = 2, r2 = 3, c2 = 2 where id = 13;
 update rtf set r1 = 7, c1 = 1, r2 = 9, c2 = 1, stdId = 1 where id = 21;
@@ -17,10 +17,10 @@ update rt set cssXml = '<WebContent ver="1.1">'
     || '<bk><sh i="1" n="Sheet1" r1="1" c1="1" rn="9" cn="2"><att><standard header="1" gridline="1" width="60" height="18" fontname="Arial" fontsize="10"/><rows/><cols/></att></sh></bk>'
     || '<cs><cssh i="1">'
     || '<c r1="1" c1="1"><val v="Title">Title</val></c><c r1="2" c1="1"><val v="Amount">Amount</val></c><c r1="3" c1="1"><val v="Day">Day</val></c>'
-    || '<c r1="5" c1="1"><val v="Double">Double</val></c><c r1="6" c1="1"><val v="Item">Item</val></c><c r1="6" c1="2"><val v="Qty">Qty</val></c>'
+    || '<c r1="5" c1="1"><val v="Double">Double</val></c><c r1="5" c1="2" fs="1"/><c r1="6" c1="1"><val v="Item">Item</val></c><c r1="6" c1="2"><val v="Qty">Qty</val></c>'
     || '</cssh></cs>'
     || '<css/><options/>'
     || '<sts><st id="1" flds="12" t="1" nf="#,##0.00" nfl="#,##0.00"/><st id="2" flds="13" t="3" s="d4" nf="yyyy-mm-dd" nfl="yyyy-mm-dd"/></sts>'
-    || '<fs><fm t="1"><txt>=B2*2</txt><txt1>=B2*2</txt1><rcs><rc sh="1" r1="5" c1="2"><pc i="1" sh="1" r1="2" c1="2" r2="2" c2="2"/></rc></rcs><pas><pa r1="2" c1="2" r2="2" c2="2"/></pas></fm></fs>'
+    || '<fs><fm t="0"><txt>=B2*2</txt><txt1>=B2*2</txt1><rcs><rc sh="1" r1="5" c1="2"><pc i="1" sh="1" r1="2" c1="2" r2="2" c2="2"/></rc></rcs><pas><pa r1="2" c1="2" r2="2" c2="2"/></pas></fm></fs>'
     || '</WebContent>'
     where id = '1';

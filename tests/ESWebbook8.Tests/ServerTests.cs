@@ -27,8 +27,11 @@ namespace ESWebbook8.Tests
             st.loginInfo.userId = 1;
             st.loginInfo.userName = "tester";
             st.loginInfo.sesId = "s1";
-            string sql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server", "sample.sql"));
-            DBHelper.CreateDba(st).ExecSql(ref sql);
+            foreach (string file in new[] { "sample.sql", "sample_form.sql" })
+            {
+                string sql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server", file));
+                DBHelper.CreateDba(st).ExecSql(ref sql);
+            }
             return st;
         }
 

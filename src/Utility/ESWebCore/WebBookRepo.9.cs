@@ -106,7 +106,17 @@ namespace GarsaLio.Utility.ESWebCore
             }
         }
 
-        private void GetAutoSaveFillRtfValFromLocal() { throw NotYet.Case(); }
+        /// <summary>The template's auto-save-fill fields (AutoSaveFillRtfIds) shown from the values that the local database holds for them.</summary>
+        private void GetAutoSaveFillRtfValFromLocal()
+        {
+            string flds = "";
+            foreach (string id in thisBook.AutoSaveFillRtfIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                XlField f = m_oTabs.GetFld(Convert.ToInt32(id));
+                if (f != null) Pubfunc.f_appItemToList(f.Parent.LocalName + ":" + f.LocalName, ref flds, ";");
+            }
+            if (flds != "") showDataOnFlds(flds, true);
+        }
 
         /// <summary>
         /// The case's records of table t from the local database in record order: the fields flds
