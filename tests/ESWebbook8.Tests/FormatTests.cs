@@ -3,6 +3,9 @@ using GarsaLio;
 using GarsaLio.Utility.GarsaLioCore;
 using Xunit;
 
+// The project keeps state in statics (such as WebContentHelper's accessor), so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ESWebbook8.Tests
 {
     public class FormatTests
