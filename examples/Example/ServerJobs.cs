@@ -39,11 +39,19 @@ namespace Example
             IDBAccessor dba = DBHelper.CreateDba(DBHelper.GetConnBeforeLogin("127.0.0.1", Port, "", db));
             using (IESRecordset rs = dba.ExecQuery("select count(1) from rt where id='1'"))
                 if (rs.get_fieldsInt(0) > 0) return;
-            foreach (string file in new[] { "sample.sql", "sample_form.sql" })
+            foreach (string file in SampleFiles())
             {
-                string sql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server", file));
+                string sql = File.ReadAllText(file);
                 dba.ExecSql(ref sql);
             }
+        }
+
+        /// <summary>The sample template's files: sample.sql, sample_form.sql, then the other sample_*.sql by name.</summary>
+        internal static IEnumerable<string> SampleFiles()
+        {
+            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server");
+            return new[] { "sample.sql", "sample_form.sql" }.Select(f => Path.Combine(dir, f))
+                .Concat(Directory.GetFiles(dir, "sample_*.sql").Where(f => Path.GetFileName(f) != "sample_form.sql").OrderBy(f => f));
         }
 
         static string Show(DataTable t)

@@ -290,14 +290,8 @@ namespace ESCore3
             Exec(Server, "insert into urecent values (?, ?, ?, ?)", userId, (int)type, rtId, num);
         }
 
-        public string GetSignFldsValues(string kk, string rtId, string rtfIds) { throw NotYet.WorkItems(); }
         public bool CreAutoIdBeforeSave(string kk, string rtId, int wftId, string rcId, string wiId, ref string flds, string userDefinedFields = "") { throw NotYet.Calc(); }
         public bool CreBarcode(string kk, string rtId, int wftId, string rcId, string flds) { throw NotYet.Calc(); }
-        public bool CaseDelete(string rcId, string rtId, ref cSaveResult result, bool option, string reason, bool keepFile, bool checkAcl) { throw NotYet.WorkItems(); }
-        public bool DealWis(string rtId, string wiIds, string xml, string rcIds) { throw NotYet.WorkItems(); }
-        public bool BatchBackWorkItem(string rtId, string wiIds, string xml, string rcIds, ref string parasNeedModifies, ref cSaveResult dataToSave) { throw NotYet.WorkItems(); }
-        public bool NextStepsHasCom(string wiId) { throw NotYet.WorkItems(); }
-        public bool Undo(string wiId, ref string dataCopyUrl, ref string info, ref cSaveResult dataToSave, bool force) { throw NotYet.WorkItems(); }
         public string picToLocal(string no, int type) { throw NotYet.Case(); }
     }
 

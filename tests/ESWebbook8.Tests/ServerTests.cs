@@ -27,9 +27,11 @@ namespace ESWebbook8.Tests
             st.loginInfo.userId = 1;
             st.loginInfo.userName = "tester";
             st.loginInfo.sesId = "s1";
-            foreach (string file in new[] { "sample.sql", "sample_form.sql" })
+            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server");
+            foreach (string file in new[] { "sample.sql", "sample_form.sql" }.Select(f => Path.Combine(dir, f))
+                .Concat(Directory.GetFiles(dir, "sample_*.sql").Where(f => Path.GetFileName(f) != "sample_form.sql").OrderBy(f => f)))
             {
-                string sql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server", file));
+                string sql = File.ReadAllText(file);
                 DBHelper.CreateDba(st).ExecSql(ref sql);
             }
             return st;

@@ -173,13 +173,5 @@ namespace GarsaLio.Utility.ESWebCore
         }
 
         private void getAutoChgByFormulors(bool all) { throw NotYet.Calc(); }
-
-        private bool ExecStartCond(string ruleId) { throw NotYet.Rules(); }
-
-        public object ApplyRules(string useBy, List<string> ruleIds, object para, int sh = -1, int r = -1, int c = -1, bool refreshCells = false, bool option = false) { throw NotYet.Rules(); }
-
-        public void ApplyRulesOnAutoIdsBeforeSave() { throw NotYet.Rules(); }
-
-        private string _CreateRepCase(XmlElement tpRoot, string rootPath, string exportPath, string showRtfIds, string fileName) { throw NotYet.WorkItems(); }
     }
 }
