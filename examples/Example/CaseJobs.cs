@@ -50,8 +50,8 @@ namespace Example
             return string.Join(Environment.NewLine, lines);
         }
 
-        /// <summary>The page's edits ("A1=text" on the first sheet) put into the book, its cells stored in the local database, and the case saved.</summary>
-        static string Save(WebBookRepo repo, CESTypeConnState st, IEnumerable<string> edits)
+        /// <summary>The page's edits ("A1=text" on the first sheet) put into the book and its cells stored in the local database.</summary>
+        static bool Post(WebBookRepo repo, CESTypeConnState st, IEnumerable<string> edits, out string err)
         {
             List<PostCell> ps = new List<PostCell>();
             foreach (string edit in edits)
@@ -62,9 +62,18 @@ namespace Example
             }
             repo.UpdateArrV(ps, true);
             XlCaseBook book = new XlCaseBook(Util.localDbKey(st)) { m_oXlBookData = repo.m_oXlBookData, thisBook = repo.GetBookProp, m_oTabs = repo.Tabs, moCalculator = repo.moCalculator };
-            if (!book.xl_2_localDb()) return "failed: " + book.ErrDescription;
-            string openIds = "", prompt = "", err = "";
-            return repo.CaseSave(false, "", ref openIds, ref prompt, 0, ref err, 1) ? "saved case " + repo.GetBookProp.RcId : "failed: " + err;
+            bool ok = book.xl_2_localDb();
+            err = book.ErrDescription;
+            return ok;
+        }
+
+        /// <summary>The page's edits put into the book, the auto numbers given, and the case saved.</summary>
+        static string Save(WebBookRepo repo, CESTypeConnState st, IEnumerable<string> edits)
+        {
+            if (!Post(repo, st, edits, out string err)) return "failed: " + err;
+            repo.CalFormulasOnAutoIdsBeforeSave(new System.Collections.ArrayList());
+            string openIds = "", prompt = "";
+            return Post(repo, st, new string[0], out err) && repo.CaseSave(false, "", ref openIds, ref prompt, 0, ref err, 1) ? "saved case " + repo.GetBookProp.RcId : "failed: " + err;
         }
 
         static partial void CaseJobs(Dictionary<string, Func<string[], string>> jobs)
@@ -93,6 +102,41 @@ namespace Example
                 string saved = Save(repo, st, a.Skip(1));
                 WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
                 return saved + Environment.NewLine + ServerRows(a[0], "select * from sample_main where rcId='" + repo.GetBookProp.RcId + "'");
+            };
+            // edit DB RCID CELL=VALUE...: a case opened for editing, each cell changed and recalculated in turn (formulas, conditional formats, validation), the changed cells shown
+            jobs["edit"] = a =>
+            {
+                WebBookRepo repo = Page(a[0], out CESTypeConnState st);
+                if (!repo.CaseOpen(a[1], IsReadOnly: false)) return "failed: " + repo.ErrDescription;
+                List<string> lines = new List<string>();
+                foreach (string edit in a.Skip(2))
+                {
+                    int r = 0, c = 0;
+                    VBFuncs.CellInterpreter(edit.Substring(0, edit.IndexOf('=')), ref r, ref c);
+                    repo.SetPushResult(new GarsaLioPushResult());
+                    repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = r - 1, c = c - 1, v = edit.Substring(edit.IndexOf('=') + 1), txt = "" } }, true);
+                    bool ops = false, expanded = false, word = false;
+                    string openIds = "", startRules = "";
+                    repo.ExecCal(new CalParamModel { auto = 1 | 8 | 16, t = 0, r = r - 1, c = c - 1 }, "", new System.Collections.ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
+                    lines.Add(edit + ":");
+                    foreach (Dictionary<string, object> ch in repo.mhResult.Values)
+                        lines.Add("  " + xlFunc.CellCombiner(Convert.ToInt32(ch["r"]), Convert.ToInt32(ch["c"])) + " " + string.Join(" ", ch.Where(p => !"t r c".Split(' ').Contains(p.Key)).Select(p => p.Key + "=" + p.Value)));
+                }
+                WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
+                return string.Join(Environment.NewLine, lines);
+            };
+            // validnotnull DB RCID [CELL=VALUE...]: a case opened for editing, cells changed, and its required fields checked
+            jobs["validnotnull"] = a =>
+            {
+                WebBookRepo repo = Page(a[0], out CESTypeConnState st);
+                if (!repo.CaseOpen(a[1], IsReadOnly: false)) return "failed: " + repo.ErrDescription;
+                if (!Post(repo, st, a.Skip(2), out string err)) return "failed: " + err;
+                bool ok = false;
+                int sheet = -1;
+                System.Collections.ArrayList errs = new System.Collections.ArrayList();
+                repo.ValidNotNull(ref ok, ref sheet, ref errs);
+                WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
+                return ok ? "all required fields are filled" : "required fields empty on sheet " + sheet + ": " + Newtonsoft.Json.JsonConvert.SerializeObject(errs);
             };
             // resave DB RCIDS: saved cases opened, saved and checked in again by id (ESWebBook.ReSave)
             jobs["resave"] = a =>

@@ -3,6 +3,8 @@
 // the results it gives (cOpenResult, cSaveResult), the case repository (cRepCaseRepo), shared
 // documents and the files of a case (ESCasePic).
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using CLDBCommon;
 using ESBasic.Helpers;
 using ESW.CSTR.RT;
@@ -64,7 +66,7 @@ namespace ESCore3
     {
         public IDBAccessor dba { get { return Server; } }
 
-        private static readonly string[] DefinitionTables = { "rt", "rtt", "rtf", "std", "wft", "rules" };
+        private static readonly string[] DefinitionTables = { "rt", "rtt", "rtf", "std", "wft", "rules", "Rt_FillProp" };
 
         /// <summary>
         /// Readies the session's local database: the case tables common to every book, a copy of
@@ -77,7 +79,6 @@ namespace ESCore3
             string sql = "create table if not exists case_dd (kk text, cboName text, waiting integer);"
                 + "create table if not exists case_dd_rf (kk text, cboName text, rtfId integer);"
                 + "create table if not exists case_dd_v (kk text, cboName text, v text);"
-                + "create table if not exists Rt_FillProp (RtId text, TId integer, prop text, lockIds text, autoIdBeforeSave text);"
                 + "create table if not exists case_formcontrol (kk text, stdId integer, ct integer, maxOfRow integer, rtfId integer, data text);"
                 + "create table if not exists case_pic (kk text, no text, state text, name text, type text, path text, rtfId text, sh text, r text, c text);"
                 + "create table if not exists case_link (kk text, no text, state integer, name text, type text, path text, rtfId text, sh text, r text, c text, display text, fileName text);";
@@ -216,6 +217,13 @@ namespace ESCore3
                     foreach (ESRtField f in t.Fields) create += ", " + f.Name;
                     create += ")";
                     server.ExecSql(ref create);
+                    foreach (ESRtField f in t.Fields)
+                        using (IESRecordset rs = Query(server, "select count(1) from pragma_table_info(?) where name=?", t.RefName, f.Name))
+                            if (rs.get_fieldsInt(0) == 0)
+                            {
+                                string add = "alter table " + t.RefName + " add column " + f.Name;
+                                server.ExecSql(ref add);
+                            }
                     bool rows = HasRn(server, t);
                     Exec(server, "delete from " + t.RefName + " where rcId=?", rcId);
                     using (IESRecordset rs = Query(local, "select * from T" + t.Id + " where kk=? order by cast(rn as integer)", kk))
@@ -290,9 +298,55 @@ namespace ESCore3
             Exec(Server, "insert into urecent values (?, ?, ?, ?)", userId, (int)type, rtId, num);
         }
 
-        public bool CreAutoIdBeforeSave(string kk, string rtId, int wftId, string rcId, string wiId, ref string flds, string userDefinedFields = "") { throw NotYet.Calc(); }
+        /// <summary>
+        /// Gives the auto-number fields (userDefinedFields, "T1:F14,F15;T2:F21", else the
+        /// template's fill properties for flow step wftId) of the case's records in the local
+        /// database (kk) that have none yet the template's next numbers; flds gets the fields
+        /// numbered, as "T1:F14;...".
+        /// </summary>
+        public bool CreAutoIdBeforeSave(string kk, string rtId, int wftId, string rcId, string wiId, ref string flds, string userDefinedFields = "")
+        {
+            IDBAccessor local = Local, server = Server;
+            List<string> ids = new List<string>();
+            if (!string.IsNullOrEmpty(userDefinedFields))
+                foreach (string part in userDefinedFields.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                    ids.AddRange(part.Substring(part.IndexOf(':') + 1).Split(',').Select(f => f.TrimStart('F')));
+            else
+                using (IESRecordset rs = Query(local, "select fldIdsHasAutoIdBeforeSave from Rt_FillProp where RtId=? and TId=?", rtId, wftId))
+                    if (!rs.eof) ids.AddRange(rs.get_fieldsText(0).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+            flds = "";
+            foreach (string id in ids)
+            {
+                ESRtTable t = ESRtTableRepo.Read(local, rtId).FirstOrDefault(x => x.Fields.Any(f => f.Id.ToString() == id));
+                if (t == null) return Fail("The field " + id + " is not in the template " + rtId + ".");
+                string col = "F" + id;
+                List<string> rows = new List<string>();
+                using (IESRecordset rs = Query(local, "select rowid from T" + t.Id + " where kk=? and ifnull(" + col + ", '')='' order by cast(rn as integer)", kk))
+                    for (; !rs.eof; rs.MoveNext()) rows.Add(rs.get_fieldsText(0));
+                if (rows.Count == 0) continue;
+                int next;
+                using (IESRecordset rs = Query(server, "select ifnull(max(maxId), 0) from autoid where rtId=? and rtfId=?", rtId, int.Parse(id)))
+                    next = rs.get_fieldsInt(0);
+                foreach (string row in rows)
+                    Exec(local, "update T" + t.Id + " set " + col + "=? where rowid=?", (++next).ToString(), row);
+                Exec(server, "insert or replace into autoid (rtId, rtfId, maxId) values (?, ?, ?)", rtId, int.Parse(id), next);
+                flds += (flds == "" ? "" : ";") + "T" + t.Id + ":" + col;
+            }
+            return true;
+        }
         public bool CreBarcode(string kk, string rtId, int wftId, string rcId, string flds) { throw NotYet.Calc(); }
-        public string picToLocal(string no, int type) { throw NotYet.Case(); }
+
+        /// <summary>The server's file no of kind type (a CESEnum_PicOrLink) written to the session's work folder as no_name; its path, or "" when the server has none.</summary>
+        public string picToLocal(string no, int type)
+        {
+            using (IESRecordset rs = Query(Server, "select name, content from rc_file where no=? and type=?", no, type))
+            {
+                if (rs.eof) return "";
+                string path = System.IO.Path.Combine(m_conn.loginInfo.workDir, no + "_" + rs.get_fieldsText(0));
+                System.IO.File.WriteAllBytes(path, Convert.FromBase64String(rs.get_fieldsText(1)));
+                return path;
+            }
+        }
     }
 
     public class ESShareDocUpdStack
@@ -307,6 +361,13 @@ namespace ESCore3
 
     public class ESCasePic : ESRepo
     {
-        public bool SaveRcFile_(string rtId, string rcId, string file) { throw NotYet.WorkItems(); }
+        /// <summary>The file of case rcId (the server's file rcId of kind 0) replaced by file.</summary>
+        public bool SaveRcFile_(string rtId, string rcId, string file)
+        {
+            if (!System.IO.File.Exists(file)) return Fail("The file " + file + " does not exist.");
+            Exec(Server, "insert or replace into rc_file (no, type, rcId, rtId, name, content) values (?, 0, ?, ?, ?, ?)",
+                rcId, rcId, rtId, System.IO.Path.GetFileName(file), Convert.ToBase64String(System.IO.File.ReadAllBytes(file)));
+            return true;
+        }
     }
 }

@@ -78,7 +78,8 @@ namespace ESCore3
 
     public class ESStdAutoIdRepo : ESRepo
     {
-        public void FreeOrdered(string rcId, string wiId, string sesId) { throw NotYet.Calc(); }
+        /// <summary>Frees the numbers that a session has reserved for a case: this server gives numbers only as a case is saved, so no session holds any.</summary>
+        public void FreeOrdered(string rcId, string wiId, string sesId) { }
     }
 
     public class ESStdOCRPart

@@ -16,6 +16,14 @@ create table rtf (id integer primary key, rttId integer not null references rtt(
     isPk integer not null default 0, headMark integer not null default 0, l integer not null default 0,
     r1 integer, c1 integer, r2 integer, c2 integer, stdId integer not null default 0, mustFill integer not null default 0);
 
+-- A template's fill properties for each flow step (TId, 0 without a flow); fldIdsHasAutoIdBeforeSave
+-- lists the fields that get the next auto number when a case is saved.
+create table Rt_FillProp (RtId text not null references rt(id), fldsHasAuth text not null default '',
+    fldsHasAutoIdBefsave text not null default '', IndexSpec text not null default '',
+    fldIdsHasAutoIdBeforeSave text not null default '', TId integer not null default 0);
+-- The last auto number given for each field of a template.
+create table autoid (rtId text not null, rtfId integer not null, maxId integer not null, primary key (rtId, rtfId));
+
 -- Code lists (the options of dropdown fields).
 create table std (id integer primary key, name text, stdType integer);
 create table std_v (stdId integer not null references std(id), v text, ord integer);
@@ -29,11 +37,13 @@ create view es_v_rtfs as
 -- Cases; lockSes is the session that has checked the case out, saved is 0 until its first save.
 create table rc (id text primary key, rtId text not null references rt(id), userId integer, createTime datetime,
     saved integer not null default 0, lockSes text);
--- A template's flow steps, and the work items of its cases (state 0 open, 1 done).
+-- A template's flow steps, and the work items of its cases (state 0 open, 1 done); nextWiId is the
+-- item made when the item was dealt with: at the next step, or at the step before when sent back.
 create table wft (id integer primary key, rtId text not null references rt(id), name text, step integer,
     canReturn integer not null default 0, noTempSave integer not null default 0, saveCaption text not null default '',
     prtEnabled integer not null default 1, prtReadEnabled integer not null default 1);
-create table wi (id text primary key, rcId text not null references rc(id), wftId integer, userId integer, state integer);
+create table wi (id text primary key, rcId text not null references rc(id), wftId integer, userId integer, state integer,
+    nextWiId text);
 
 -- A template's rules: kind qry (query), upd (update) or ins (insert); op lists CESEnum_RuleOp values.
 create table rules (id text primary key, rtId text not null references rt(id), kind text not null, name text,
@@ -42,6 +52,10 @@ create table rules (id text primary key, rtId text not null references rt(id), k
 -- The signatures of cases: a signed field, the signature used and the content it protects.
 create table sign_rc (rcId text not null, rtId text, rttId integer, rtfId integer not null, signId integer,
     bindRtfIds text, protectContent text, primary key (rcId, rtfId));
+
+-- The files of cases: the case's own file (type 0, numbered by the case), its pictures (1) and
+-- linked files (2) by their number; content is the file's bytes in base64.
+create table rc_file (no text not null, type integer not null, rcId text, rtId text, name text, content text, primary key (no, type));
 
 create table users (id integer primary key, name text not null, pw text);
 

@@ -14,7 +14,7 @@ namespace ESWebbook8.Tests
 {
     public class CaseTests
     {
-        static string Value(CESTypeConnState st, string sql)
+        internal static string Value(CESTypeConnState st, string sql)
         {
             using (IESRecordset rs = DBHelper.CreateDba(st).ExecQuery(sql))
                 return rs.eof ? null : string.Join("|", Enumerable.Range(0, rs.fieldCount).Select(i => rs.get_fieldsText(i)));
@@ -27,14 +27,14 @@ namespace ESWebbook8.Tests
             return book;
         }
 
-        static WebBookRepo Page(CESTypeConnState st)
+        internal static WebBookRepo Page(CESTypeConnState st)
         {
             st.loginInfo.workDir = Path.GetTempPath();
             localDB.NewDB(st);
             return new WebBookRepo(st);
         }
 
-        static bool Save(WebBookRepo repo, CESTypeConnState st, params PostCell[] cells)
+        internal static bool Save(WebBookRepo repo, CESTypeConnState st, params PostCell[] cells)
         {
             repo.UpdateArrV(cells.ToList(), true);
             XlCaseBook book = new XlCaseBook(Util.localDbKey(st)) { m_oXlBookData = repo.m_oXlBookData, thisBook = repo.GetBookProp, m_oTabs = repo.Tabs, moCalculator = repo.moCalculator };

@@ -184,7 +184,7 @@ namespace GarsaLio.Utility.ESWebCore
 			}
 			//强制进行条件格式设置
             Dictionary<string, ESWebFmtCond> hFcs = WebContentHelper.GetAllFcs(
-                m_conn.dba,
+                m_oLocalDba,
                 this.thisBook.kk
                 , 0, 0, 0, true);//条件格式缓存
 

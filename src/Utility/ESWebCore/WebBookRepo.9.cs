@@ -172,6 +172,13 @@ namespace GarsaLio.Utility.ESWebCore
             }
         }
 
-        private void getAutoChgByFormulors(bool all) { throw NotYet.Calc(); }
+        /// <summary>Recalculates every formula of the book (all), or the ones already queued.</summary>
+        private void getAutoChgByFormulors(bool all)
+        {
+            if (all)
+                foreach (KeyValuePair<string, ESWebFormula> f in m_hAllFormula)
+                    if (!m_hFormulaCells.ContainsKey(f.Key)) m_hFormulaCells.Add(f.Key, f.Value);
+            CalFormulas();
+        }
     }
 }

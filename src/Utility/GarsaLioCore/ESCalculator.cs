@@ -75,7 +75,7 @@ namespace GarsaLio.Utility.GarsaLioCore
         /// <summary>
         /// Evaluates the formulas, shallowest first, on the book's current cell values, writes
         /// each value and its text into its cell and pushes them into result (keyed as joinId with
-        /// the sheet from 0).
+        /// the sheet from 0); a formula that cannot be evaluated on its values gives #VALUE!.
         /// </summary>
         public void doCalculate(Dictionary<string, ESWebFormula> cells, ref Dictionary<string, Dictionary<string, object>> result)
         {
@@ -131,7 +131,15 @@ namespace GarsaLio.Utility.GarsaLioCore
                     case "MIN": args.Result = nums.Count == 0 ? 0 : nums.Min(); break;
                 }
             };
-            object v = e.Evaluate();
+            object v;
+            try
+            {
+                v = e.Evaluate();
+            }
+            catch (Exception)
+            {
+                return "#VALUE!";
+            }
             if (v is bool b) return b ? "TRUE" : "FALSE";
             if (v is string str) return str;
             return Convert.ToDouble(v).ToString("0.##########", CultureInfo.InvariantCulture);
@@ -144,8 +152,74 @@ namespace GarsaLio.Utility.GarsaLioCore
             return double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d.ToString("R", CultureInfo.InvariantCulture) : "'" + v.Replace("'", "\\'") + "'";
         }
         public ESWebFormula InsertFormula(string formula, int sh, int r, int c) { throw NotYet.Rows(); }
-        public void appFmtCondition(Dictionary<string, ESWebFmtCond> fcs, ref Dictionary<string, Dictionary<string, object>> result) { throw NotYet.Calc(); }
-        public void calFormatConditions(ESWebFmtCond fc, ref Dictionary<string, Dictionary<string, object>> result) { throw NotYet.Calc(); }
-        public void calDataValidation(ESWebDv dv, ref Dictionary<string, Dictionary<string, object>> result, string newVal) { throw NotYet.Calc(); }
+        public void appFmtCondition(Dictionary<string, ESWebFmtCond> fcs, ref Dictionary<string, Dictionary<string, object>> result)
+        {
+            foreach (ESWebFmtCond fc in fcs.Values) calFormatConditions(fc, ref result);
+        }
+
+        /// <summary>
+        /// Judges the conditional format's items, in order, on its cell's value and pushes the
+        /// style (xl) of the first that holds, or the cell's own style when none does.
+        /// </summary>
+        public void calFormatConditions(ESWebFmtCond fc, ref Dictionary<string, Dictionary<string, object>> result)
+        {
+            if (result == null) result = new Dictionary<string, Dictionary<string, object>>();
+            string v = m_cells[fc.sh - 1][fc.r - 1][fc.c - 1].v, xl = fc.xl;
+            foreach (ESWebFmtCondItem item in fc.fcs.OrderBy(x => x.i))
+                if (item.type == 1 ? Holds(v, item.op, item.fm1, item.fm2) : Truth(Evaluate(item.fm1)))
+                {
+                    xl = item.xl;
+                    break;
+                }
+            Util.AppendProp(WebBookRepo.PushIn(ref result, fc.sh - 1, fc.r, fc.c), "xl", xl);
+        }
+
+        /// <summary>
+        /// Judges the cell's value (newVal when given) by its validation rule: its type (1 whole
+        /// number, 2 number, 3 one of a list, 4 date, 6 text length, 7 a formula that holds, any
+        /// other anything) and operator, and pushes the rule with re telling whether it holds.
+        /// </summary>
+        public void calDataValidation(ESWebDv dv, ref Dictionary<string, Dictionary<string, object>> result, string newVal)
+        {
+            if (result == null) result = new Dictionary<string, Dictionary<string, object>>();
+            string v = newVal ?? m_cells[dv.sh - 1][dv.r - 1][dv.c - 1].v ?? "";
+            bool ok = v == "";
+            if (!ok)
+                switch (dv.t)
+                {
+                    case 1: ok = long.TryParse(v, out _) && Holds(v, dv.op, dv.fm1, dv.fm2); break;
+                    case 2: ok = double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out _) && Holds(v, dv.op, dv.fm1, dv.fm2); break;
+                    case 3: ok = Evaluate(dv.fm1).Split(',').Select(x => x.Trim()).Contains(v); break;
+                    case 4: ok = DateTime.TryParse(v, out DateTime d) && Holds(d.ToOADate().ToString(CultureInfo.InvariantCulture), dv.op, dv.fm1, dv.fm2); break;
+                    case 6: ok = Holds(v.Length.ToString(), dv.op, dv.fm1, dv.fm2); break;
+                    case 7: ok = Truth(Evaluate(dv.fm1)); break;
+                    default: ok = true; break;
+                }
+            WebBookRepo.PushDv(ref result, dv.sh - 1, dv.r, dv.c, dv.it, dv.im, (byte)dv.as_, dv.et, dv.em, dv.ib == "1", dv.si == "1", dv.se == "1", byte.TryParse(dv.ime, out byte ime) ? ime : (byte)0, ok);
+        }
+
+        /// <summary>Whether v stands to the values of fm1 and fm2 as the operator says (1 between, 2 not between, 3 equal, 4 not equal, 5 greater, 6 less, 7 greater or equal, 8 less or equal).</summary>
+        private bool Holds(string v, int op, ESWebFormula fm1, ESWebFormula fm2)
+        {
+            string a = fm1 == null ? "" : Evaluate(fm1), b = fm2 == null ? "" : Evaluate(fm2);
+            bool num = double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out double x);
+            double y = 0, z = 0;
+            num = num && double.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out y) && (op > 2 || double.TryParse(b, NumberStyles.Float, CultureInfo.InvariantCulture, out z));
+            int c1 = num ? x.CompareTo(y) : string.CompareOrdinal(v, a), c2 = num ? x.CompareTo(z) : string.CompareOrdinal(v, b);
+            switch (op)
+            {
+                case 1: return c1 >= 0 && c2 <= 0;
+                case 2: return c1 < 0 || c2 > 0;
+                case 3: return c1 == 0;
+                case 4: return c1 != 0;
+                case 5: return c1 > 0;
+                case 6: return c1 < 0;
+                case 7: return c1 >= 0;
+                case 8: return c1 <= 0;
+                default: return false;
+            }
+        }
+
+        private static bool Truth(string v) { return v == "TRUE" || (double.TryParse(v, out double d) && d != 0); }
     }
 }

@@ -1,0 +1,93 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using CLDBCommon;
+using ESCore3;
+using GarsaLio;
+using GarsaLio.Models;
+using GarsaLio.Utility;
+using GarsaLio.Utility.ESWebCore;
+using GarsaLio.Utility.GarsaLioCore;
+using Xunit;
+
+namespace ESWebbook8.Tests
+{
+    public class CalcTests
+    {
+        /// <summary>A saved case of the sample (Title Hello, Amount 12.5) opened for editing.</summary>
+        static WebBookRepo Open(string name, out CESTypeConnState st)
+        {
+            st = ServerTests.Session(name);
+            ESWebBook book = new ESWebBook();
+            book.conn("127.0.0.1", 8080);
+            string msg = "";
+            Assert.True(book.NewCase(st.db, "1", 1, ref msg, "<d><f i='Title' v='Hello'/><f i='Amount' v='12.5'/></d>", 0, false, false, true));
+            WebBookRepo repo = CaseTests.Page(st);
+            Assert.True(repo.CaseOpen("1", IsReadOnly: false), repo.ErrDescription);
+            return repo;
+        }
+
+        /// <summary>The cell (r, c from 0 on the first sheet) edited and recalculated; the changed cells by their A1 address.</summary>
+        static Dictionary<string, Dictionary<string, object>> Edit(WebBookRepo repo, int r, int c, string v)
+        {
+            repo.SetPushResult(new GarsaLioPushResult());
+            repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = r, c = c, v = v, txt = "" } }, true);
+            bool ops = false, expanded = false, word = false;
+            string openIds = "", startRules = "";
+            repo.ExecCal(new CalParamModel { auto = 1 | 8 | 16, t = 0, r = r, c = c }, "", new ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
+            return repo.mhResult.Values.ToDictionary(ch => xlFunc.CellCombiner((int)ch["r"], (int)ch["c"]), ch => ch);
+        }
+
+        [Fact]
+        public void EditedNumberRecalculatesItsFormulas()
+        {
+            WebBookRepo repo = Open("edit", out _);
+            Dictionary<string, Dictionary<string, object>> changed = Edit(repo, 1, 1, "150");
+            Assert.Equal(("300", "300"), ((string)changed["B5"]["v"], (string)changed["B5"]["txt"]));
+            Assert.Equal("40", Edit(repo, 1, 1, "20")["B5"]["v"]);
+            Assert.Equal("7", Edit(repo, 6, 1, "7")["B10"]["v"]);
+            Assert.Equal("#VALUE!", Edit(repo, 1, 1, "abc")["B5"]["v"]);
+        }
+
+        [Fact]
+        public void ConditionalFormatFollowsTheValueAndValidationReportsFailures()
+        {
+            WebBookRepo repo = Open("fmt", out _);
+            Dictionary<string, object> b2 = Edit(repo, 1, 1, "150")["B2"];
+            Assert.Equal(("2", true), (b2["xl"], b2["re"]));
+            b2 = Edit(repo, 1, 1, "20")["B2"];
+            Assert.Equal(("1", true), (b2["xl"], b2["re"]));
+            b2 = Edit(repo, 1, 1, "2000")["B2"];
+            Assert.Equal((false, "Amount must be from 0 to 1000."), (b2["re"], b2["em"]));
+        }
+
+        [Fact]
+        public void SavedCasesGetTheNextAutoNumbers()
+        {
+            CESTypeConnState st = ServerTests.Session("autoid");
+            foreach (string title in new[] { "One", "Two" })
+            {
+                WebBookRepo repo = CaseTests.Page(st);
+                Assert.True(repo.CaseNew("1"));
+                repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = 0, c = 1, v = title, txt = "" } });
+                repo.CalFormulasOnAutoIdsBeforeSave(new ArrayList());
+                Assert.True(CaseTests.Save(repo, st));
+            }
+            Assert.Equal("One|1|Two|2", CaseTests.Value(st, "select group_concat(Title || '|' || No, '|') from (select * from sample_main order by No)"));
+        }
+
+        [Fact]
+        public void RequiredFieldLeftEmptyIsNamedWithItsSheet()
+        {
+            WebBookRepo repo = Open("notnull", out CESTypeConnState st);
+            bool ok = false;
+            int sheet = -1;
+            ArrayList errs = new ArrayList();
+            Assert.True(repo.ValidNotNull(ref ok, ref sheet, ref errs) && ok);
+            Assert.True(CaseTests.Save(repo, st, new PostCell { t = 0, r = 0, c = 1, v = "", txt = "" }));
+            repo.ValidNotNull(ref ok, ref sheet, ref errs);
+            Assert.Equal((false, 0), (ok, sheet));
+            Assert.Equal(11, ((Dictionary<string, object>)errs[0])["fId"]);
+        }
+    }
+}
