@@ -29,7 +29,8 @@ namespace ESWebbook8.Tests
 
         internal static WebBookRepo Page(CESTypeConnState st)
         {
-            st.loginInfo.workDir = Path.GetTempPath();
+            st.loginInfo.workDir = Path.Combine(Path.GetTempPath(), "eswebtests");
+            Directory.CreateDirectory(st.loginInfo.workDir);
             localDB.NewDB(st);
             return new WebBookRepo(st);
         }

@@ -654,7 +654,7 @@ namespace GarsaLio.Utility.ESWebCore
                 // The OLE date combined with a random fraction keeps file names from colliding
                 // between requests.
                 string filename = dateValue.ToString() + randomValue.ToString() + ".gif";
-                ch.SetAttribute("fileName", filePath + "\\" + filename);
+                ch.SetAttribute("fileName", System.IO.Path.Combine(filePath, filename));
 
                 double showleft = 100;
                 double showtop = 350;
@@ -664,7 +664,7 @@ namespace GarsaLio.Utility.ESWebCore
                     showtop = Convert.ToDouble(ch.GetAttribute("top"));
                     // When headers show, the chart is shifted by the header size (22 px tall, 38
                     // px wide) converted to points.
-                    if (this.m_oXlBookData.sheets[shNo].displayHeader)
+                    if (this.m_oXlBookData.sheets[shNo - 1].displayHeader)
                     {
                         showtop += Util.Px2Pt(22);
                         showleft += Util.Px2Pt(38);
