@@ -67,6 +67,18 @@ namespace Example
             return ok;
         }
 
+        /// <summary>One edit of the page ("A1=text" on the first sheet) put into the book and recalculated (formulas, conditional formats, validation); the changed cells are left in mhResult.</summary>
+        static void Edit(WebBookRepo repo, string edit)
+        {
+            int r = 0, c = 0;
+            VBFuncs.CellInterpreter(edit.Substring(0, edit.IndexOf('=')), ref r, ref c);
+            repo.SetPushResult(new GarsaLioPushResult());
+            repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = r - 1, c = c - 1, v = edit.Substring(edit.IndexOf('=') + 1), txt = "" } }, true);
+            bool ops = false, expanded = false, word = false;
+            string openIds = "", startRules = "";
+            repo.ExecCal(new CalParamModel { auto = 1 | 8 | 16, t = 0, r = r - 1, c = c - 1 }, "", new System.Collections.ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
+        }
+
         /// <summary>The page's edits put into the book, the auto numbers given, and the case saved.</summary>
         static string Save(WebBookRepo repo, CESTypeConnState st, IEnumerable<string> edits)
         {
@@ -111,13 +123,7 @@ namespace Example
                 List<string> lines = new List<string>();
                 foreach (string edit in a.Skip(2))
                 {
-                    int r = 0, c = 0;
-                    VBFuncs.CellInterpreter(edit.Substring(0, edit.IndexOf('=')), ref r, ref c);
-                    repo.SetPushResult(new GarsaLioPushResult());
-                    repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = r - 1, c = c - 1, v = edit.Substring(edit.IndexOf('=') + 1), txt = "" } }, true);
-                    bool ops = false, expanded = false, word = false;
-                    string openIds = "", startRules = "";
-                    repo.ExecCal(new CalParamModel { auto = 1 | 8 | 16, t = 0, r = r - 1, c = c - 1 }, "", new System.Collections.ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
+                    Edit(repo, edit);
                     lines.Add(edit + ":");
                     foreach (Dictionary<string, object> ch in repo.mhResult.Values)
                         lines.Add("  " + xlFunc.CellCombiner(Convert.ToInt32(ch["r"]), Convert.ToInt32(ch["c"])) + " " + string.Join(" ", ch.Where(p => !"t r c".Split(' ').Contains(p.Key)).Select(p => p.Key + "=" + p.Value)));
@@ -137,6 +143,20 @@ namespace Example
                 repo.ValidNotNull(ref ok, ref sheet, ref errs);
                 WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
                 return ok ? "all required fields are filled" : "required fields empty on sheet " + sheet + ": " + Newtonsoft.Json.JsonConvert.SerializeObject(errs);
+            };
+            // rows DB RCID addrow|delrow ROW N [CELL=VALUE...]: N rows inserted at, or deleted from, ROW of the detail table of a case opened for editing, cells filled, and the case saved
+            jobs["rows"] = a =>
+            {
+                WebBookRepo repo = Page(a[0], out CESTypeConnState st);
+                if (!repo.CaseOpen(a[1], IsReadOnly: false)) return "failed: " + repo.ErrDescription;
+                int row = int.Parse(a[3]), n = int.Parse(a[4]);
+                string err = "";
+                if (a[2] == "delrow" && !repo.CanDelRC(0, "r", row, n, ref err)) return "refused: " + err;
+                repo.ExpandRowCol(a[2], n, 0, row - 1, 0);
+                foreach (string edit in a.Skip(5)) Edit(repo, edit);
+                string saved = Save(repo, st, new string[0]);
+                WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
+                return saved + Environment.NewLine + Content(repo) + Environment.NewLine + ServerRows(a[0], "select Item, Qty from sample_items where rcId='" + a[1] + "'");
             };
             // resave DB RCIDS: saved cases opened, saved and checked in again by id (ESWebBook.ReSave)
             jobs["resave"] = a =>

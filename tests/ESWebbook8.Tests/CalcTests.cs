@@ -28,7 +28,7 @@ namespace ESWebbook8.Tests
         }
 
         /// <summary>The cell (r, c from 0 on the first sheet) edited and recalculated; the changed cells by their A1 address.</summary>
-        static Dictionary<string, Dictionary<string, object>> Edit(WebBookRepo repo, int r, int c, string v)
+        internal static Dictionary<string, Dictionary<string, object>> Edit(WebBookRepo repo, int r, int c, string v)
         {
             repo.SetPushResult(new GarsaLioPushResult());
             repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = r, c = c, v = v, txt = "" } }, true);

@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.Linq;
+using CLDBCommon;
+using GarsaLio.Models;
+using GarsaLio.Utility;
+using GarsaLio.Utility.ESWebCore;
+using Xunit;
+
+namespace ESWebbook8.Tests
+{
+    public class RowTests
+    {
+        /// <summary>A saved case of the sample with the detail rows apple 3, pear 5, plum 7, opened for editing.</summary>
+        static WebBookRepo Open(string name, out CESTypeConnState st)
+        {
+            st = ServerTests.Session(name);
+            ESWebBook book = new ESWebBook();
+            book.conn("127.0.0.1", 8080);
+            string msg = "";
+            Assert.True(book.NewCase(st.db, "1", 1, ref msg, "<d><f i='Title' v='Rows'/><f i='Item' v='apple'/><f i='Qty' v='3'/><f i='Item' v='pear'/><f i='Qty' v='5'/><f i='Item' v='plum'/><f i='Qty' v='7'/></d>", 0, false, false, true));
+            WebBookRepo repo = CaseTests.Page(st);
+            Assert.True(repo.CaseOpen("1", IsReadOnly: false), repo.ErrDescription);
+            return repo;
+        }
+
+        static string Column(WebBookRepo repo, int c, int r1, int r2)
+        {
+            return string.Join(",", Enumerable.Range(r1, r2 - r1 + 1).Select(r => repo.m_oXlBookData.cells[0][r - 1][c - 1].v));
+        }
+
+        [Fact]
+        public void RowsInsertedMoveTheRowsBelowAndJoinTheSum()
+        {
+            WebBookRepo repo = Open("addrow", out CESTypeConnState st);
+            repo.ExpandRowCol("addrow", 2, 0, 7, 0);
+            CalcTests.Edit(repo, 7, 0, "fig");
+            CalcTests.Edit(repo, 7, 1, "1");
+            CalcTests.Edit(repo, 8, 0, "kiwi");
+            Assert.Equal("18", CalcTests.Edit(repo, 8, 1, "2")["B12"]["v"]);
+            Assert.Equal("apple,fig,kiwi,pear,plum,Total", Column(repo, 1, 7, 12));
+            Assert.True(CaseTests.Save(repo, st));
+            Assert.Equal("apple|fig|kiwi|pear|plum", CaseTests.Value(st, "select group_concat(Item, '|') from (select Item from sample_items order by Item)"));
+        }
+
+        [Fact]
+        public void RowDeletedMovesTheRowsBelowUpUnlessItReachesATableRepeatingByColumn()
+        {
+            WebBookRepo repo = Open("delrow", out _);
+            string err = "";
+            Assert.True(repo.CanDelRC(0, "r", 8, 1, ref err));
+            repo.ExpandRowCol("delrow", 1, 0, 7, 0);
+            Assert.Equal(("apple,plum,Total", "3,7,10"), (Column(repo, 1, 7, 9), Column(repo, 2, 7, 9)));
+            Assert.False(repo.CanDelRC(0, "r", 9, 3, ref err));
+            Assert.Contains("[Months]", err);
+        }
+    }
+}
