@@ -334,7 +334,12 @@ namespace ESCore3
             }
             return true;
         }
-        public bool CreBarcode(string kk, string rtId, int wftId, string rcId, string flds) { throw NotYet.Calc(); }
+        /// <summary>Gives the code fields flds ("T1:F15,F16;...") of the case's records that have none yet the template's next codes, counted as its auto numbers are.</summary>
+        public bool CreBarcode(string kk, string rtId, int wftId, string rcId, string flds)
+        {
+            string done = "";
+            return CreAutoIdBeforeSave(kk, rtId, wftId, rcId, "", ref done, flds);
+        }
 
         /// <summary>The server's file no of kind type (a CESEnum_PicOrLink) written to the session's work folder as no_name; its path, or "" when the server has none.</summary>
         public string picToLocal(string no, int type)
@@ -356,7 +361,14 @@ namespace ESCore3
 
     public class ESShareDocRepo : ESRepo
     {
-        public bool Update(ESShareDocUpdStack stack) { throw NotYet.Case(); }
+        /// <summary>Keeps a shared document's stack of updates on the server, for the other sessions that share it.</summary>
+        public bool Update(ESShareDocUpdStack stack)
+        {
+            string sql = "create table if not exists sharedoc_upd (id integer primary key autoincrement, updStack text, time datetime)";
+            Server.ExecSql(ref sql);
+            Exec(Server, "insert into sharedoc_upd (updStack, time) values (?, ?)", stack.UpdStack, DateTime.Now);
+            return true;
+        }
     }
 
     public class ESCasePic : ESRepo

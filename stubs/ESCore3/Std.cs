@@ -73,7 +73,22 @@ namespace ESCore3
 
     public class ESStd2dBarCodeRepo : ESRepo
     {
-        public ESStd2dBarCode GetOne(object std) { throw NotYet.Calc(); }
+        /// <summary>The 2D barcode standard std (its id or name): its code type, and its parts, one for each entry of its list, in order, parted by commas.</summary>
+        public ESStd2dBarCode GetOne(object std)
+        {
+            using (CLDBCommon.IESRecordset rs = Query(Server, "select id, stdType from std where id=? or name=?", std, std))
+            {
+                if (rs.eof)
+                {
+                    SetErr(-1, "The barcode standard " + std + " does not exist.");
+                    return null;
+                }
+                ESStd2dBarCode code = new ESStd2dBarCode { CodeType = rs.get_fieldsInt(1) };
+                using (CLDBCommon.IESRecordset ps = Query(Server, "select ord from std_v where stdId=? order by ord", rs.get_fieldsInt(0)))
+                    for (; !ps.eof; ps.MoveNext()) code.Parts.Add(new ESStd2dBarCodePart { Id = ps.get_fieldsInt(0), No = code.Parts.Count + 1 });
+                return code;
+            }
+        }
     }
 
     public class ESStdAutoIdRepo : ESRepo
@@ -94,7 +109,14 @@ namespace ESCore3
 
     public class ESStdOCRRepo : ESRepo
     {
-        public ESStdOCR GetOne(string stdName) { throw NotYet.Case(); }
+        /// <summary>The OCR standard stdName: the parts it reads, one for each entry of its list, in order.</summary>
+        public ESStdOCR GetOne(string stdName)
+        {
+            ESStdOCR ocr = new ESStdOCR();
+            using (CLDBCommon.IESRecordset rs = Query(Server, "select v from std_v join std on std.id = std_v.stdId where std.name=? order by ord", stdName))
+                for (; !rs.eof; rs.MoveNext()) ocr.ResultParts.Add(new ESStdOCRPart { PartName = rs.get_fieldsText(0) });
+            return ocr;
+        }
     }
 
     public class OCRInfo

@@ -107,7 +107,12 @@ namespace ESCore3
     {
         /// <summary>The system's protection settings: this server lets no one lift a template's protection.</summary>
         public ESTmpSafe GetOne() { return new ESTmpSafe(); }
-        public bool GetPwd(string sesId, out string pwd) { throw Stubs.NotYet.Case(); }
+        /// <summary>The password that lifts a template's protection for a session: this server keeps none, so it is empty.</summary>
+        public bool GetPwd(string sesId, out string pwd)
+        {
+            pwd = "";
+            return true;
+        }
     }
 
     /// <summary>A template's print properties.</summary>

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using NCalc;
 using GarsaLio.Models;
-using Stubs;
 
 namespace GarsaLio.Utility.GarsaLioCore
 {
@@ -151,7 +150,19 @@ namespace GarsaLio.Utility.GarsaLioCore
             if (string.IsNullOrEmpty(v)) return "0";
             return double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d.ToString("R", CultureInfo.InvariantCulture) : "'" + v.Replace("'", "\\'") + "'";
         }
-        public ESWebFormula InsertFormula(string formula, int sh, int r, int c) { throw NotYet.Rows(); }
+        /// <summary>A formula for the cell (sheet from 1) from its text, with a parameter range for each cell or range reference in it, in order.</summary>
+        public ESWebFormula InsertFormula(string formula, int sh, int r, int c)
+        {
+            ESWebFormula f = new ESWebFormula { sh = sh, r = r, c = c, id = joinId(sh, r, c), txt = formula, txt1 = formula };
+            foreach (Match m in RefPattern.Matches(formula.TrimStart('=')))
+            {
+                if (!m.Groups[1].Success) continue;
+                int r1 = int.Parse(m.Groups[2].Value), c1 = VBFuncs.ColInterpreter(m.Groups[1].Value);
+                int r2 = m.Groups[3].Success ? int.Parse(m.Groups[4].Value) : r1, c2 = m.Groups[3].Success ? VBFuncs.ColInterpreter(m.Groups[3].Value) : c1;
+                f.pas.Add(new ESWebFormulaPa { sh = sh, id = f.id, i = f.pas.Count + 1, r1_pc = r1, c1_pc = c1, r2_pc = r2, c2_pc = c2, r1_pa = r1.ToString(), c1_pa = c1.ToString(), r2_pa = r2.ToString(), c2_pa = c2.ToString() });
+            }
+            return f;
+        }
         public void appFmtCondition(Dictionary<string, ESWebFmtCond> fcs, ref Dictionary<string, Dictionary<string, object>> result)
         {
             foreach (ESWebFmtCond fc in fcs.Values) calFormatConditions(fc, ref result);
