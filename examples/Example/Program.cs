@@ -35,16 +35,20 @@ namespace Example
         static partial void ServerJobs(Dictionary<string, Func<string[], string>> jobs);
         static partial void UtilJobs(Dictionary<string, Func<string[], string>> jobs);
         static partial void CaseJobs(Dictionary<string, Func<string[], string>> jobs);
+        static partial void WorkJobs(Dictionary<string, Func<string[], string>> jobs);
         static partial void ChartJobs(Dictionary<string, Func<string[], string>> jobs);
         static partial void ImportJobs(Dictionary<string, Func<string[], string>> jobs);
+        static partial void RuleJobs(Dictionary<string, Func<string[], string>> jobs);
 
         static int Main(string[] args)
         {
             ServerJobs(Jobs);
             UtilJobs(Jobs);
             CaseJobs(Jobs);
+            WorkJobs(Jobs);
             ChartJobs(Jobs);
             ImportJobs(Jobs);
+            RuleJobs(Jobs);
             if (args.Length == 0 || !Jobs.ContainsKey(args[0]))
             {
                 Console.WriteLine("jobs: " + string.Join(" ", Jobs.Keys));

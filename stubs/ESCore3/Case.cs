@@ -169,7 +169,8 @@ namespace ESCore3
                     {
                         cESParams row = new cESParams();
                         row.SetText(0, "kk", result.kk);
-                        row.SetText(1, "rn", rows ? rs.get_fieldsText("rn") : n.ToString());
+                        string rn = rows ? rs.get_fieldsText("rn") : "";
+                        row.SetText(1, "rn", rn == "" ? n.ToString() : rn);
                         int i = 2;
                         foreach (ESRtField f in t.Fields) row.SetText(i++, "F" + f.Id, rs.get_fieldsText(f.Name, null));
                         local.InsertTable("T" + t.Id, row);

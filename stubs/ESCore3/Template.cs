@@ -95,7 +95,14 @@ namespace ESCore3
                 tmp.DesignerIds = rs.eof ? "" : rs.get_fieldsText(0);
         }
 
-        public bool GetTmpFile(string rtId, ref string path, ref string guideFile, CESEnum_fileFormat format) { throw Stubs.NotYet.WorkItems(); }
+        /// <summary>Readies folder path for the files of a case of template rtId; this server keeps no workbook of a template to fetch into it.</summary>
+        public bool GetTmpFile(string rtId, ref string path, ref string guideFile, CESEnum_fileFormat format)
+        {
+            using (IESRecordset rs = Query(Server, "select count(1) from rt where id=?", rtId))
+                if (rs.get_fieldsInt(0) == 0) return Fail("The template " + rtId + " does not exist.");
+            System.IO.Directory.CreateDirectory(path);
+            return true;
+        }
     }
 
     public class ESTmpSafe

@@ -1,0 +1,137 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CLDBCommon;
+using GarsaLio;
+using ESBasic.Helpers;
+using ESCore3;
+using GarsaLio.Models;
+using GarsaLio.Utility;
+using GarsaLio.Utility.ESWebCore;
+using GarsaLio.Utility.GarsaLioCore;
+using Xunit;
+
+namespace ESWebbook8.Tests
+{
+    public class WorkTests
+    {
+        /// <summary>The rows of sql on the session's server, each its columns split by '|', the rows by ';'.</summary>
+        static string Rows(CESTypeConnState st, string sql)
+        {
+            using (IESRecordset rs = DBHelper.CreateDba(st).ExecQuery(sql))
+            {
+                List<string> rows = new List<string>();
+                for (; !rs.eof; rs.MoveNext()) rows.Add(string.Join("|", Enumerable.Range(0, rs.fieldCount).Select(i => rs.get_fieldsText(i))));
+                return string.Join(";", rows);
+            }
+        }
+
+        /// <summary>A session on a server of its own with cases of the sample template titled titles, saved (ids 1, 2, ...), and a page of it.</summary>
+        static WebBookRepo Page(out CESTypeConnState st, params string[] titles)
+        {
+            st = ServerTests.Session("work");
+            ESWebBook book = new ESWebBook();
+            book.conn("127.0.0.1", 8080);
+            string msg = "";
+            foreach (string title in titles)
+                Assert.True(book.NewCase(st.db, "1", 1, ref msg, "<d><f i='Title' v='" + title + "'/></d>", 0, false, false, true), book.errDesc());
+            st.loginInfo.workDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "eswebwork")).FullName;
+            localDB.NewDB(st);
+            return new WebBookRepo(st);
+        }
+
+        /// <summary>Case 1's work items in the order they were made: step name and state.</summary>
+        static string Items(CESTypeConnState st) => Rows(st, "select wft.name || ':' || wi.state from wi join wft on wft.id = wi.wftId where rcId='1' order by wi.rowid");
+
+        static string Open(CESTypeConnState st) => Rows(st, "select id from wi where state=0 and rcId='1'");
+
+        /// <summary>Case 1 put at the flow's first step (work item w1), as the platform's CaseNew would (the stand-in's makes no work item).</summary>
+        static void Start(CESTypeConnState st)
+        {
+            string sql = "insert into wi (id, rcId, wftId, userId, state) values ('w1', '1', 1, 1, 0)";
+            DBHelper.CreateDba(st).ExecSql(ref sql);
+        }
+
+        [Fact]
+        public void CasesDeletedById()
+        {
+            WebBookRepo page = Page(out CESTypeConnState st, "One", "Two", "Kept");
+            Assert.True(page.Delete(new List<string> { "1", "2" }, "1"), page.ErrDescription);
+            Assert.Equal("3|Kept", Rows(st, "select id, Title from rc join sample_main on rcId=id"));
+            Assert.False(page.Delete(new List<string> { "9" }, "1"));
+            Assert.Contains("9", page.ErrDescription);
+        }
+
+        [Fact]
+        public void WorkItemsDealtForwardAndBack()
+        {
+            WebBookRepo page = Page(out CESTypeConnState st, "One");
+            Start(st);
+            Assert.False(page.DealWis("1", "1", "w1", "", true));
+            Assert.True(page.DealWis("1", "1", "w1", ""), page.ErrDescription);
+            Assert.Equal("Fill:1;Approve:0", Items(st));
+            Assert.True(page.DealWis("1", "1", Open(st), "", true), page.ErrDescription);
+            Assert.Equal("Fill:1;Approve:1;Fill:0", Items(st));
+        }
+
+        [Fact]
+        public void UndoTakesBackWhileTheNextStepIsUntouched()
+        {
+            WebBookRepo page = Page(out CESTypeConnState st, "One");
+            Start(st);
+            Assert.True(page.DealWis("1", "1", "w1", ""));
+            Assert.True(page.Undo("1", "w1"), page.ErrDescription);
+            Assert.Equal("Fill:0", Items(st));
+            Assert.True(page.DealWis("1", "1", "w1", ""));
+            Assert.True(page.DealWis("1", "1", Open(st), ""));
+            Assert.False(page.Undo("1", "w1"));
+            Assert.NotEqual("", page.ErrDescription);
+            Assert.Equal("Fill:1;Approve:1", Items(st));
+        }
+
+        [Fact]
+        public void SignatureStandsWithTheCase()
+        {
+            WebBookRepo page = Page(out CESTypeConnState st, "One");
+            Assert.True(page.CaseOpen("1", IsReadOnly: false), page.ErrDescription);
+            page.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = 0, c = 3, v = "tester", txt = "" } }, true);
+            page.SetSignContent(15, 7);
+            XlCaseBook book = new XlCaseBook(Util.localDbKey(st)) { m_oXlBookData = page.m_oXlBookData, thisBook = page.GetBookProp, m_oTabs = page.Tabs, moCalculator = page.moCalculator };
+            string openIds = "", prompt = "", err = "";
+            Assert.True(book.xl_2_localDb() && page.CaseSave(false, "", ref openIds, ref prompt, 0, ref err, 1), err);
+            WebBookRepo.CheckInBook(st, page.GetBookProp, false);
+
+            WebBookRepo again = new WebBookRepo(st);
+            Assert.True(again.CaseOpen("1"), again.ErrDescription);
+            Assert.Equal("tester", again.m_oXlBookData.cells[0][0][3].v);
+            ESSignRcRepo signs = new ESSignRcRepo();
+            signs.Connect(st);
+            Assert.Equal(7, signs.GetListByRcId("1").Item("F15").SignId);
+        }
+
+        [Fact]
+        public void CaseFileWrittenAndRemoved()
+        {
+            WebBookRepo page = Page(out CESTypeConnState st, "One");
+            Assert.True(page.CaseOpen("1"), page.ErrDescription);
+            string dir = Path.Combine(st.loginInfo.workDir, st.db), err = "";
+            string file = page.CreateRcFile(page.moTpRoot_old, dir, true, ref err, "", new cTmp { RtId = "1", Name = "Sample", Prop = { SaveFile = true } });
+            Assert.Equal("Sample.xml", Path.GetFileName(Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Single()));
+            Assert.Contains("<val v=\"One\">One</val>", File.ReadAllText(file));
+            page.DeleteRcFile(dir);
+            Assert.False(Directory.Exists(dir));
+        }
+
+        [Fact]
+        public void EmptyFormForPreview()
+        {
+            WebBookRepo page = Page(out CESTypeConnState st);
+            Assert.True(page.NewBookForPreview("1"), page.ErrDescription);
+            List<List<cell>> cells = page.m_oXlBookData.cells[0];
+            Assert.Equal(("Title", "Signer", "", "Qty"), (cells[0][0].v, cells[0][2].v, cells[0][3].v ?? "", cells[5][1].v));
+            Assert.NotEmpty(page.m_oXlBookData.cssLst);
+            Assert.False(page.NewBookForPreview("9"));
+            Assert.NotEqual("", page.ErrDescription);
+        }
+    }
+}
