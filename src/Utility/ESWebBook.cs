@@ -371,6 +371,10 @@ namespace GarsaLio.Utility
                         {
                             whereSqlCloumn = " not exists (select 1 from " + t.RefName + " as dt where " + string.Join(" and ", pks) + ")";
                         }
+                        // rows that already stand by their key take the imported values; the insert adds only the rest
+                        string keys = string.Join(" and ", flds.Where(f => f.IsPk).Select(f => string.Concat(t.RefName, ".", f.Name, " = temp.", f.Name)));
+                        string updateSql = keys.Length == 0 || flds.All(f => f.IsPk) ? "" : string.Format("update {0} set {1} where exists (select 1 from #{2} as temp where {3})", t.RefName,
+                            string.Join(",", flds.Where(f => !f.IsPk).Select(f => string.Format("{0} = (select temp.{0} from #{1} as temp where {2})", f.Name, t.Name, keys))), t.Name, keys);
 
                         var mainTblCon = "";
                         if (init.MainTblId != tblId)
@@ -378,9 +382,9 @@ namespace GarsaLio.Utility
                             var mainTable = rtts.Where(x => x.Id == init.MainTblId).FirstOrDefault();
                             mainTblCon = string.Join(" and ", init.Rels[tblId].Select(r => "temp.[" + r.SubFld + "] = main.[" + r.MainFld + "]"));
                             mainTblCon += " and main.excelserverrcid Is null";
-                            whereSqlCloumn += (whereSqlCloumn.Length > 0 ? " and " : "") + " exists (select 1 from [" + mainTable.Name + "] as main where " + mainTblCon + ")";
+                            whereSqlCloumn += (whereSqlCloumn.Length > 0 ? " and " : "") + " exists (select 1 from [" + mainTable.RefName + "] as main where " + mainTblCon + ")";
                         }
-                        insertSql += " where " + whereSqlCloumn;
+                        insertSql += whereSqlCloumn.Length > 0 ? " where " + whereSqlCloumn : "";
                         #endregion
 
                         for (int i = 0; i <= table.Rows.Count - 1;)
@@ -405,6 +409,10 @@ namespace GarsaLio.Utility
                                     return false;
                                 }
 
+                            }
+                            if (updateSql.Length > 0)
+                            {
+                                repo.dba.ExecSql(ref updateSql, ceslp);
                             }
                             repo.dba.ExecSql(ref insertSql, ceslp);
                             try

@@ -2,7 +2,10 @@
 // database, here an SQLite file through Mono.Data.Sqlite. All accessors of one file share one
 // connection and so one transaction, as the session's several accessors to its local database
 // would see each other's writes. SQL takes parameters as '?' (bound in order) or as @name (bound
-// by the name of a cESParams place).
+// by the name of a cESParams place). SQL Server's [name] quoting SQLite takes as it is; a #name
+// table is a temporary table of the connection, as in SQL Server, and since the one connection
+// outlives the uses that SQL Server would give connections of their own, creating it replaces
+// any that an earlier use left.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -177,7 +180,13 @@ namespace CLDBCommon
                 if (db.Conn.State != ConnectionState.Open) db.Conn.Open();
                 using (var cmd = db.Conn.CreateCommand())
                 {
-                    cmd.CommandText = sql;
+                    cmd.CommandText = sql.IndexOf('#') < 0 ? sql : Regex.Replace(sql,
+                        @"(--[^\n]*|'(?:[^']|'')*'|""[^""]*"")|(\bcreate\s+table\s+)?(?:\[#([^\]]+)\]|(?<![\w\]])#(\w+))", m =>
+                        {
+                            if (m.Groups[1].Success) return m.Value;
+                            string t = "[#" + m.Groups[3].Value + m.Groups[4].Value + "]";
+                            return m.Groups[2].Success ? "drop table if exists temp." + t + "; create temp table " + t : t;
+                        }, RegexOptions.IgnoreCase);
                     foreach (var a in args ?? new List<KeyValuePair<string, object>>())
                     {
                         var p = cmd.CreateParameter();
