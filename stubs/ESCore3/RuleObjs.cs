@@ -1,12 +1,17 @@
-// Stands in for the maker's ESCore3 rule objects: a template's rules (query rules cRuleQry,
-// update rules in cRules, rule mails cRuleInsDT) as read by their repositories, and the rule
-// agent that runs a rule's condition.
+// Stands in for the maker's ESCore3 rule objects: a template's rules (cRuleQry; update rules in
+// cRules, rule mails cRuleInsDT) as read by their repositories from the server's rules table, and
+// the rule agent that runs a rule's spec on the server's data tables with a case's values.
+// A spec is XML: its root, select, update or insert, names the server's data table (table);
+// each where element a filter, the table's column col equal to the case's field f; each col
+// element a column name and the field f that it fills (select) or that gives its value (update,
+// insert). An insert rule's form="1" attaches the case's form to its mail, of the fields formFields.
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using CLDBCommon;
 using Es.Types;
 using ESW.CSTR.RT;
-using Stubs;
 using static CESTBase.CESEnum;
 
 namespace ESCore3
@@ -47,11 +52,14 @@ namespace ESCore3
 
     public class cRuleQryRepo : ESRepo
     {
-        /// <summary>The query rules of the filter's template (and flow step, when it names one).</summary>
+        /// <summary>
+        /// The rules that a case's book runs of the filter's template (and flow step, when it names one):
+        /// query, update and insert rules, for the book applies each by its id, on open, before save or by hand.
+        /// </summary>
         public cRuleQrys GetAll(CESType_FilterRule filter)
         {
             cRuleQrys rules = new cRuleQrys();
-            rules.AddRange(Read(Db, "qry", filter));
+            foreach (string kind in new[] { "qry", "upd", "ins" }) rules.AddRange(Read(Db, kind, filter));
             return rules;
         }
 
@@ -92,18 +100,102 @@ namespace ESCore3
 
     public class cRuleInsDTRepo : ESRepo
     {
-        public cRuleInsDTs GetList(CESType_FilterRule filter) { throw NotYet.Rules(); }
+        /// <summary>
+        /// The insert rules of the filter's template and flow step, of its rule ids and its types
+        /// (CESEnum_cRuleInsType) when it names them. The stand-in keeps no schedule for a mail's
+        /// file (the filter's Op): each rule serves every one.
+        /// </summary>
+        public cRuleInsDTs GetList(CESType_FilterRule filter)
+        {
+            cRuleInsDTs list = new cRuleInsDTs();
+            foreach (cRuleQry r in cRuleQryRepo.Read(Db, "ins", filter))
+                if ((string.IsNullOrEmpty(filter.Ids) || Pubfunc.f_itemExists(r.RuleId, filter.Ids)) && (string.IsNullOrEmpty(filter.RuleType) || Pubfunc.f_itemExists(((int)r.RuleType).ToString(), filter.RuleType)))
+                {
+                    XElement spec = XElement.Parse(r.RuleSpec);
+                    list.Add(new cRuleInsDT { RuleName = r.RuleName, AttForm = (string)spec.Attribute("form") == "1", AttShowRtfIds = (string)spec.Attribute("formFields") ?? "" });
+                }
+            return list;
+        }
     }
 
     public class cRuleAgent : ESRepo
     {
-        public void InitForApp(string rtId, int userId, string rcId, string kk, string wftName, ESRtTables tables, object vars, bool option = false) { throw NotYet.Rules(); }
-        public IESRecordset ApplySimple(string cond, int maxRows, object format, string a, string b, object rtId, object kk, object vars, bool distinct) { throw NotYet.Rules(); }
-        public string getRepVar(string cond) { throw NotYet.Rules(); }
+        private string m_rtId = "", m_kk = "";
+        private ESRtTables m_tables;
+
+        /// <summary>Readies the agent for a case: its template, its tables, and its records (kk) in the session's local database.</summary>
+        public void InitForApp(string rtId, int userId, string rcId, string kk, string wftName, ESRtTables tables, object vars, bool option = false)
+        {
+            m_rtId = rtId;
+            m_kk = kk;
+            m_tables = tables;
+        }
+
+        /// <summary>
+        /// Runs a spec with the values of the case's records (kk; InitForApp's when empty) in the local
+        /// database. A select gives the rows (distinct ones, at most maxRows when above 0) whose where
+        /// columns equal the fields' values in their first records, a column F&lt;id&gt; for each col; an
+        /// update sets, and an insert adds, rows once for each record of the table of its first col
+        /// field (a field of another table gives its first record's value), and gives how many (n).
+        /// Null, with the error set, when the spec cannot be run.
+        /// </summary>
+        public IESRecordset ApplySimple(string cond, int maxRows, object format, string a, string b, object rtId, object kk, object vars, bool distinct)
+        {
+            ResetErr();
+            try
+            {
+                XElement spec = XElement.Parse(cond);
+                string table = (string)spec.Attribute("table"), key = Convert.ToString(kk) == "" ? m_kk : Convert.ToString(kk);
+                List<(string col, ESRtField f)> where = Fields(spec, "where", "col"), cols = Fields(spec, "col", "name");
+                string filter = where.Count == 0 ? "" : " where " + string.Join(" and ", where.Select(w => w.col + "=?"));
+                if (spec.Name == "select")
+                    return Query(Server, "select " + (distinct ? "distinct " : "") + string.Join(", ", cols.Select(c => c.col + " as F" + c.f.Id)) + " from " + table
+                        + filter + (maxRows > 0 ? " limit " + maxRows : ""), where.Select(w => Values(w.f, key).FirstOrDefault()).ToArray());
+                string sql = spec.Name == "update" ? "update " + table + " set " + string.Join(", ", cols.Select(c => c.col + "=?")) + filter
+                    : "insert into " + table + " (" + string.Join(", ", cols.Select(c => c.col)) + ") values (" + string.Join(", ", cols.Select(c => "?")) + ")";
+                List<(string col, ESRtField f)> all = spec.Name == "update" ? cols.Concat(where).ToList() : cols;
+                List<List<object>> values = all.Select(c => Values(c.f, key)).ToList();
+                int n = 0;
+                for (int i = 0; i < values[0].Count; i++)
+                {
+                    string s = sql;
+                    n += Server.ExecSql(ref s, Params(all.Select((c, j) => c.f.RttId == all[0].f.RttId ? values[j][i] : values[j].FirstOrDefault()).ToArray()));
+                }
+                return Query(Server, "select ? as n", n);
+            }
+            catch (Exception e)
+            {
+                Fail(e.Message);
+                return null;
+            }
+        }
+
+        /// <summary>The case's fields that a spec names, as F&lt;id&gt; comma-separated.</summary>
+        public string getRepVar(string cond)
+        {
+            return string.IsNullOrEmpty(cond) ? "" : string.Join(",", XElement.Parse(cond).Elements().Select(e => "F" + (string)e.Attribute("f")).Distinct());
+        }
+
         /// <summary>The input variables that a rule's spec asks for, as "name:bt" comma-separated: each {name:bt} in the spec.</summary>
         public string getInputVar(string spec)
         {
             return string.Join(",", System.Text.RegularExpressions.Regex.Matches(spec ?? "", @"\{(\w+:\d+)\}").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value));
+        }
+
+        /// <summary>The spec's elements named name: each the column its attribute col names, and the case's field f.</summary>
+        private List<(string, ESRtField)> Fields(XElement spec, string name, string col)
+        {
+            ESRtTables tables = m_tables ?? ESRtTableRepo.Read(Local, m_rtId);
+            return spec.Elements(name).Select(e => ((string)e.Attribute(col), tables.FindFld((int)e.Attribute("f")) ?? throw new ArgumentException("The template has no field " + (string)e.Attribute("f") + "."))).ToList();
+        }
+
+        /// <summary>The values of field f in the case's records (kk), in record order.</summary>
+        private List<object> Values(ESRtField f, string kk)
+        {
+            List<object> values = new List<object>();
+            using (IESRecordset rs = Query(Local, "select F" + f.Id + " from T" + f.RttId + " where kk=? order by cast(rn as integer)", kk))
+                for (; !rs.eof; rs.MoveNext()) values.Add(rs.get_fields(0));
+            return values;
         }
     }
 }

@@ -48,6 +48,7 @@ create table wi (id text primary key, rcId text not null references rc(id), wftI
 -- A template's rules: kind qry (query), upd (update) or ins (insert); op lists CESEnum_RuleOp values.
 create table rules (id text primary key, rtId text not null references rt(id), kind text not null, name text,
     ruleType integer, op text not null default '', spec text not null default '', wftId integer not null default 0);
+-- spec is the rule's XML (its form: ESCore3/RuleObjs.cs); an insert rule's ruleType is a CESEnum_cRuleInsType value (1 a mail).
 
 -- The signatures of cases: a signed field, the signature used and the content it protects.
 create table sign_rc (rcId text not null, rtId text, rttId integer, rtfId integer not null, signId integer,

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using CLDBCommon;
-using Stubs;
 
 namespace GarsaLio.Utility.ESWebCore
 {
@@ -61,11 +61,92 @@ namespace GarsaLio.Utility.ESWebCore
                 }
         }
 
+        /// <summary>The platform's rule agent, readied for the book's case.</summary>
+        internal cRuleAgent Agent(object para, bool option = false)
+        {
+            CaseBookInfo book = m_book.GetBookProp;
+            cRuleAgent agent = new cRuleAgent();
+            agent.Connect(m_conn, "", Util.localDbKey(m_conn));
+            agent.InitForApp(book.RtId, m_conn.loginInfo.userId, book.RcId, book.kk, book.wftName, m_book.rtTables, para, option);
+            return agent;
+        }
+
+        /// <summary>
+        /// Applies the book's rules ruleIds in their order: the agent runs each rule's spec on the
+        /// values that the book's cells hold for the fields it names; the rows that it finds for
+        /// fields of the book (a query rule's) take the place of the case's records of their table.
+        /// False, with msg set, when a rule cannot be run.
+        /// </summary>
         public bool Rule_Apply(string useBy, List<string> ruleIds, object para, ref bool hasOps, ref bool expanded, ref string msg, ref string url,
             bool refreshCells, int sh, int r, int c, int r2 = -1, int c2 = -1, bool option = false)
-        { throw NotYet.Rules(); }
+        {
+            cRuleAgent agent = Agent(para, option);
+            foreach (string id in ruleIds)
+            {
+                cRuleQry rule = m_book.RuleQrys.FirstOrDefault(q => q.RuleId == id);
+                if (rule == null) continue;
+                Rule_GetRepVar(agent.getRepVar(rule.RuleSpec), 0, false, null, option);
+                using (IESRecordset rs = agent.ApplySimple(rule.RuleSpec, 0, enumDataFormat.Txt, "", "", m_book.GetBookProp.RtId, m_book.GetBookProp.kk, para, false))
+                {
+                    if (rs == null)
+                    {
+                        msg = agent.ErrDescription;
+                        return false;
+                    }
+                    XlField f = rs.fieldCount == 0 ? null : m_book.Tabs.GetFld(rs.get_fieldName(0));
+                    if (f == null) continue;
+                    expanded |= f.Parent.Style != CESEnum_TabStyle.OneRow && rs.rowCount > f.Parent.RecNum;
+                    Fill(f.Parent, rs);
+                    hasOps = true;
+                }
+            }
+            return true;
+        }
 
-        public void Rule_GetRepVar(string repVar, int rttId, bool scoped, XlRng rng, bool option) { throw NotYet.Rules(); }
+        /// <summary>
+        /// The rows rs (a column for each field it fills) as the case's records of table t, in the
+        /// local database and in the book's cells: a one-record table takes the first row (none
+        /// empties the fields); another has its records and cells cleared and takes every row.
+        /// </summary>
+        private void Fill(XlTable t, IESRecordset rs)
+        {
+            cESParams kk = new cESParams(), row = new cESParams();
+            kk.SetText(0, "kk", m_book.GetBookProp.kk);
+            if (t.Style == CESEnum_TabStyle.OneRow)
+            {
+                for (int i = 0; i < rs.fieldCount; i++) row.SetText(i, rs.get_fieldName(i), rs.get_fieldsText(i, null));
+                m_book.localDba.UpdateTable(t.LocalName, row, kk);
+            }
+            else
+            {
+                m_book.localDba.DeleteTable(t.LocalName, kk);
+                for (int n = 1; !rs.eof; rs.MoveNext(), n++)
+                {
+                    row.SetText(0, "kk", m_book.GetBookProp.kk);
+                    row.SetInt(1, "rn", n);
+                    for (int i = 0; i < rs.fieldCount; i++) row.SetText(i + 2, rs.get_fieldName(i), rs.get_fieldsText(i, null));
+                }
+                if (row.count > 0) m_book.localDba.InsertTable(t.LocalName, row);
+                foreach (XlField f in t.Flds) m_book.ClearRngVal(f, f.Rng);
+            }
+            m_book.showDataOnFlds(t.LocalName + ":" + string.Join(",", Enumerable.Range(0, rs.fieldCount).Select(rs.get_fieldName)), false);
+        }
+
+        /// <summary>
+        /// The values that the book's cells hold for the fields repVar (local names, comma-separated)
+        /// written to the case's records in the local database, where the rule agent reads them: the
+        /// main tables' and those of the tables of those fields (only the cells in rng when scoped).
+        /// </summary>
+        public void Rule_GetRepVar(string repVar, int rttId, bool scoped, XlRng rng, bool option)
+        {
+            string tabs = "";
+            foreach (string name in repVar.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                XlField f = m_book.Tabs.GetFld(name);
+                if (f != null) Pubfunc.f_appItemToList(f.Parent.LocalName, ref tabs, ",", false);
+            }
+            if (tabs != "" && !m_book.moBaseBook.xl_2_localDb(scoped ? rng : null, tabs, scoped)) throw new Exception(m_book.moBaseBook.ErrDescription);
+        }
 
         /// <summary>
         /// Keeps in TriggerList what the fields fldIds of table (all its fields when empty) trigger

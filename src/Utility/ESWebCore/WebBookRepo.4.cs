@@ -128,7 +128,7 @@ namespace GarsaLio.Utility.ESWebCore{
 
                     object tmpValue;
                     int idx = -1;
-                    oMergeRng.GetRngInfo(ref top, ref left, ref bottom, ref right, ref sheetId);
+                    oMergeRng.GetRngInfo(ref top, ref left, ref bottom, ref right);
 
                     if (flag == CESEnum_TabStyle.CommonTabHasCol)
                     {
