@@ -8,7 +8,6 @@ using System.Linq;
 using CLDBCommon;
 using ESBasic.Helpers;
 using ESW.CSTR.RT;
-using Stubs;
 using static CESTBase.CESEnum;
 
 namespace ESCore3

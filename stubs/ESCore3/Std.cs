@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ESW.CSTR.RT;
-using Stubs;
 using static CESTBase.CESEnum;
 
 namespace ESCore3

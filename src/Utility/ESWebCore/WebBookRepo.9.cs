@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GarsaLio.Models;
 using System.Xml;
 using CLDBCommon;
-using Stubs;
 
 namespace GarsaLio.Utility.ESWebCore
 {
