@@ -232,7 +232,11 @@ namespace ESCore3
                             cESParams row = new cESParams();
                             row.SetText(0, "rcId", rcId);
                             int i = 1;
-                            if (rows) row.SetText(i++, "rn", rs.get_fieldsText("rn"));
+                            if (rows)
+                            {
+                                if (rs.get_fieldsText("rn") == "") row.SetNull(i++, "rn", ESDataTypes.INT);
+                                else row.SetInt(i++, "rn", rs.get_fieldsInt("rn"));
+                            }
                             foreach (ESRtField f in t.Fields)
                             {
                                 string v = rs.get_fieldsText("F" + f.Id, null);
