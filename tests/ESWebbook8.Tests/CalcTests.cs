@@ -53,6 +53,7 @@ namespace ESWebbook8.Tests
         public void ConditionalFormatFollowsTheValueAndValidationReportsFailures()
         {
             WebBookRepo repo = Open("fmt", out _);
+            Assert.Equal("2", repo.m_oXlBookData.cells[0][1][1].dvt);
             Dictionary<string, object> b2 = Edit(repo, 1, 1, "150")["B2"];
             Assert.Equal(("2", true), (b2["xl"], b2["re"]));
             b2 = Edit(repo, 1, 1, "20")["B2"];

@@ -853,7 +853,7 @@ namespace GarsaLio.Utility.ESWebCore{
             {
                 // Rows and columns without an explicit size use the sheet's default height or
                 // width. For example, two default rows of 20 give a height of 40.
-                r = oSheet.rowsHeight.Where(row => row.r1 <= i && i <= row.r2).FirstOrDefault();
+                r = oSheet.rowsHeight.Where(row => row.r1 <= i - 1 && i - 1 <= row.r2).FirstOrDefault();
                 if (r == null)
                 {
                     h += oSheet.rowHeight;
@@ -867,7 +867,7 @@ namespace GarsaLio.Utility.ESWebCore{
             ColWidth c;
             for (int i = c1; i <= c2; i++)
             {
-                c = oSheet.colsWidth.Where(col => col.c1 <= i && i <= col.c2).FirstOrDefault();
+                c = oSheet.colsWidth.Where(col => col.c1 <= i - 1 && i - 1 <= col.c2).FirstOrDefault();
                 if (c == null)
                 {
                     w += oSheet.colWidth;

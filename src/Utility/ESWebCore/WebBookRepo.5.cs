@@ -115,9 +115,8 @@ namespace GarsaLio.Utility.ESWebCore
         private void ProcCellDataValidation()
         {
 
-            // Each record id has the form "sheet-row-col" in 1-based numbers. Rows and columns
-            // become 0-based for GetCell, while the sheet number is passed as it is. A malformed
-            // id makes int.Parse throw.
+            // Each record id has the form "sheet-row-col" in 1-based numbers, as GetCell takes
+            // them. A malformed id makes int.Parse throw.
             using (IESRecordset rs = WebContentHelper.GetAllDvsRs(m_oLocalDba, thisBook.kk))
             {
                 while (!rs.eof)
@@ -129,7 +128,7 @@ namespace GarsaLio.Utility.ESWebCore
                     int c = int.Parse(cIds[2]);
                     int dvt = rs.get_fieldsInt("t");
 
-                    cell oCell = Util.GetCell(m_oXlBookData.cells, sh, r - 1, c - 1);
+                    cell oCell = Util.GetCell(m_oXlBookData.cells, sh, r, c);
 
                     // Records with a type of 0 or less leave the cell unchanged.
                     if (dvt > 0)
