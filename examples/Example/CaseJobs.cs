@@ -67,7 +67,7 @@ namespace Example
             return ok;
         }
 
-        /// <summary>One edit of the page ("A1=text" on the first sheet) put into the book and recalculated (formulas, conditional formats, validation); the changed cells are left in mhResult.</summary>
+        /// <summary>One edit of the page ("A1=text" on the first sheet) put into the book and recalculated (formulas, charts, conditional formats, validation); the changed cells are left in mhResult.</summary>
         static void Edit(WebBookRepo repo, string edit)
         {
             int r = 0, c = 0;
@@ -76,7 +76,7 @@ namespace Example
             repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = r - 1, c = c - 1, v = edit.Substring(edit.IndexOf('=') + 1), txt = "" } }, true);
             bool ops = false, expanded = false, word = false;
             string openIds = "", startRules = "";
-            repo.ExecCal(new CalParamModel { auto = 1 | 8 | 16, t = 0, r = r - 1, c = c - 1 }, "", new System.Collections.ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
+            repo.ExecCal(new CalParamModel { auto = 1 | 4 | 8 | 16, t = 0, r = r - 1, c = c - 1 }, "", new System.Collections.ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
         }
 
         /// <summary>The page's edits put into the book, the auto numbers given, and the case saved.</summary>
@@ -115,7 +115,7 @@ namespace Example
                 WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
                 return saved + Environment.NewLine + ServerRows(a[0], "select * from sample_main where rcId='" + repo.GetBookProp.RcId + "'");
             };
-            // edit DB RCID CELL=VALUE...: a case opened for editing, each cell changed and recalculated in turn (formulas, conditional formats, validation), the changed cells shown
+            // edit DB RCID CELL=VALUE...: a case opened for editing, each cell changed and recalculated in turn (formulas, charts, conditional formats, validation), the changed cells shown
             jobs["edit"] = a =>
             {
                 WebBookRepo repo = Page(a[0], out CESTypeConnState st);

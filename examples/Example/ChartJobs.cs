@@ -35,20 +35,13 @@ namespace Example
                 WebBookRepo repo = Page(a[0], out CESTypeConnState st);
                 return repo.CaseOpen(a[1]) ? Charts(repo) : "failed: " + repo.ErrDescription;
             };
-            // chartedit DB RCID CELL=VALUE...: a saved case opened for editing, the cells changed and the charts over them drawn again
+            // chartedit DB RCID CELL=VALUE...: a saved case opened for editing and the cells changed, each recalculated as the page's edit is (ExecCal), which draws the charts over it again
             jobs["chartedit"] = a =>
             {
                 WebBookRepo repo = Page(a[0], out CESTypeConnState st);
                 if (!repo.CaseOpen(a[1], IsReadOnly: false)) return "failed: " + repo.ErrDescription;
                 string opened = Charts(repo);
-                foreach (string edit in a.Skip(2))
-                {
-                    int r = 0, c = 0;
-                    VBFuncs.CellInterpreter(edit.Substring(0, edit.IndexOf('=')), ref r, ref c);
-                    repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = r - 1, c = c - 1, v = edit.Substring(edit.IndexOf('=') + 1), txt = "" } }, true);
-                    foreach (XmlElement ch in repo.GetTpRoot().SelectNodes("WebContent/charts/chart[descendant::item[@type=0 and @sheet=1 and @r1<=" + r + " and @r2>=" + r + " and @c1<=" + c + " and @c2>=" + c + "]]"))
-                        EsMsChart.ExportOneChartImage(ch, repo.m_oXlBookData.cells, new ESFormat((XmlElement)repo.GetTpRoot().SelectSingleNode("WebContent/sts")), repo.GetTpRoot());
-                }
+                foreach (string edit in a.Skip(2)) Edit(repo, edit);
                 WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
                 return "opened:" + Environment.NewLine + opened + Environment.NewLine + "edited:" + Environment.NewLine + Charts(repo);
             };

@@ -27,14 +27,14 @@ namespace ESWebbook8.Tests
             return repo;
         }
 
-        /// <summary>The cell (r, c from 0 on the first sheet) edited and recalculated; the changed cells by their A1 address.</summary>
+        /// <summary>The cell (r, c from 0 on the first sheet) edited and recalculated (formulas, charts, conditional formats, validation); the changed cells by their A1 address.</summary>
         internal static Dictionary<string, Dictionary<string, object>> Edit(WebBookRepo repo, int r, int c, string v)
         {
             repo.SetPushResult(new GarsaLioPushResult());
             repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = r, c = c, v = v, txt = "" } }, true);
             bool ops = false, expanded = false, word = false;
             string openIds = "", startRules = "";
-            repo.ExecCal(new CalParamModel { auto = 1 | 8 | 16, t = 0, r = r, c = c }, "", new ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
+            repo.ExecCal(new CalParamModel { auto = 1 | 4 | 8 | 16, t = 0, r = r, c = c }, "", new ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
             return repo.mhResult.Values.ToDictionary(ch => xlFunc.CellCombiner((int)ch["r"], (int)ch["c"]), ch => ch);
         }
 

@@ -59,9 +59,7 @@ namespace ESWebbook8.Tests
             Assert.Equal("400x200 columns 6,10,4 slices ", Drawn(charts[0]));
             Assert.Equal("300x200 columns  slices 6,10,4", Drawn(charts[1]));
 
-            repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = 7, c = 1, v = "1", txt = "" } }, true);
-            foreach (XmlElement ch in repo.GetTpRoot().SelectNodes("WebContent/charts/chart[descendant::item[@type=0 and @sheet=1 and @r1<=8 and @r2>=8 and @c1<=2 and @c2>=2]]"))
-                EsMsChart.ExportOneChartImage(ch, repo.m_oXlBookData.cells, new ESFormat((XmlElement)repo.GetTpRoot().SelectSingleNode("WebContent/sts")), repo.GetTpRoot());
+            CalcTests.Edit(repo, 7, 1, "1");
             Assert.Equal("400x200 columns 10,3,7 slices ", Drawn(charts[0]));
             Assert.Equal("300x200 columns  slices 10,3,7", Drawn(charts[1]));
         }
