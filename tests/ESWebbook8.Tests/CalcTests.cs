@@ -17,14 +17,7 @@ namespace ESWebbook8.Tests
         /// <summary>A saved case of the sample (Title Hello, Amount 12.5) opened for editing.</summary>
         static WebBookRepo Open(string name, out CESTypeConnState st)
         {
-            st = ServerTests.Session(name);
-            ESWebBook book = new ESWebBook();
-            book.conn("127.0.0.1", 8080);
-            string msg = "";
-            Assert.True(book.NewCase(st.db, "1", 1, ref msg, "<d><f i='Title' v='Hello'/><f i='Amount' v='12.5'/></d>", 0, false, false, true));
-            WebBookRepo repo = CaseTests.Page(st);
-            Assert.True(repo.CaseOpen("1", IsReadOnly: false), repo.ErrDescription);
-            return repo;
+            return CaseTests.OpenSaved(name, "<d><f i='Title' v='Hello'/><f i='Amount' v='12.5'/></d>", out st);
         }
 
         /// <summary>The cell (r, c from 0 on the first sheet) edited and recalculated (formulas, charts, conditional formats, validation); the changed cells by their A1 address.</summary>

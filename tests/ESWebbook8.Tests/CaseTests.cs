@@ -35,6 +35,18 @@ namespace ESWebbook8.Tests
             return new WebBookRepo(st);
         }
 
+        /// <summary>Case 1 of the sample, saved with the transferred values on a server database of its own, opened for editing by a page session.</summary>
+        internal static WebBookRepo OpenSaved(string name, string values, out CESTypeConnState st)
+        {
+            st = ServerTests.Session(name);
+            string msg = "";
+            ESWebBook book = Book(st);
+            Assert.True(book.NewCase(st.db, "1", 1, ref msg, values, 0, false, false, true), book.errDesc());
+            WebBookRepo repo = Page(st);
+            Assert.True(repo.CaseOpen("1", IsReadOnly: false), repo.ErrDescription);
+            return repo;
+        }
+
         internal static bool Save(WebBookRepo repo, CESTypeConnState st, params PostCell[] cells)
         {
             repo.UpdateArrV(cells.ToList(), true);
