@@ -45,6 +45,8 @@ namespace Example
                     for (int c = 0; c < b.cells[sh][r].Count; c++)
                         if (!string.IsNullOrEmpty(b.cells[sh][r][c].v))
                             lines.Add(b.sheets[sh].name + "!" + xlFunc.CellCombiner(r + 1, c + 1) + " = " + b.cells[sh][r][c].v + (b.cells[sh][r][c].txt != b.cells[sh][r][c].v ? " (" + b.cells[sh][r][c].txt + ")" : ""));
+            lines.Add("cells of their own kind (bt 20 a link, 21 a fingerprint): " + string.Join(", ", b.cells.SelectMany((rows, sh) => rows.SelectMany((row, r) => row
+                .Select((cl, c) => int.TryParse(cl.bt, out int bt) && bt >= 20 ? xlFunc.CellCombiner(r + 1, c + 1) + " bt " + bt : null))).Where(x => x != null)));
             lines.Add("dropdowns: " + string.Join("; ", b.cboDatas.Select(d => d.Key + ": " + string.Join(",", d.Value.Where(v => v != "")))));
             lines.Add("css styles: " + b.cssLst.Count);
             return string.Join(Environment.NewLine, lines);
@@ -67,16 +69,17 @@ namespace Example
             return ok;
         }
 
-        /// <summary>One edit of the page ("A1=text" on the first sheet) put into the book and recalculated (formulas, charts, conditional formats, validation); the changed cells are left in mhResult.</summary>
+        /// <summary>One edit of the page ("A1=text" on the first sheet) put into the book and recalculated, validated and what the cell's auto bits name run (rules, charts, conditional formats, auto numbers, codes, barcode decoding); the changed cells are left in mhResult.</summary>
         static void Edit(WebBookRepo repo, string edit)
         {
             int r = 0, c = 0;
             VBFuncs.CellInterpreter(edit.Substring(0, edit.IndexOf('=')), ref r, ref c);
+            int.TryParse(repo.m_oXlBookData.cells[0][r - 1][c - 1].auto, out int auto);
             repo.SetPushResult(new GarsaLioPushResult());
             repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = r - 1, c = c - 1, v = edit.Substring(edit.IndexOf('=') + 1), txt = "" } }, true);
             bool ops = false, expanded = false, word = false;
             string openIds = "", startRules = "";
-            repo.ExecCal(new CalParamModel { auto = 1 | 4 | 8 | 16, t = 0, r = r - 1, c = c - 1 }, "", new System.Collections.ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
+            repo.ExecCal(new CalParamModel { auto = auto | 1 | 16, t = 0, r = r - 1, c = c - 1 }, "", new System.Collections.ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
         }
 
         /// <summary>The page's edits put into the book, the auto numbers given, and the case saved.</summary>

@@ -338,11 +338,32 @@ namespace ESCore3
             }
             return true;
         }
-        /// <summary>Gives the code fields flds ("T1:F15,F16;...") of the case's records that have none yet the template's next codes, counted as its auto numbers are.</summary>
+        /// <summary>
+        /// Gives each code field of flds ("T1:F16|W\H,...;...", a field and the size of its
+        /// picture) of the case (kk) its code: the values of the fields that its standard binds,
+        /// from the first record of each, joined by the standard's splitChars. The stand-in draws
+        /// no picture.
+        /// </summary>
         public bool CreBarcode(string kk, string rtId, int wftId, string rcId, string flds)
         {
-            string done = "";
-            return CreAutoIdBeforeSave(kk, rtId, wftId, rcId, "", ref done, flds);
+            IDBAccessor local = Local;
+            ESRtTables tables = ESRtTableRepo.Read(local, rtId);
+            foreach (string part in flds.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                foreach (string fld in part.Substring(part.IndexOf(':') + 1).Split(','))
+                {
+                    ESRtField f = tables.FindFld(int.Parse(fld.Split('|')[0].TrimStart('F')));
+                    if (f == null || f.FldStdList.Count == 0) return Fail("The field " + fld + " has no barcode standard.");
+                    List<string> values = new List<string>();
+                    foreach (ESRtFldStd_BindTo bind in f.FldStdList[0].FldIdBinds)
+                    {
+                        ESRtField b = tables.FindFld(bind.BindRtfId);
+                        using (IESRecordset rs = Query(local, "select F" + b.Id + " from T" + b.RttId + " where kk=? order by cast(rn as integer) limit 1", kk))
+                            values.Add(rs.eof ? "" : rs.get_fieldsText(0));
+                    }
+                    using (IESRecordset rs = Query(Server, "select splitChars from std where id=?", f.StdId))
+                        Exec(local, "update T" + f.RttId + " set F" + f.Id + "=? where kk=?", string.Join(rs.get_fieldsText(0), values), kk);
+                }
+            return true;
         }
 
         /// <summary>The server's file no of kind type (a CESEnum_PicOrLink) written to the session's work folder as no_name; its path, or "" when the server has none.</summary>

@@ -72,17 +72,17 @@ namespace ESCore3
 
     public class ESStd2dBarCodeRepo : ESRepo
     {
-        /// <summary>The 2D barcode standard std (its id or name): its code type, and its parts, one for each entry of its list, in order, parted by commas.</summary>
+        /// <summary>The 2D barcode standard std (its id or name): its code type, and its parts, one for each entry of its list, in order, parted by its splitChars.</summary>
         public ESStd2dBarCode GetOne(object std)
         {
-            using (CLDBCommon.IESRecordset rs = Query(Server, "select id, stdType from std where id=? or name=?", std, std))
+            using (CLDBCommon.IESRecordset rs = Query(Server, "select id, stdType, splitChars from std where id=? or name=?", std, std))
             {
                 if (rs.eof)
                 {
                     SetErr(-1, "The barcode standard " + std + " does not exist.");
                     return null;
                 }
-                ESStd2dBarCode code = new ESStd2dBarCode { CodeType = rs.get_fieldsInt(1) };
+                ESStd2dBarCode code = new ESStd2dBarCode { CodeType = rs.get_fieldsInt(1), SplitChars = rs.get_fieldsText(2) };
                 using (CLDBCommon.IESRecordset ps = Query(Server, "select ord from std_v where stdId=? order by ord", rs.get_fieldsInt(0)))
                     for (; !ps.eof; ps.MoveNext()) code.Parts.Add(new ESStd2dBarCodePart { Id = ps.get_fieldsInt(0), No = code.Parts.Count + 1 });
                 return code;

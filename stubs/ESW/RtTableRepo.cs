@@ -39,18 +39,31 @@ namespace ESW.CSTR.RT
                         R2 = rs.get_fieldsInt(7), C2 = rs.get_fieldsInt(8), Ev = rs.get_fieldsInt(9) != 0, Eh = rs.get_fieldsInt(10) != 0
                     });
             foreach (ESRtTable t in tables)
-                using (IESRecordset rs = Query(dba, "select id,name,alias,baseType,isPk,headMark,l,r1,c1,r2,c2,stdId,mustFill from rtf where rttId=? order by id", t.Id))
+                using (IESRecordset rs = Query(dba, "select id,name,alias,baseType,isPk,headMark,l,r1,c1,r2,c2,stdId,mustFill,"
+                    + "rules,triggerAutoId,triggerEncode,isUrl,fingerPrint,useType2d,barcodeMia,binds from rtf where rttId=? order by id", t.Id))
                     for (; !rs.eof; rs.MoveNext())
                     {
                         ESRtField f = new ESRtField
                         {
                             Id = rs.get_fieldsInt(0), Name = rs.get_fieldsText(1), Alias = rs.get_fieldsText(2), BaseType = (CESEnum_BaseType)rs.get_fieldsInt(3),
                             IsPk = rs.get_fieldsInt(4) != 0, HeadMark = rs.get_fieldsInt(5), L = rs.get_fieldsInt(6), R1 = rs.get_fieldsInt(7), C1 = rs.get_fieldsInt(8),
-                            R2 = rs.get_fieldsInt(9), C2 = rs.get_fieldsInt(10), StdId = rs.get_fieldsInt(11), NotNull = rs.get_fieldsInt(12) != 0, RttId = t.Id, SheetId = t.SheetId
+                            R2 = rs.get_fieldsInt(9), C2 = rs.get_fieldsInt(10), StdId = rs.get_fieldsInt(11), NotNull = rs.get_fieldsInt(12) != 0, RttId = t.Id, SheetId = t.SheetId,
+                            Rules = rs.get_fieldsText(13), TriggerAutoId = rs.get_fieldsText(14), TriggerEncode = rs.get_fieldsText(15),
+                            IsUrl = rs.get_fieldsInt(16) != 0, InputFingerPrint = rs.get_fieldsInt(17) != 0
                         };
                         if (f.StdId != 0)
                             using (IESRecordset std = Query(dba, "select stdType from std where id=?", f.StdId))
-                                f.FldStdList.Add(new ESRtFldStd { StdType = std.eof ? CESEnum_StdType.esStdTypeDropDown : (CESEnum_StdType)std.get_fieldsInt(0) });
+                            {
+                                ESRtFldStd fs = new ESRtFldStd
+                                {
+                                    StdType = std.eof ? CESEnum_StdType.esStdTypeDropDown : (CESEnum_StdType)std.get_fieldsInt(0),
+                                    UseTypeOf2dBarcode = (CesEnum_UseTypeOf2dBarcode)rs.get_fieldsInt(18), BarcodeMia = rs.get_fieldsInt(19) != 0
+                                };
+                                fs.FldSign.BindRtfIds = rs.get_fieldsText(20);
+                                foreach (string id in fs.FldSign.BindRtfIds.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries))
+                                    fs.FldIdBinds.Add(new ESRtFldStd_BindTo { BindRtfId = int.Parse(id) });
+                                f.FldStdList.Add(fs);
+                            }
                         t.Fields.Add(f);
                     }
             return tables;

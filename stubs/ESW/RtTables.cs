@@ -21,7 +21,7 @@ namespace ESW.CSTR.RT
         /// r1 c1 r2 c2: its cells, ev and eh: whether it grows down or right) holding, with
         /// withFields, an f element for each field (i, n, bt: its base type, sh, r1 c1 r2 c2, hm:
         /// its head mark, std, sn and sdt: its code list and that list's type, nn: must be
-        /// filled, l: its longest text). The fields in lockIds get s="-1": not editable.
+        /// filled, l: its longest text, rules: the rules that a change to it runs). The fields in lockIds get s="-1": not editable.
         /// </summary>
         public string GenerateXML(bool withFields, string wftAcl, string lockIds, Dictionary<string, string> props)
         {
@@ -40,6 +40,7 @@ namespace ESW.CSTR.RT
                             new XAttribute("c2", f.C2), new XAttribute("hm", f.HeadMark), new XAttribute("nn", f.NotNull ? 1 : 0), new XAttribute("l", f.L));
                         if (f.StdId != 0)
                             fe.Add(new XAttribute("std", f.StdId), new XAttribute("sn", f.StdId + "_0"), new XAttribute("sdt", (int)f.FldStdList[0].StdType));
+                        if (f.Rules != "") fe.Add(new XAttribute("rules", f.Rules));
                         if (locked.Contains(f.Id.ToString())) fe.Add(new XAttribute("s", -1));
                         te.Add(fe);
                     }
@@ -100,6 +101,13 @@ namespace ESW.CSTR.RT
         public int R1, C1, R2, C2;
         public int StdId;
         public bool NotNull;
+        /// <summary>What a change to the field sets going: the rules it runs (ids, comma-separated), and the fields ("T1.F14,...") that get the next auto number or their code.</summary>
+        public string Rules = "";
+        public string TriggerAutoId = "";
+        public string TriggerEncode = "";
+        /// <summary>Whether the field holds a link, or takes a fingerprint.</summary>
+        public bool IsUrl;
+        public bool InputFingerPrint;
         public ESRtFldLinks FldLinks = new ESRtFldLinks();
         public ESRtFldStds FldStdList = new ESRtFldStds();
     }
@@ -130,6 +138,8 @@ namespace ESW.CSTR.RT
         public bool BarcodeMia;
         public CesEnum_UseTypeOf2dBarcode UseTypeOf2dBarcode;
         public ESRtFldSign FldSign = new ESRtFldSign();
+        /// <summary>The fields that the standard fills (of a 2D barcode) or protects (of a signature), in order.</summary>
+        public ESRtFldStdBindList FldIdBinds = new ESRtFldStdBindList();
     }
 
     public class ESRtFldSign

@@ -12,11 +12,12 @@ insert into rtf (id, rttId, name, baseType) values (22, 2, 'Qty', 1);
 -- Imports update the main table's rows by their title.
 update rtf set isPk = 1 where id = 11;
 -- The server tables that hold the sample tables' rows, those of the fields and the table that
--- sample_form.sql and sample_flow.sql add among them (No, Signer, sample_months): the case the
--- row is in (rcId; none yet for an imported row), its row number in the case (rn), a column for
--- each field and its row number in the import that wrote it. ExcelServerRcId is the platform's
+-- sample_form.sql, sample_flow.sql and sample_fields.sql add among them (No, Signer, Code to
+-- Finger, sample_months): the case the row is in (rcId; none yet for an imported row), its row
+-- number in the case (rn), a column for each field and its row number in the import that wrote it. ExcelServerRcId is the platform's
 -- own name for the case column.
-create table sample_main (rcId text, rn integer, Title text, Amount float, Day datetime, No text, Signer text, ExcelServerRn integer,
+create table sample_main (rcId text, rn integer, Title text, Amount float, Day datetime, No text, Signer text,
+    Code text, Scan text, Ref text, Site text, Finger text, ExcelServerRn integer,
     ExcelServerRcId text generated always as (rcId));
 create table sample_items (rcId text, rn integer, Item text, Qty float, ExcelServerRn integer);
 create table sample_months (rcId text, rn integer, Month text, Plan float, ExcelServerRn integer);

@@ -16,3 +16,5 @@ insert into rules (id, rtId, kind, name, ruleType, op, spec) values
      '<update table="sample_customers"><where col="Name" f="11"/><col name="Total" f="12"/></update>'),
     ('3', '1', 'ins', 'Mail of the case', 1, '16,32',
      '<insert table="sample_mail"><col name="Subject" f="11"/><col name="Amount" f="12"/></insert>');
+-- A change to Title runs the query rule.
+update rtf set rules = '1' where id = 11;

@@ -9,12 +9,21 @@ create table rt (id text primary key, name text, cssXml text, tpXml text, props 
 -- r1, c1, r2 and c2 give the cells of a table and of each field (one record's cells; a field of a
 -- repeating table spans its initial records); ev and eh tell whether the table grows down or
 -- right. A field's stdId names its code list (std); mustFill tells that it must be filled.
+-- What a change to a field sets going: rules, the ids of the rules it runs; triggerAutoId and
+-- triggerEncode, the fields ("T<table id>.F<field id>", comma-separated) that then get the next
+-- auto number or their code. isUrl and fingerPrint mark a field that holds a link or takes a
+-- fingerprint. Of a field whose standard is a 2D barcode or a signature: useType2d, the barcode
+-- decoded into its bound fields (1) or made of them (2); barcodeMia, decoded as it is entered;
+-- binds, the ids of the fields it fills or protects (comma-separated, in order).
 create table rtt (id integer primary key, rtId text not null references rt(id), name text, style integer,
     sheetId integer not null default 1, refName text, r1 integer, c1 integer, r2 integer, c2 integer,
     ev integer not null default 0, eh integer not null default 0);
 create table rtf (id integer primary key, rttId integer not null references rtt(id), name text, alias text, baseType integer,
     isPk integer not null default 0, headMark integer not null default 0, l integer not null default 0,
-    r1 integer, c1 integer, r2 integer, c2 integer, stdId integer not null default 0, mustFill integer not null default 0);
+    r1 integer, c1 integer, r2 integer, c2 integer, stdId integer not null default 0, mustFill integer not null default 0,
+    rules text not null default '', triggerAutoId text not null default '', triggerEncode text not null default '',
+    isUrl integer not null default 0, fingerPrint integer not null default 0, useType2d integer not null default 0,
+    barcodeMia integer not null default 0, binds text not null default '');
 
 -- A template's fill properties for each flow step (TId, 0 without a flow); fldIdsHasAutoIdBeforeSave
 -- lists the fields that get the next auto number when a case is saved.
@@ -24,8 +33,8 @@ create table Rt_FillProp (RtId text not null references rt(id), fldsHasAuth text
 -- The last auto number given for each field of a template.
 create table autoid (rtId text not null, rtfId integer not null, maxId integer not null, primary key (rtId, rtfId));
 
--- Code lists (the options of dropdown fields).
-create table std (id integer primary key, name text, stdType integer);
+-- Code lists (the options of dropdown fields); splitChars parts the values in a 2D barcode.
+create table std (id integer primary key, name text, stdType integer, splitChars text not null default ',');
 create table std_v (stdId integer not null references std(id), v text, ord integer);
 
 -- The fields of each template, with the table they are in.

@@ -20,14 +20,15 @@ namespace ESWebbook8.Tests
             return CaseTests.OpenSaved(name, "<d><f i='Title' v='Hello'/><f i='Amount' v='12.5'/></d>", out st);
         }
 
-        /// <summary>The cell (r, c from 0 on the first sheet) edited and recalculated (formulas, charts, conditional formats, validation); the changed cells by their A1 address.</summary>
+        /// <summary>The cell (r, c from 0 on the first sheet) edited, recalculated, validated and what its auto bits name run, as the page does; the changed cells by their A1 address.</summary>
         internal static Dictionary<string, Dictionary<string, object>> Edit(WebBookRepo repo, int r, int c, string v)
         {
             repo.SetPushResult(new GarsaLioPushResult());
             repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = r, c = c, v = v, txt = "" } }, true);
+            int.TryParse(repo.m_oXlBookData.cells[0][r][c].auto, out int auto);
             bool ops = false, expanded = false, word = false;
             string openIds = "", startRules = "";
-            repo.ExecCal(new CalParamModel { auto = 1 | 4 | 8 | 16, t = 0, r = r, c = c }, "", new ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
+            repo.ExecCal(new CalParamModel { auto = auto | 1 | 16, t = 0, r = r, c = c }, "", new ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
             return repo.mhResult.Values.ToDictionary(ch => xlFunc.CellCombiner((int)ch["r"], (int)ch["c"]), ch => ch);
         }
 
@@ -68,6 +69,32 @@ namespace ESWebbook8.Tests
                 Assert.True(CaseTests.Save(repo, st));
             }
             Assert.Equal("One|1|Two|2", CaseTests.Value(st, "select group_concat(Title || '|' || No, '|') from (select * from sample_main order by No)"));
+        }
+
+        [Fact]
+        public void ChangedDayGivesRefTheNextAutoNumber()
+        {
+            WebBookRepo repo = Open("trigautoid", out CESTypeConnState st);
+            Assert.Equal("1", Edit(repo, 2, 1, "2026-12-01")["C3"]["v"]);
+            WebBookRepo other = CaseTests.Page(st);
+            Assert.True(other.CaseNew("1"));
+            Assert.Equal("2", Edit(other, 2, 1, "2026-12-02")["C3"]["v"]);
+        }
+
+        [Fact]
+        public void ChangedAmountGivesCodeItsCode()
+        {
+            Assert.Equal("Hello;20", Edit(Open("trigencode", out _), 1, 1, "20")["C2"]["v"]);
+        }
+
+        [Fact]
+        public void ScannedBarcodeFillsItsFieldsAndAShorterOneClearsTheRest()
+        {
+            WebBookRepo repo = Open("trigdecode", out _);
+            Dictionary<string, Dictionary<string, object>> changed = Edit(repo, 1, 3, "Cy;42");
+            Assert.Equal(("Cy", "42"), (changed["B1"]["v"], changed["B2"]["v"]));
+            changed = Edit(repo, 1, 3, "Dan");
+            Assert.Equal(("Dan", ""), (changed["B1"]["v"], changed["B2"]["v"]));
         }
 
         [Fact]

@@ -56,13 +56,13 @@ namespace ESWebbook8.Tests
         }
 
         [Fact]
-        public void NewCaseFromTransferredValues()
+        public void NewCaseFromTransferredValuesRunsTheTitlesRule()
         {
             CESTypeConnState st = ServerTests.Session("new");
             ESWebBook book = Book(st);
             string msg = "";
-            Assert.True(book.NewCase(st.db, "1", 1, ref msg, "<d><f i='Title' v='Hello'/><f i='12' v='12.5'/><f i='Item' v='apple'/><f i='Qty' v='3'/><f i='Item' v='pear'/><f i='Qty' v='5'/></d>", 0, true, false, true), book.errDesc());
-            Assert.Equal("Hello|12.5", Value(st, "select Title, Amount from sample_main"));
+            Assert.True(book.NewCase(st.db, "1", 1, ref msg, "<d><f i='Title' v='Ann'/><f i='12' v='12.5'/><f i='Item' v='fig'/><f i='Qty' v='1'/></d>", 0, true, false, true), book.errDesc());
+            Assert.Equal("Ann|12.5", Value(st, "select Title, Amount from sample_main"));
             Assert.Equal("apple|3|pear|5", Value(st, "select group_concat(Item || '|' || cast(Qty as integer), '|') from (select * from sample_items order by Item)"));
             Assert.False(book.NewCase(st.db, "1", 1, ref msg, "<d><f i='Amount' v='3'/></d>", 0, true, false, true));
             Assert.NotEqual("", book.errDesc());
@@ -105,6 +105,13 @@ namespace ESWebbook8.Tests
             Assert.Equal("40", Value(st, "select Amount from sample_main where rcId='1'"));
             WebBookRepo.CheckInBook(st, edit.GetBookProp, false);
             Assert.Equal("", Value(st, "select ifnull(lockSes, '') from rc where id='1'"));
+        }
+
+        [Fact]
+        public void LinkAndFingerprintFieldsShowTheirKinds()
+        {
+            List<List<cell>> cells = OpenSaved("kinds", "<d><f i='Title' v='Hello'/></d>", out _).m_oXlBookData.cells[0];
+            Assert.Equal(("20", "21"), (cells[2][3].bt, cells[3][2].bt));
         }
 
         [Fact]

@@ -53,7 +53,7 @@ namespace ESWebbook8.Tests
         [Fact]
         public void ChartsDrawnOnOpenAndAgainAfterAnEdit()
         {
-            WebBookRepo repo = Open("chart", "<d><f i='Title' v='Fruit'/><f i='Item' v='apple'/><f i='Qty' v='3'/><f i='Item' v='pear'/><f i='Qty' v='5'/><f i='Item' v='plum'/><f i='Qty' v='2'/></d>");
+            WebBookRepo repo = Open("chart", "<d><f i='Item' v='apple'/><f i='Qty' v='3'/><f i='Item' v='pear'/><f i='Qty' v='5'/><f i='Item' v='plum'/><f i='Qty' v='2'/></d>");
             List<XmlElement> charts = Charts(repo);
             Assert.Equal(2, charts.Count);
             Assert.Equal("400x200 columns 6,10,4 slices ", Drawn(charts[0]));

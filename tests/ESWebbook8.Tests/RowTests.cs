@@ -13,7 +13,7 @@ namespace ESWebbook8.Tests
         /// <summary>A saved case of the sample with the detail rows apple 3, pear 5, plum 7, opened for editing.</summary>
         static WebBookRepo Open(string name, out CESTypeConnState st)
         {
-            return CaseTests.OpenSaved(name, "<d><f i='Title' v='Rows'/><f i='Item' v='apple'/><f i='Qty' v='3'/><f i='Item' v='pear'/><f i='Qty' v='5'/><f i='Item' v='plum'/><f i='Qty' v='7'/></d>", out st);
+            return CaseTests.OpenSaved(name, "<d><f i='Item' v='apple'/><f i='Qty' v='3'/><f i='Item' v='pear'/><f i='Qty' v='5'/><f i='Item' v='plum'/><f i='Qty' v='7'/></d>", out st);
         }
 
         static string Column(WebBookRepo repo, int c, int r1, int r2)

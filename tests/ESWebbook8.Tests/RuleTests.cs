@@ -55,9 +55,20 @@ namespace ESWebbook8.Tests
         }
 
         [Fact]
+        public void TitleEditedRunsItsQueryRule()
+        {
+            WebBookRepo page = Opened(ServerTests.Session("ruletrigger"), "<d><f i='Amount' v='1'/></d>");
+            Assert.Equal("pear", CalcTests.Edit(page, 0, 1, "Ann")["A8"]["v"]);
+            Dictionary<string, Dictionary<string, object>> changed = CalcTests.Edit(page, 0, 1, "Bob");
+            Assert.Equal(("plum", ""), (changed["A7"]["v"], changed["A8"]["v"]));
+            Assert.Equal(new[] { "plum 2" }, Items(page));
+        }
+
+        [Fact]
         public void QueryRuleFindingNothingEmptiesTheItems()
         {
-            WebBookRepo page = Opened(ServerTests.Session("rulenone"), "<d><f i='Title' v='Nobody'/><f i='Item' v='apple'/><f i='Qty' v='3'/></d>");
+            WebBookRepo page = Opened(ServerTests.Session("rulenone"), "<d><f i='Item' v='apple'/><f i='Qty' v='3'/></d>");
+            page.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = 0, c = 1, v = "Nobody", txt = "" } }, true);
             Assert.Equal(new[] { "apple 3" }, Items(page));
             ApplyQueryRule(page);
             Assert.Empty(Items(page));

@@ -59,8 +59,11 @@ namespace GarsaLio.Utility.ESWebCore
                     fldId = f.Id, FldName = f.Name, LocalName = local, BaseType = f.BaseType, sheetId = tab.SheetId, headMark = f.HeadMark,
                     l = f.L, NotNull = f.NotNull, NoClear = f.NoClear, IsMerge = f.IsMerge, IgnoreChar = f.IgnoreChar, StdId = f.StdId,
                     StdType = f.FldStdList.Count > 0 ? f.FldStdList[0].StdType : 0, m_oFldStdList = f.FldStdList,
-                    m_oFldIdBinds = new ESRtFldStdBindList(), isLock = Pubfunc.f_itemExists(f.Id.ToString(), lockFlds, ","), Parent = xlTab
+                    m_oFldIdBinds = f.FldStdList.Count > 0 ? f.FldStdList[0].FldIdBinds : new ESRtFldStdBindList(),
+                    TriggerAutoId = f.TriggerAutoId, TriggerEncode = f.TriggerEncode, isUrl = f.IsUrl, InputFingerPrint = f.InputFingerPrint, isLock = Pubfunc.f_itemExists(f.Id.ToString(), lockFlds, ","), Parent = xlTab
                 };
+                fld.Is2dBarcode = fld.StdType == CESEnum_StdType.esStdTypeBarCode;
+                fld.IsSignature = fld.StdType == CESEnum_StdType.esStdTypeSignature;
                 fld.Rng0.SetRng(Util.GetAttributeInt(fNode, "r1"), Util.GetAttributeInt(fNode, "c1"), Util.GetAttributeInt(fNode, "r2"), Util.GetAttributeInt(fNode, "c2"), tab.SheetId);
                 fld.Rng.SetRng(fld.Rng0.r1, fld.Rng0.c1, fld.Rng0.r2, fld.Rng0.c2, tab.SheetId);
                 xlTab.AddFld(fld);
@@ -159,9 +162,20 @@ namespace GarsaLio.Utility.ESWebCore
             return rng;
         }
 
-        /// <summary>The values and texts that the open's own steps gave cells (mhResult: t the sheet from 0, r and c from 1) written into the book's cells.</summary>
+        /// <summary>
+        /// The book's cells marked with what a change to them sets going (their auto bits: rules,
+        /// charts, conditional formats, auto numbers, codes, barcode decoding), and the values and
+        /// texts that the open's own steps gave cells (mhResult: t the sheet from 0, r and c from
+        /// 1) written into them.
+        /// </summary>
         private void AppendAuto2ArrV()
         {
+            getAutoChgByRule();
+            getAutoChgByChart();
+            getAutoChgByFmtCondition();
+            GetAutoChgByAutoIdBind();
+            GetAutoChgByEncode();
+            GetAutoChgByDecode();
             if (mhResult == null) return;
             foreach (Dictionary<string, object> ch in mhResult.Values)
             {
