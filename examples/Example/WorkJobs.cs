@@ -64,7 +64,8 @@ namespace Example
                 }
                 return string.Join(Environment.NewLine, lines);
             };
-            // sign DB RCID SIGNER SIGNID: the sample's signature field (D1) of a case signed by SIGNER with signature SIGNID and saved; then the case opened again
+            // sign DB RCID SIGNER SIGNID [CELL=VALUE...]: the sample's signature field (D1) of a case signed by SIGNER with signature SIGNID and saved; then the case opened
+            // again; with edits, they are saved without a new signature and the case opened again once more
             jobs["sign"] = a =>
             {
                 WebBookRepo repo = Page(a[0], out CESTypeConnState st);
@@ -76,8 +77,15 @@ namespace Example
                 if (!again.CaseOpen(a[1])) return saved + Environment.NewLine + "failed: " + again.ErrDescription;
                 ESSignRcRepo signs = new ESSignRcRepo();
                 signs.Connect(st);
-                return saved + Environment.NewLine + "opened again: D1 = " + again.m_oXlBookData.cells[0][0][3].v + Environment.NewLine + string.Join(Environment.NewLine,
+                string lines = saved + Environment.NewLine + "opened again: D1 = " + again.m_oXlBookData.cells[0][0][3].v + Environment.NewLine + string.Join(Environment.NewLine,
                     signs.GetListByRcId(a[1]).Select(s => "signature of field " + s.RtfId + ": sign " + s.SignId + ", protecting fields '" + s.BindRtfIds + "' = '" + s.ProtectContent + "'"));
+                if (a.Length == 4) return lines;
+                WebBookRepo edit = Page(a[0], out st);
+                if (!edit.CaseOpen(a[1], IsReadOnly: false)) return lines + Environment.NewLine + "failed: " + edit.ErrDescription;
+                lines += Environment.NewLine + string.Join(" ", a.Skip(4)) + " " + Save(edit, st, a.Skip(4));
+                WebBookRepo.CheckInBook(st, edit.GetBookProp, false);
+                WebBookRepo last = Page(a[0], out st);
+                return last.CaseOpen(a[1]) ? lines + Environment.NewLine + "opened again: D1 = " + last.m_oXlBookData.cells[0][0][3].v : lines + Environment.NewLine + "failed: " + last.ErrDescription;
             };
             // rcfile DB RCID DIR: the file of a case written under folder DIR (the template set to save case files), its cells' values, and the folder removed again
             jobs["rcfile"] = a =>

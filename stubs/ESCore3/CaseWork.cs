@@ -4,6 +4,7 @@
 // makes it done and makes an open item (its nextWiId) at the template's next flow step (wft.step),
 // or at the step before when it is sent back. The stand-in writes no data with the items (xml).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using CLDBCommon;
 using ESW.CSTR.RT;
@@ -19,8 +20,10 @@ namespace ESCore3
             return string.Join(";", rtfIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(id =>
             {
                 ESRtField f = tables.FindFld(Convert.ToInt32(id));
-                using (IESRecordset rs = Query(Local, "select group_concat(v, ',') from (select F" + f.Id + " as v from T" + f.RttId + " where kk=? order by cast(rn as integer))", kk))
-                    return rs.get_fieldsText(0);
+                List<string> values = new List<string>();
+                using (IESRecordset rs = Query(Local, "select F" + f.Id + " from T" + f.RttId + " where kk=? order by cast(rn as integer)", kk))
+                    for (; !rs.eof; rs.MoveNext()) values.Add(rs.get_fieldsText(0));
+                return string.Join(",", values);
             }));
         }
 

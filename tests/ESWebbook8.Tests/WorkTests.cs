@@ -89,24 +89,45 @@ namespace ESWebbook8.Tests
             Assert.Equal("Fill:1;Approve:1", Items(st));
         }
 
-        [Fact]
-        public void SignatureStandsWithTheCase()
+        /// <summary>Case 1 opened for editing, D1 (Signer) signed with signId unless it is 0, the cells changed and saved, and checked in; then opened again: D1.</summary>
+        static string SaveAndReopen(CESTypeConnState st, int signId, params PostCell[] cells)
         {
-            WebBookRepo page = Page(out CESTypeConnState st, "One");
+            WebBookRepo page = new WebBookRepo(st);
             Assert.True(page.CaseOpen("1", IsReadOnly: false), page.ErrDescription);
-            page.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = 0, c = 3, v = "tester", txt = "" } }, true);
-            page.SetSignContent(15, 7);
-            XlCaseBook book = new XlCaseBook(Util.localDbKey(st)) { m_oXlBookData = page.m_oXlBookData, thisBook = page.GetBookProp, m_oTabs = page.Tabs, moCalculator = page.moCalculator };
-            string openIds = "", prompt = "", err = "";
-            Assert.True(book.xl_2_localDb() && page.CaseSave(false, "", ref openIds, ref prompt, 0, ref err, 1), err);
+            if (signId > 0) page.SetSignContent(15, signId);
+            Assert.True(CaseTests.Save(page, st, cells));
             WebBookRepo.CheckInBook(st, page.GetBookProp, false);
-
             WebBookRepo again = new WebBookRepo(st);
             Assert.True(again.CaseOpen("1"), again.ErrDescription);
-            Assert.Equal("tester", again.m_oXlBookData.cells[0][0][3].v);
-            ESSignRcRepo signs = new ESSignRcRepo();
-            signs.Connect(st);
-            Assert.Equal(7, signs.GetListByRcId("1").Item("F15").SignId);
+            return again.m_oXlBookData.cells[0][0][3].v;
+        }
+
+        static readonly PostCell Signer = new PostCell { t = 0, r = 0, c = 3, v = "tester", txt = "" };
+
+        [Fact]
+        public void SignatureStandsWithTheCaseAndKeepsTheFieldsItBinds()
+        {
+            Page(out CESTypeConnState st, "One");
+            Assert.Equal("tester", SaveAndReopen(st, 7, Signer, new PostCell { t = 0, r = 1, c = 1, v = "5", txt = "" }));
+            Assert.Equal("7|11,12|One;5", Rows(st, "select signId, bindRtfIds, protectContent from sign_rc where rcId='1' and rtfId=15"));
+        }
+
+        [Fact]
+        public void BoundFieldChangedWithoutANewSignatureBreaksIt()
+        {
+            Page(out CESTypeConnState st, "One");
+            SaveAndReopen(st, 7, Signer);
+            Assert.Equal(GarsaLio.Resources.res.ResourceManager.GetString("R84051"),
+                SaveAndReopen(st, 0, new PostCell { t = 0, r = 1, c = 1, v = "9", txt = "" }));
+        }
+
+        [Fact]
+        public void NewSignatureAfterAChangeHoldsAgain()
+        {
+            Page(out CESTypeConnState st, "One");
+            SaveAndReopen(st, 7, Signer);
+            SaveAndReopen(st, 0, new PostCell { t = 0, r = 1, c = 1, v = "9", txt = "" });
+            Assert.Equal("tester", SaveAndReopen(st, 8, Signer));
         }
 
         [Fact]
