@@ -79,13 +79,13 @@ namespace Example
             repo.ExecCal(new CalParamModel { auto = 1 | 4 | 8 | 16, t = 0, r = r - 1, c = c - 1 }, "", new System.Collections.ArrayList(), ref ops, ref expanded, ref openIds, ref word, ref startRules);
         }
 
-        /// <summary>The page's edits put into the book, the auto numbers given, and the case saved.</summary>
-        static string Save(WebBookRepo repo, CESTypeConnState st, IEnumerable<string> edits)
+        /// <summary>The page's edits put into the book, the auto numbers given, and the case saved: temporarily (temp), or sent on to the flow steps of ids next.</summary>
+        static string Save(WebBookRepo repo, CESTypeConnState st, IEnumerable<string> edits, bool temp = false, string next = "")
         {
             if (!Post(repo, st, edits, out string err)) return "failed: " + err;
             repo.CalFormulasOnAutoIdsBeforeSave(new System.Collections.ArrayList());
             string openIds = "", prompt = "";
-            return Post(repo, st, new string[0], out err) && repo.CaseSave(false, "", ref openIds, ref prompt, 0, ref err, 1) ? "saved case " + repo.GetBookProp.RcId : "failed: " + err;
+            return Post(repo, st, new string[0], out err) && repo.CaseSave(temp, next, ref openIds, ref prompt, next == "" ? 0 : 1, ref err, 1) ? "saved case " + repo.GetBookProp.RcId : "failed: " + err;
         }
 
         static partial void CaseJobs(Dictionary<string, Func<string[], string>> jobs)
@@ -96,22 +96,31 @@ namespace Example
                 WebBookRepo repo = Page(a[0], out CESTypeConnState st);
                 return repo.CaseOpen(a[1]) ? Content(repo) : "failed: " + repo.ErrDescription;
             };
-            // pageedit DB RCID CELL=VALUE...: a saved case opened for editing, the cells changed and saved, and the case checked in
+            // pageedit DB RCID [temp|next=STEP,...] CELL=VALUE...: a saved case opened for editing at its open work item, the cells changed and saved (temporarily,
+            // or sent on to the flow steps named), and the case checked in; the case's work items and the messages that the save sent the server after it
             jobs["pageedit"] = a =>
             {
                 WebBookRepo repo = Page(a[0], out CESTypeConnState st);
-                if (!repo.CaseOpen(a[1], IsReadOnly: false)) return "failed: " + repo.ErrDescription;
-                string saved = Save(repo, st, a.Skip(2));
+                string wiId = ServerList(a[0], "select id from wi where rcId=? and state=0 order by rowid limit 1", a[1]).FirstOrDefault() ?? "";
+                if (!repo.CaseOpen(a[1], wiId, IsReadOnly: false)) return "failed: " + repo.ErrDescription;
+                string next = string.Join(",", a.Where(x => x.StartsWith("next=")).SelectMany(x => x.Substring(5).Split(','))
+                    .Select(step => ServerList(a[0], "select id from wft where rtId='1' and name=?", step).FirstOrDefault() ?? step));
+                string last = ServerList("esserver", "select ifnull(max(id), 0) from msg")[0];
+                string saved = Save(repo, st, a.Skip(2).Where(x => x != "temp" && !x.StartsWith("next=")), a.Contains("temp"), next)
+                    + Environment.NewLine + "work items: " + string.Join(", ", ServerList(a[0], "select wft.name || case wi.state when 0 then ' open ' else ' done ' end || wi.id"
+                        + " from wi join wft on wft.id = wi.wftId where wi.rcId=? order by wi.rowid", a[1]))
+                    + Environment.NewLine + "sent: " + string.Join(Environment.NewLine, ServerList("esserver", "select xml from msg where id>? order by id", last));
                 WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
                 return saved + Environment.NewLine + ServerRows(a[0], "select * from sample_main where rcId='" + a[1] + "'")
                     + Environment.NewLine + ServerRows(a[0], "select id, lockSes from rc where id='" + a[1] + "'");
             };
-            // pagenew DB CELL=VALUE...: a new case opened for the page, filled and saved
+            // pagenew DB CELL=VALUE...: a new case opened for the page, filled and saved, and the work item it stands at
             jobs["pagenew"] = a =>
             {
                 WebBookRepo repo = Page(a[0], out CESTypeConnState st);
                 if (!repo.CaseNew("1")) return "failed: " + repo.ErrDescription;
-                string saved = Save(repo, st, a.Skip(1));
+                string saved = Save(repo, st, a.Skip(1))
+                    + Environment.NewLine + "work item " + repo.GetBookProp.WiId + " at step " + repo.GetBookProp.wftName + "; work items: " + WorkItems(a[0], repo.GetBookProp.RcId);
                 WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
                 return saved + Environment.NewLine + ServerRows(a[0], "select * from sample_main where rcId='" + repo.GetBookProp.RcId + "'");
             };
@@ -166,7 +175,7 @@ namespace Example
                 book.conn("127.0.0.1", Port);
                 return book.ReSave(a[0], a[1], 1) ? "resaved " + a[1] : "failed: " + book.errDesc();
             };
-            // newcase DB TRANSFERXML [notnull]: a new case of the sample template, with initial values (<d><f i="F11" v="..."/></d>), saved
+            // newcase DB TRANSFERXML [notnull]: a new case of the sample template, with initial values (<d><f i="F11" v="..."/></d>), saved, and its work items
             jobs["newcase"] = a =>
             {
                 LoadSample(a[0]);
@@ -175,7 +184,8 @@ namespace Example
                 string wiMsg = "";
                 if (!book.NewCase(a[0], "1", 1, ref wiMsg, a[1], 0, a.Length > 2 && a[2] == "notnull", false, true))
                     return "failed: " + book.errDesc();
-                return "saved" + Environment.NewLine + ServerRows(a[0], "select * from sample_main order by cast(rcId as integer) desc limit 1");
+                return "saved" + Environment.NewLine + ServerRows(a[0], "select * from sample_main order by cast(rcId as integer) desc limit 1")
+                    + Environment.NewLine + "work items: " + WorkItems(a[0], ServerList(a[0], "select max(cast(id as integer)) from rc")[0]);
             };
         }
     }

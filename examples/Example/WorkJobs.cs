@@ -43,15 +43,10 @@ namespace Example
                 return done + Environment.NewLine + ServerRows(a[0], "select rc.id, Title from rc left join sample_main on rcId = rc.id order by cast(rc.id as integer)");
             };
             // flow DB RCID forward|back|undo[=STEP]...: the case's open work items dealt with forward or back, or its last sent one (at STEP) taken
-            // back, in turn, and its work items after each; a case with none is first put at the flow's first step, as the platform's CaseNew would (the stand-in's makes none)
+            // back, in turn, and its work items after each
             jobs["flow"] = a =>
             {
                 WebBookRepo repo = Page(a[0], out CESTypeConnState st);
-                string start = "insert into wi (id, rcId, wftId, userId, state) select 'w' || rc.id, rc.id, wft.id, 1, 0 from rc join wft on wft.rtId = rc.rtId"
-                    + " where rc.id=? and not exists (select 1 from wi where rcId = rc.id) order by wft.step limit 1";
-                cESParams p = new cESParams();
-                p.SetText(0, "", a[1]);
-                DBHelper.CreateDba(st).ExecSql(ref start, p);
                 List<string> lines = new List<string> { "start: " + WorkItems(a[0], a[1]) };
                 foreach (string act in a.Skip(2))
                 {

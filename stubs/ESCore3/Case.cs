@@ -121,7 +121,10 @@ namespace ESCore3
             return t.Style == CESEnum_TabStyle.VertiHori ? new[] { "T" + t.Id + "_0", "T" + t.Id + "_1", "T" + t.Id + "_2" } : new[] { "T" + t.Id };
         }
 
-        /// <summary>A new case of template rtId: its id on the server, checked out to this session, and its empty records in the local database under a new kk.</summary>
+        /// <summary>
+        /// A new case of template rtId: its id on the server, checked out to this session, and its empty records in the local database under a new kk;
+        /// for a template with a flow, its open work item at the flow's first step (wiId, wftId, wftName).
+        /// </summary>
         public bool CaseNew(string rtId, ref string fileName, ref string rcId, ref string wiId, ref string piId, ref int wftId, ref string wftName,
             ref string kk, ref string lockFlds, ref string hideFlds, ref string changedFlds, ref bool logoutAfterCommit, int userId)
         {
@@ -131,6 +134,14 @@ namespace ESCore3
             using (IESRecordset rs = server.ExecQuery("select coalesce(max(cast(id as integer)), 0) + 1 from rc"))
                 rcId = rs.get_fieldsText(0);
             Exec(server, "insert into rc (id, rtId, userId, createTime, lockSes) values (?, ?, ?, ?, ?)", rcId, rtId, userId, DateTime.Now, m_conn.loginInfo.sesId);
+            using (IESRecordset rs = Query(server, "select id, name from wft where rtId=? order by step limit 1", rtId))
+                if (!rs.eof)
+                {
+                    wiId = "wi" + Guid.NewGuid().ToString("N");
+                    wftId = rs.get_fieldsInt(0);
+                    wftName = rs.get_fieldsText(1);
+                    Exec(server, "insert into wi (id, rcId, wftId, userId, state) values (?, ?, ?, ?, 0)", wiId, rcId, wftId, m_conn.loginInfo.userId);
+                }
             kk = Guid.NewGuid().ToString("N");
             IDBAccessor local = Local;
             foreach (ESRtTable t in ESRtTableRepo.Read(local, rtId))
@@ -140,7 +151,7 @@ namespace ESCore3
             return true;
         }
 
-        /// <summary>Case rcId read from the server's data tables into the local database under a new kk.</summary>
+        /// <summary>Case rcId read from the server's data tables into the local database under a new kk; opened at its work item wiId, that item's step (wftId, wftName).</summary>
         public bool CaseOpen(ref cOpenResult result, string rcId, bool readOnly, string wiId, bool noticeOrLink, bool onlyShowCompletedFlds,
             bool getFile, string localPath, bool forExport, bool ignoreNfsErr, bool enableShareDoc, bool option)
         {
@@ -151,6 +162,13 @@ namespace ESCore3
                 result.rtId = rs.get_fieldsText(0);
                 result.locked = rs.get_fieldsText(1) != "" && rs.get_fieldsText(1) != m_conn.loginInfo.sesId;
             }
+            if (!string.IsNullOrEmpty(wiId))
+                using (IESRecordset rs = Query(server, "select wft.id, wft.name from wi join wft on wft.id = wi.wftId where wi.id=? and wi.rcId=?", wiId, rcId))
+                    if (!rs.eof)
+                    {
+                        result.wftId = rs.get_fieldsInt(0);
+                        result.wftName = rs.get_fieldsText(1);
+                    }
             if (!readOnly)
             {
                 if (result.locked) return Fail("The case " + rcId + " is checked out by another session.");
@@ -202,7 +220,11 @@ namespace ESCore3
                 return rs.get_fieldsInt(0) > 0;
         }
 
-        /// <summary>The case's records in the local database (kk) written into the server's data tables, replacing what they held for rcId.</summary>
+        /// <summary>
+        /// The case's records in the local database (kk) written into the server's data tables, replacing what they held for rcId. A save that is not
+        /// temporary and names next steps (nextWfts, the flow steps' ids, comma-separated) makes the case's open work item wiId done, with an open
+        /// item at each step named, their ids in currWfts (the done item's nextWiId the first of them); any other save leaves the work items as they are.
+        /// </summary>
         public bool CaseSave(string kk, string rtId, string rcId, ref string changedFlds, ref string savePrompt, ref string openIds, ref string currWfts,
             ref string msg, ref string updRuleDone, bool isNew, string wiId, int wftId, string wftName, bool saveTempWi, int userId, string nextWfts,
             bool wiReadOnly, string tmpFile, string location, bool option, DBAgent dbAgent, ESShareDocUpdStack updStack)
@@ -247,6 +269,21 @@ namespace ESCore3
                         }
                 }
                 Exec(server, "update rc set saved=1 where id=?", rcId);
+                if (saveTempWi || string.IsNullOrEmpty(nextWfts)) return true;
+                string made = "";
+                if (!InTrans(server, () =>
+                {
+                    foreach (string step in nextWfts.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                        using (IESRecordset rs = Query(server, "select id from wft where id=? and rtId=?", step, rtId))
+                        {
+                            if (rs.eof) throw new InvalidOperationException("The flow step " + step + " is not of the template " + rtId + ".");
+                            string id = "wi" + Guid.NewGuid().ToString("N");
+                            Exec(server, "insert into wi (id, rcId, wftId, userId, state) values (?, ?, ?, ?, 0)", id, rcId, rs.get_fieldsInt(0), m_conn.loginInfo.userId);
+                            Pubfunc.f_appItemToList(id, ref made);
+                        }
+                    Exec(server, "update wi set state=1, nextWiId=? where id=? and rcId=? and state=0", made.Split(',')[0], wiId, rcId);
+                })) return false;
+                currWfts = made;
                 return true;
             }
             catch (Exception e)

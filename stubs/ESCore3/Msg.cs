@@ -20,7 +20,7 @@ namespace ESCore3
 
         public string ToXml()
         {
-            return new XElement(Tag, new XAttribute("type", MsgType), new XAttribute("from", FromJid), new XAttribute("fromDisp", FromDisp),
+            return new XElement(Tag, new XAttribute("type", MsgType), new XAttribute("from", FromJid), new XAttribute("fromDisp", FromDisp ?? ""),
                 new XAttribute("esop", (int)ESop), new XAttribute("rcId", ESRcId), new XAttribute("wiId", ESWiId),
                 new XAttribute("stopSesIds", StopSesIds), new XElement("subject", Subject), new XElement("body", Body)).ToString(SaveOptions.DisableFormatting);
         }

@@ -64,6 +64,7 @@ namespace ESWebbook8.Tests
             Assert.True(book.NewCase(st.db, "1", 1, ref msg, "<d><f i='Title' v='Hello'/><f i='12' v='12.5'/><f i='Item' v='apple'/><f i='Qty' v='3'/><f i='Item' v='pear'/><f i='Qty' v='5'/></d>", 0, true, false, true), book.errDesc());
             Assert.Equal("Hello|12.5", Value(st, "select Title, Amount from sample_main"));
             Assert.Equal("apple|3|pear|5", Value(st, "select group_concat(Item || '|' || cast(Qty as integer), '|') from (select * from sample_items order by Item)"));
+            Assert.Equal("Fill:0", Value(st, "select group_concat(wft.name || ':' || wi.state) from wi join wft on wft.id = wi.wftId"));
             Assert.False(book.NewCase(st.db, "1", 1, ref msg, "<d><f i='Amount' v='3'/></d>", 0, true, false, true));
             Assert.NotEqual("", book.errDesc());
         }
@@ -116,6 +117,8 @@ namespace ESWebbook8.Tests
             Assert.True(Save(repo, st, new PostCell { t = 0, r = 0, c = 1, v = "Fresh", txt = "" }));
             Assert.Equal("Fresh", Value(st, "select Title from sample_main where rcId='" + repo.GetBookProp.RcId + "'"));
             Assert.False(repo.GetBookProp.IsNew);
+            Assert.Equal(repo.GetBookProp.WiId + "|1|Fill:0", Value(st, "select group_concat(wi.id || '|' || wi.wftId || '|' || wft.name || ':' || wi.state) from wi join wft on wft.id = wi.wftId"));
+            Assert.Equal("Fill", repo.GetBookProp.wftName);
         }
     }
 }

@@ -45,13 +45,6 @@ namespace ESWebbook8.Tests
 
         static string Open(CESTypeConnState st) => Rows(st, "select id from wi where state=0 and rcId='1'");
 
-        /// <summary>Case 1 put at the flow's first step (work item w1), as the platform's CaseNew would (the stand-in's makes no work item).</summary>
-        static void Start(CESTypeConnState st)
-        {
-            string sql = "insert into wi (id, rcId, wftId, userId, state) values ('w1', '1', 1, 1, 0)";
-            DBHelper.CreateDba(st).ExecSql(ref sql);
-        }
-
         [Fact]
         public void CasesDeletedById()
         {
@@ -66,9 +59,9 @@ namespace ESWebbook8.Tests
         public void WorkItemsDealtForwardAndBack()
         {
             WebBookRepo page = Page(out CESTypeConnState st, "One");
-            Start(st);
-            Assert.False(page.DealWis("1", "1", "w1", "", true));
-            Assert.True(page.DealWis("1", "1", "w1", ""), page.ErrDescription);
+            string fill = Open(st);
+            Assert.False(page.DealWis("1", "1", fill, "", true));
+            Assert.True(page.DealWis("1", "1", fill, ""), page.ErrDescription);
             Assert.Equal("Fill:1;Approve:0", Items(st));
             Assert.True(page.DealWis("1", "1", Open(st), "", true), page.ErrDescription);
             Assert.Equal("Fill:1;Approve:1;Fill:0", Items(st));
@@ -78,15 +71,35 @@ namespace ESWebbook8.Tests
         public void UndoTakesBackWhileTheNextStepIsUntouched()
         {
             WebBookRepo page = Page(out CESTypeConnState st, "One");
-            Start(st);
-            Assert.True(page.DealWis("1", "1", "w1", ""));
-            Assert.True(page.Undo("1", "w1"), page.ErrDescription);
+            string fill = Open(st);
+            Assert.True(page.DealWis("1", "1", fill, ""));
+            Assert.True(page.Undo("1", fill), page.ErrDescription);
             Assert.Equal("Fill:0", Items(st));
-            Assert.True(page.DealWis("1", "1", "w1", ""));
+            Assert.True(page.DealWis("1", "1", fill, ""));
             Assert.True(page.DealWis("1", "1", Open(st), ""));
-            Assert.False(page.Undo("1", "w1"));
+            Assert.False(page.Undo("1", fill));
             Assert.NotEqual("", page.ErrDescription);
             Assert.Equal("Fill:1;Approve:1", Items(st));
+        }
+
+        [Fact]
+        public void SaveSendsTheCaseOnToTheStepNamed()
+        {
+            WebBookRepo page = Page(out CESTypeConnState st, "One");
+            string fill = Open(st), openIds = "", prompt = "", err = "";
+            Assert.True(page.CaseOpen("1", fill, IsReadOnly: false), page.ErrDescription);
+            Assert.True(page.CaseSave(true, "2", ref openIds, ref prompt, 1, ref err, 1) && page.CaseSave(false, "", ref openIds, ref prompt, 1, ref err, 1), err);
+            Assert.Equal("Fill:0", Items(st));
+            Assert.True(page.CaseSave(false, "2", ref openIds, ref prompt, 1, ref err, 1), err);
+            Assert.Equal("Fill:1;Approve:0", Items(st));
+            cESParams p = new cESParams();
+            p.SetText(0, "", "%wiId=\"" + Open(st) + "," + fill + "\"%");
+            using (IESRecordset rs = DBHelper.CreateDba(st, "esserver").ExecQuery("select count(1) from msg where xml like ?", p))
+                Assert.Equal(1, rs.get_fieldsInt(0));
+            // At Approve, a step without fill properties, the case gets no auto numbers.
+            WebBookRepo approve = new WebBookRepo(st);
+            Assert.True(approve.CaseOpen("1", Open(st), IsReadOnly: false), approve.ErrDescription);
+            approve.CalFormulasOnAutoIdsBeforeSave(new System.Collections.ArrayList());
         }
 
         [Fact]

@@ -840,7 +840,7 @@ namespace GarsaLio.Utility.ESWebCore
             // The fields that get auto-ids before saving come from the locally stored fill
             // properties. With none listed, there is nothing to do.
             this.Case_FillPropFromLocal1();
-            if (string.IsNullOrWhiteSpace(this.m_oFillProp.fldIdsHasAutoIdBeforeSave))
+            if (string.IsNullOrWhiteSpace(this.m_oFillProp?.fldIdsHasAutoIdBeforeSave))
             {
                 return;
             }
