@@ -16,9 +16,12 @@ namespace Example
 {
     static partial class Program
     {
-        static string ServerRows(string db, string sql)
+        /// <summary>The rows of sql on server database db, args bound in order to its ? marks.</summary>
+        static string ServerRows(string db, string sql, params string[] args)
         {
-            using (IESRecordset rs = DBHelper.CreateDba(DBHelper.GetConnBeforeLogin("127.0.0.1", Port, "", db)).ExecQuery(sql))
+            cESParams p = new cESParams();
+            for (int i = 0; i < args.Length; i++) p.SetText(i, "", args[i]);
+            using (IESRecordset rs = DBHelper.CreateDba(DBHelper.GetConnBeforeLogin("127.0.0.1", Port, "", db)).ExecQuery(sql, p))
                 return Show(rs.ToDataTable());
         }
 
@@ -103,8 +106,8 @@ namespace Example
                 if (!repo.CaseOpen(a[1], IsReadOnly: false)) return "failed: " + repo.ErrDescription;
                 string saved = Save(repo, st, a.Skip(2));
                 WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
-                return saved + Environment.NewLine + ServerRows(a[0], "select * from sample_main where rcId='" + a[1] + "'")
-                    + Environment.NewLine + ServerRows(a[0], "select id, lockSes from rc where id='" + a[1] + "'");
+                return saved + Environment.NewLine + ServerRows(a[0], "select * from sample_main where rcId=?", a[1])
+                    + Environment.NewLine + ServerRows(a[0], "select id, lockSes from rc where id=?", a[1]);
             };
             // pagenew DB CELL=VALUE...: a new case opened for the page, filled and saved
             jobs["pagenew"] = a =>
@@ -113,7 +116,7 @@ namespace Example
                 if (!repo.CaseNew("1")) return "failed: " + repo.ErrDescription;
                 string saved = Save(repo, st, a.Skip(1));
                 WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
-                return saved + Environment.NewLine + ServerRows(a[0], "select * from sample_main where rcId='" + repo.GetBookProp.RcId + "'");
+                return saved + Environment.NewLine + ServerRows(a[0], "select * from sample_main where rcId=?", repo.GetBookProp.RcId);
             };
             // edit DB RCID CELL=VALUE...: a case opened for editing, each cell changed and recalculated in turn (formulas, charts, conditional formats, validation), the changed cells shown
             jobs["edit"] = a =>
@@ -144,19 +147,22 @@ namespace Example
                 WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
                 return ok ? "all required fields are filled" : "required fields empty on sheet " + sheet + ": " + Newtonsoft.Json.JsonConvert.SerializeObject(errs);
             };
-            // rows DB RCID addrow|delrow ROW N [CELL=VALUE...]: N rows inserted at, or deleted from, ROW of the detail table of a case opened for editing, cells filled, and the case saved
+            // rows DB RCID addrow|delrow ROW N [CELL=VALUE...] or addcol|delcol COL N [CELL=VALUE...]: N rows inserted at, or deleted from, ROW of the detail table
+            // of a case opened for editing (N columns at COL of the table repeating by column), cells filled, and the case saved
             jobs["rows"] = a =>
             {
                 WebBookRepo repo = Page(a[0], out CESTypeConnState st);
                 if (!repo.CaseOpen(a[1], IsReadOnly: false)) return "failed: " + repo.ErrDescription;
-                int row = int.Parse(a[3]), n = int.Parse(a[4]);
+                int at = int.Parse(a[3]), n = int.Parse(a[4]);
+                bool byRow = a[2].EndsWith("row");
                 string err = "";
-                if (a[2] == "delrow" && !repo.CanDelRC(0, "r", row, n, ref err)) return "refused: " + err;
-                repo.ExpandRowCol(a[2], n, 0, row - 1, 0);
+                if (a[2].StartsWith("del") && !repo.CanDelRC(0, byRow ? "r" : "c", at, n, ref err)) return "refused: " + err;
+                int row = byRow ? at : repo.Tabs.Tables.First(t => t.Style == CESTBase.CESEnum.CESEnum_TabStyle.Columns).Rng.r1;
+                repo.ExpandRowCol(a[2], n, 0, row - 1, byRow ? 0 : at - 1);
                 foreach (string edit in a.Skip(5)) Edit(repo, edit);
                 string saved = Save(repo, st, new string[0]);
                 WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
-                return saved + Environment.NewLine + Content(repo) + Environment.NewLine + ServerRows(a[0], "select Item, Qty from sample_items where rcId='" + a[1] + "'");
+                return saved + Environment.NewLine + Content(repo) + Environment.NewLine + ServerRows(a[0], byRow ? "select Item, Qty from sample_items where rcId=?" : "select Month, Plan from sample_months where rcId=? order by rn", a[1]);
             };
             // resave DB RCIDS: saved cases opened, saved and checked in again by id (ESWebBook.ReSave)
             jobs["resave"] = a =>

@@ -46,5 +46,44 @@ namespace ESWebbook8.Tests
             Assert.False(repo.CanDelRC(0, "r", 9, 3, ref err));
             Assert.Contains("[Months]", err);
         }
+
+        [Theory]
+        [InlineData(4, 8, 2, "1,8,9", "a|d")]
+        [InlineData(5, 9, 2, "1,2,16,19", "a|b|e")]
+        [InlineData(5, 8, 3, "1,16,17", "a|e")]
+        public void RowsDeletedRightAboveTheLastRecordLeaveItInTheSum(int records, int row, int n, string qtys, string items)
+        {
+            string values = string.Concat("abcde".Take(records).Select((item, i) => "<f i='Item' v='" + item + "'/><f i='Qty' v='" + (1 << i) + "'/>"));
+            WebBookRepo repo = CaseTests.OpenSaved("delsum", "<d><f i='Title' v='Rows'/>" + values + "</d>", out CESTypeConnState st);
+            repo.ExpandRowCol("delrow", n, 0, row - 1, 0);
+            Assert.Equal(qtys, Column(repo, 2, 7, 6 + qtys.Split(',').Length));
+            Assert.True(CaseTests.Save(repo, st));
+            Assert.Equal(items, CaseTests.Value(st, "select group_concat(Item, '|') from (select Item from sample_items order by Item)"));
+        }
+
+        [Fact]
+        public void ColumnsInsertedIntoATableRepeatingByColumnMoveTheColumnsToTheRight()
+        {
+            WebBookRepo repo = CaseTests.OpenSaved("addcol", "<d><f i='Title' v='Cols'/><f i='Month' v='Jan'/><f i='Plan' v='1'/><f i='Month' v='Apr'/><f i='Plan' v='4'/><f i='Month' v='May'/><f i='Plan' v='5'/></d>", out CESTypeConnState st);
+            repo.ExpandRowCol("addcol", 2, 0, 11, 2);
+            CalcTests.Edit(repo, 11, 2, "Feb");
+            CalcTests.Edit(repo, 11, 3, "Mar");
+            Assert.True(CaseTests.Save(repo, st));
+            Assert.Equal("Signer", repo.m_oXlBookData.cells[0][0][4].v);
+            const string months = "select group_concat(Month, '|') from (select Month from sample_months order by rn)";
+            Assert.Equal("Jan|Feb|Mar|Apr|May", CaseTests.Value(st, months));
+            repo.ExpandRowCol("delcol", 1, 0, 11, 3);
+            Assert.True(CaseTests.Save(repo, st));
+            Assert.Equal("Jan|Feb|Apr|May", CaseTests.Value(st, months));
+        }
+
+        [Fact]
+        public void ColumnDeletionReachingATableRepeatingByRowIsRefused()
+        {
+            WebBookRepo repo = Open("delcol", out _);
+            string err = "";
+            Assert.False(repo.CanDelRC(0, "c", 2, 1, ref err));
+            Assert.Contains("[Items]", err);
+        }
     }
 }

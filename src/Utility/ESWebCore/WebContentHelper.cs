@@ -1345,16 +1345,16 @@ namespace GarsaLio.Utility.ESWebCore
         sql = string.Format(sql1, r + 1, n, sh, EscapeSql(m_sKK), r, r + -n);
         m_oDba.ExecSql(ref sql);
 
-        // A range that straddles the whole deleted block shrinks by the number of rows removed.
-        // With r=5 and n=-2, rows 3..9 become 3..7.
-        sql1 = "update wc_fm_pa set r2_pc=r2_pc+{0} where sh_pc={1} and kk='{2}' and r1_pc<={3} and r2_pc>{3} and r2_pc>={4}";
-        sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), r, r + -n);
-        m_oDba.ExecSql(ref sql);
-
         // A range that ends inside the deleted block is cut back to end at `r`, the last row kept.
         // With r=5 and n=-2, rows 3..6 become 3..5.
         sql1 = "update wc_fm_pa set r2_pc=r2_pc-(r2_pc-{0}) where sh_pc={1} and kk='{2}' and r1_pc<={3} and r2_pc>{3} and r2_pc<{4}";
         sql = string.Format(sql1, r, sh, EscapeSql(m_sKK), r, r + -n);
+        m_oDba.ExecSql(ref sql);
+
+        // A range that straddles the whole deleted block shrinks by the number of rows removed.
+        // With r=5 and n=-2, rows 3..9 become 3..7.
+        sql1 = "update wc_fm_pa set r2_pc=r2_pc+{0} where sh_pc={1} and kk='{2}' and r1_pc<={3} and r2_pc>{3} and r2_pc>={4}";
+        sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), r, r + -n);
         m_oDba.ExecSql(ref sql);
       }
 
@@ -1423,12 +1423,12 @@ namespace GarsaLio.Utility.ESWebCore
         sql = string.Format(sql1, c + 1, n, sh, EscapeSql(m_sKK), c, c + -n);
         m_oDba.ExecSql(ref sql);
 
-        sql1 = "update wc_fm_pa set c2_pc=c2_pc+{0} where sh_pc={1} and kk='{2}' and c1_pc<={3} and c2_pc>{3} and c2_pc>={4}";
-        sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), c, c + -n);
-        m_oDba.ExecSql(ref sql);
-
         sql1 = "update wc_fm_pa set c2_pc=c2_pc-(c2_pc-{0}) where sh_pc={1} and kk='{2}' and c1_pc<={3} and c2_pc>{3} and c2_pc<{4}";
         sql = string.Format(sql1, c, sh, EscapeSql(m_sKK), c, c + -n);
+        m_oDba.ExecSql(ref sql);
+
+        sql1 = "update wc_fm_pa set c2_pc=c2_pc+{0} where sh_pc={1} and kk='{2}' and c1_pc<={3} and c2_pc>{3} and c2_pc>={4}";
+        sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), c, c + -n);
         m_oDba.ExecSql(ref sql);
       }
 
