@@ -14,9 +14,11 @@ namespace ESWebbook8.Tests
 {
     public class CaseTests
     {
-        internal static string Value(CESTypeConnState st, string sql)
+        internal static string Value(CESTypeConnState st, string sql, params string[] args)
         {
-            using (IESRecordset rs = DBHelper.CreateDba(st).ExecQuery(sql))
+            cESParams p = new cESParams();
+            for (int i = 0; i < args.Length; i++) p.SetText(i, "", args[i]);
+            using (IESRecordset rs = DBHelper.CreateDba(st).ExecQuery(sql, p))
                 return rs.eof ? null : string.Join("|", Enumerable.Range(0, rs.fieldCount).Select(i => rs.get_fieldsText(i)));
         }
 
@@ -122,7 +124,7 @@ namespace ESWebbook8.Tests
             WebBookRepo repo = Page(st);
             Assert.True(repo.CaseNew("1"), repo.ErrDescription);
             Assert.True(Save(repo, st, new PostCell { t = 0, r = 0, c = 1, v = "Fresh", txt = "" }));
-            Assert.Equal("Fresh", Value(st, "select Title from sample_main where rcId='" + repo.GetBookProp.RcId + "'"));
+            Assert.Equal("Fresh", Value(st, "select Title from sample_main where rcId=?", repo.GetBookProp.RcId));
             Assert.False(repo.GetBookProp.IsNew);
             Assert.Equal(repo.GetBookProp.WiId + "|1|Fill:0", Value(st, "select group_concat(wi.id || '|' || wi.wftId || '|' || wft.name || ':' || wi.state) from wi join wft on wft.id = wi.wftId"));
             Assert.Equal("Fill", repo.GetBookProp.wftName);

@@ -80,8 +80,7 @@ namespace ESWebbook8.Tests
         public void CasesAreMadeOfMainRowsThatAreInNoCase()
         {
             ESWebBook book = Book(out CESTypeConnState st);
-            string rel = "<t name='Items'><f pk='Title' fk='Item'/></t>", noRule = "update rtf set rules = '' where id = 11";
-            DBHelper.CreateDba(st).ExecSql(ref noRule); // else the Title's query rule replaces the related Items
+            string rel = "<t name='Items'><f pk='Title' fk='Item'/></t>";
             Assert.True(book.InitData(st.db, 1, "1", Doc("ds='1' mt='Main'", rel, Main("pen|1|2024-03-05", "ink|2|2024-03-05"), Items("pen|5"))), book.errDesc());
             Assert.True(book.InitData(st.db, 1, "1", Doc("ds='0' mt='sample_main'", rel)), book.errDesc());
             Assert.Equal("ink|1;pen|1", Rows(st, "select Title, saved from sample_main join rc on rc.id = rcId order by Title"));
