@@ -130,7 +130,7 @@ namespace Example
                 WebBookRepo.CheckInBook(st, repo.GetBookProp, false);
                 return saved + Environment.NewLine + ServerRows(a[0], "select * from sample_main where rcId=?", repo.GetBookProp.RcId);
             };
-            // edit DB RCID CELL=VALUE...: a case opened for editing, each cell changed and recalculated in turn (formulas, charts, conditional formats, validation), the changed cells shown
+            // edit DB RCID CELL=VALUE...: a case opened for editing, each cell changed in turn, recalculated, validated and what its auto bits name run, the changed cells shown
             jobs["edit"] = a =>
             {
                 WebBookRepo repo = Page(a[0], out CESTypeConnState st);
