@@ -16,12 +16,10 @@ namespace Example
 {
     static partial class Program
     {
-        /// <summary>The rows of sql on server database db, args bound in order to its ? marks.</summary>
+        /// <summary>The rows of sql on server database db (args bound in order to its ? marks) as a table.</summary>
         static string ServerRows(string db, string sql, params string[] args)
         {
-            cESParams p = new cESParams();
-            for (int i = 0; i < args.Length; i++) p.SetText(i, "", args[i]);
-            using (IESRecordset rs = DBHelper.CreateDba(DBHelper.GetConnBeforeLogin("127.0.0.1", Port, "", db)).ExecQuery(sql, p))
+            using (IESRecordset rs = ServerQuery(db, sql, args))
                 return Show(rs.ToDataTable());
         }
 

@@ -16,13 +16,19 @@ namespace Example
 {
     static partial class Program
     {
-        /// <summary>The first column of sql's rows on server database db, args bound in order to its ? marks.</summary>
-        static List<string> ServerList(string db, string sql, params string[] args)
+        /// <summary>The rows of sql on server database db, args bound in order to its ? marks.</summary>
+        static IESRecordset ServerQuery(string db, string sql, params string[] args)
         {
             cESParams p = new cESParams();
             for (int i = 0; i < args.Length; i++) p.SetText(i, "", args[i]);
+            return DBHelper.CreateDba(DBHelper.GetConnBeforeLogin("127.0.0.1", Port, "", db)).ExecQuery(sql, p);
+        }
+
+        /// <summary>The first column of sql's rows on server database db, args bound in order to its ? marks.</summary>
+        static List<string> ServerList(string db, string sql, params string[] args)
+        {
             List<string> list = new List<string>();
-            using (IESRecordset rs = DBHelper.CreateDba(DBHelper.GetConnBeforeLogin("127.0.0.1", Port, "", db)).ExecQuery(sql, p))
+            using (IESRecordset rs = ServerQuery(db, sql, args))
                 for (; !rs.eof; rs.MoveNext()) list.Add(rs.get_fieldsText(0));
             return list;
         }
