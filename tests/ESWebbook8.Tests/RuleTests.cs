@@ -55,12 +55,13 @@ namespace ESWebbook8.Tests
         }
 
         [Fact]
-        public void TitleEditedRunsItsQueryRule()
+        public void TitleEditedRunsItsQueryRuleAndTheTotalOverItsItems()
         {
             WebBookRepo page = Opened(ServerTests.Session("ruletrigger"), "<d><f i='Amount' v='1'/></d>");
-            Assert.Equal("pear", CalcTests.Edit(page, 0, 1, "Ann")["A8"]["v"]);
-            Dictionary<string, Dictionary<string, object>> changed = CalcTests.Edit(page, 0, 1, "Bob");
-            Assert.Equal(("plum", ""), (changed["A7"]["v"], changed["A8"]["v"]));
+            Dictionary<string, Dictionary<string, object>> changed = CalcTests.Edit(page, 0, 1, "Ann");
+            Assert.Equal(("pear", "8"), (changed["A8"]["v"], changed["B10"]["v"]));
+            changed = CalcTests.Edit(page, 0, 1, "Bob");
+            Assert.Equal(("plum", "", "2"), (changed["A7"]["v"], changed["A8"]["v"], changed["B10"]["v"]));
             Assert.Equal(new[] { "plum 2" }, Items(page));
         }
 

@@ -75,6 +75,7 @@ namespace GarsaLio.Utility.ESWebCore
         /// Applies the book's rules ruleIds in their order: the agent runs each rule's spec on the
         /// values that the book's cells hold for the fields it names; the rows that it finds for
         /// fields of the book (a query rule's) take the place of the case's records of their table.
+        /// With refreshCells, the formulas that the filled cells feed are recalculated after them.
         /// False, with msg set, when a rule cannot be run.
         /// </summary>
         public bool Rule_Apply(string useBy, List<string> ruleIds, object para, ref bool hasOps, ref bool expanded, ref string msg, ref string url,
@@ -100,6 +101,7 @@ namespace GarsaLio.Utility.ESWebCore
                     hasOps = true;
                 }
             }
+            if (refreshCells && m_book.NeedCalFormulas) m_book.CalFormulas();
             return true;
         }
 
