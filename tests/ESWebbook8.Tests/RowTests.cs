@@ -77,6 +77,21 @@ namespace ESWebbook8.Tests
             Assert.Equal("Jan|Feb|Apr|May", CaseTests.Value(st, months));
         }
 
+        [Theory]
+        [InlineData(3, 2, "1,8,9", "Jan|Apr")]
+        [InlineData(5, 1, "1,2,4,7", "Jan|Feb|Mar")]
+        public void ColumnsDeletedBeforeTheLastMonthLeaveItInTheSum(int col, int n, string plans, string months)
+        {
+            WebBookRepo repo = CaseTests.OpenSaved("delcolsum", "<d><f i='Month' v='Jan'/><f i='Plan' v='1'/><f i='Month' v='Feb'/><f i='Plan' v='2'/><f i='Month' v='Mar'/><f i='Plan' v='4'/></d>", out CESTypeConnState st);
+            repo.ExpandRowCol("addcol", 1, 0, 11, 3);
+            CalcTests.Edit(repo, 11, 4, "Apr");
+            Assert.Equal("15", CalcTests.Edit(repo, 12, 4, "8")["F13"]["v"]);
+            repo.ExpandRowCol("delcol", n, 0, 11, col - 1);
+            Assert.Equal(plans, string.Join(",", repo.m_oXlBookData.cells[0][12].Skip(1).Take(plans.Split(',').Length).Select(cell => cell.v)));
+            Assert.True(CaseTests.Save(repo, st));
+            Assert.Equal(months, CaseTests.Value(st, "select group_concat(Month, '|') from (select Month from sample_months order by rn)"));
+        }
+
         [Fact]
         public void ColumnDeletionReachingATableRepeatingByRowIsRefused()
         {

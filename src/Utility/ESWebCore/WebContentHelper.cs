@@ -1423,12 +1423,16 @@ namespace GarsaLio.Utility.ESWebCore
         sql = string.Format(sql1, c + 1, n, sh, EscapeSql(m_sKK), c, c + -n);
         m_oDba.ExecSql(ref sql);
 
-        sql1 = "update wc_fm_pa set c2_pc=c2_pc+{0} where sh_pc={1} and kk='{2}' and c1_pc<={3} and c2_pc>{3} and c2_pc>={4}";
-        sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), c, c + -n);
-        m_oDba.ExecSql(ref sql);
-
+        // A range that ends inside the deleted block is cut back to end at `c`, the last column kept.
+        // With c=3 and n=-2, columns 2..4 become 2..3.
         sql1 = "update wc_fm_pa set c2_pc=c2_pc-(c2_pc-{0}) where sh_pc={1} and kk='{2}' and c1_pc<={3} and c2_pc>{3} and c2_pc<{4}";
         sql = string.Format(sql1, c, sh, EscapeSql(m_sKK), c, c + -n);
+        m_oDba.ExecSql(ref sql);
+
+        // A range that straddles the whole deleted block shrinks by the number of columns removed.
+        // With c=3 and n=-2, columns 2..6 become 2..4.
+        sql1 = "update wc_fm_pa set c2_pc=c2_pc+{0} where sh_pc={1} and kk='{2}' and c1_pc<={3} and c2_pc>{3} and c2_pc>={4}";
+        sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), c, c + -n);
         m_oDba.ExecSql(ref sql);
       }
 
