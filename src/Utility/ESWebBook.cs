@@ -389,6 +389,7 @@ namespace GarsaLio.Utility
 
                         for (int i = 0; i <= table.Rows.Count - 1;)
                         {
+                            tt.ClearValuesAndFilter();
                             for (int index = 0; index < 5000 && i < table.Rows.Count; i++, index++)
                             {
                                 foreach (ESRtField f in flds)
@@ -569,7 +570,7 @@ namespace GarsaLio.Utility
                         foreach (System.Xml.XmlElement cul in row.ChildNodes)
                         {
                             int fldId = int.Parse(Pubfunc.getNodeAttr(cul, "id", "").Substring(1));
-                            dtTbl.Columns.Add(t.Fields.ItemById(fldId).Name);
+                            dtTbl.Columns.Add(string.IsNullOrEmpty(t.Fields.ItemById(fldId).Alias) ? t.Fields.ItemById(fldId).Name : t.Fields.ItemById(fldId).Alias);
                         }
                     }
                     DataRow drRow = dtTbl.NewRow();
@@ -596,7 +597,7 @@ namespace GarsaLio.Utility
                                 dv = 0;
                             }
                         }
-                        drRow[f.Name] = dv;
+                        drRow[string.IsNullOrEmpty(f.Alias) ? f.Name : f.Alias] = dv;
                     }
                     dtTbl.Rows.Add(drRow);
                     #endregion

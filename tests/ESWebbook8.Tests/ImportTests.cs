@@ -69,6 +69,24 @@ namespace ESWebbook8.Tests
         }
 
         [Fact]
+        public void RowsPastABatchOf5000AreEachImportedOnce()
+        {
+            ESWebBook book = Book(out CESTypeConnState st);
+            Assert.True(book.InitData(st.db, 1, "1", Doc("ds='1' mt='Main'", "", Table(1, new[] { 12 }, Enumerable.Repeat("1", 5001).ToArray()))), book.errDesc());
+            Assert.Equal("5001|5001|5001", Rows(st, "select count(1), count(distinct ExcelServerRn), max(ExcelServerRn) from sample_main"));
+        }
+
+        [Fact]
+        public void AliasedFieldIsImported()
+        {
+            ESWebBook book = Book(out CESTypeConnState st);
+            string sql = "update rtf set alias = 'Amt' where id = 12";
+            DBHelper.CreateDba(st).ExecSql(ref sql);
+            Assert.True(book.InitData(st.db, 1, "1", Doc("ds='1' mt='Main'", "", Main("pen|3|2024-03-05", "ink|7|2024-03-06"))), book.errDesc());
+            Assert.Equal("ink|7;pen|3", Rows(st, "select Title, Amount from sample_main order by Title"));
+        }
+
+        [Fact]
         public void TableWithoutKeyTakesEveryRow()
         {
             ESWebBook book = Book(out CESTypeConnState st);
