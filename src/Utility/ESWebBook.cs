@@ -570,7 +570,8 @@ namespace GarsaLio.Utility
                         foreach (System.Xml.XmlElement cul in row.ChildNodes)
                         {
                             int fldId = int.Parse(Pubfunc.getNodeAttr(cul, "id", "").Substring(1));
-                            dtTbl.Columns.Add(string.IsNullOrEmpty(t.Fields.ItemById(fldId).Alias) ? t.Fields.ItemById(fldId).Name : t.Fields.ItemById(fldId).Alias);
+                            ESRtField f = t.Fields.ItemById(fldId);
+                            dtTbl.Columns.Add(string.IsNullOrEmpty(f.Alias) ? f.Name : f.Alias);
                         }
                     }
                     DataRow drRow = dtTbl.NewRow();
