@@ -41,6 +41,11 @@ namespace ESWebbook8.Tests
             Assert.Equal("12.5%", Number.numberFormat("0.125", "0.0%"));
             Assert.Equal("(5.00)", Number.numberFormat("-5", "0.00;(0.00)"));
             Assert.Equal("abc", Number.numberFormat("abc", "0.00"));
+            Assert.Equal("0.00E+00", Number.numberFormat("0", "0.00E+00"));
+            Assert.Equal("1.00E-05", Number.numberFormat("0.00001", "0.00E+00"));
+            Assert.Equal("1.00E+00", Number.numberFormat("1", "0.00E+00"));
+            Assert.Equal("5.00E-01", Number.numberFormat("0.5", "0.00E+00"));
+            Assert.Equal("", Number.numberFormat("0", "0;-0;"));
         }
 
         [Fact]

@@ -57,7 +57,8 @@ namespace GarsaLio.Utility.GarsaLioCore
 
 					if (val == 0)
 					{
-						return numberFormat(m_V, args[2]);
+						// An empty zero section, as in "0;-0;", shows nothing for zero.
+						return args[2] == "" ? "" : numberFormat(m_V, args[2]);
 					}
 
 					return numberFormat(m_V, args[0]);
@@ -68,8 +69,7 @@ namespace GarsaLio.Utility.GarsaLioCore
 
 			private static string createTerminalFormat(double val, string format)
 			{
-				// A section with no digit placeholder gives empty text, so a zero-only format like
-				// "0;-0;" shows nothing for zero.
+				// A section with no digit placeholder gives empty text.
 				if (format.Length > 0 && !Regex.IsMatch(format, @"[0#?]"))
 				{
 					return string.Empty;
@@ -277,11 +277,13 @@ namespace GarsaLio.Utility.GarsaLioCore
 				string s;
 				int ex;
 
-				fm = Math.Abs(val).ToString("F" + (ldigits + rdigits + 1)).Trim(new char[] { '0' });
+				// A value below 1 gets one more decimal for each zero after the point, so its
+				// significant digits are not rounded away.
+				fm = Math.Abs(val).ToString("F" + (ldigits + rdigits + 1 + (val == 0 ? 0 : Math.Max(0, -(int)Math.Floor(Math.Log10(Math.Abs(val))))))).Trim(new char[] { '0' });
 
-				// Keeps ldigits+rdigits significant digits and rounds the rest; leading zeros were
-				// trimmed first.
-				s = Math.Round(double.Parse(Regex.Replace(fm.Replace(@".", ""), @"(\d{" + (ldigits + rdigits) + "})(.*)", "$1.$2"))).ToString("F0");
+				// Keeps ldigits+rdigits significant digits and rounds the rest; leading zeros are
+				// trimmed first, and too few digits are filled with zeros, so zero gives "000".
+				s = Math.Round(double.Parse(Regex.Replace(fm.Replace(@".", "").TrimStart('0').PadRight(ldigits + rdigits, '0'), @"(\d{" + (ldigits + rdigits) + "})(.*)", "$1.$2"))).ToString("F0").PadLeft(ldigits + rdigits, '0');
 				if (s.Length >= ldigits)
 				{ //should always be true unless val == 0
 					s = s.Substring(0, ldigits) + "." + s.Substring(ldigits);
