@@ -74,6 +74,11 @@ namespace ESWebbook8.Tests
             Assert.Equal("1,234.50", Display("1", "#,##0.00", "", "1234.5"));
             Assert.Equal("(5.00)textcolor:#FF0000", Display("0", "0.00;[红色](0.00)", "", "-5"));
             Assert.Equal("二〇二四年三月二十八日", Display("3", "", "d1", "2024-03-28"));
+            Assert.Equal("二〇二四年十月二十日", Display("3", "", "d1", "2024-10-20"));
+            Assert.Equal("12:30 PM", Display("0", "hh:mm AM/PM", "", "2024-03-05 12:30"));
+            Assert.Equal("12:30 AM", Display("0", "hh:mm AM/PM", "", "2024-03-05 00:30"));
+            Assert.Equal("01:30 pm", Display("0", "hh:mm am/pm", "", "2024-03-05 13:30"));
+            Assert.Equal("13:30", Display("0", "h:mm", "", "2024-03-05 13:30"));
             Assert.Equal("abc", Display("1", "0.00", "", "abc"));
         }
 

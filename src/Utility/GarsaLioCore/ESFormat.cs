@@ -513,6 +513,11 @@ namespace GarsaLio.Utility.GarsaLioCore
             string s = "";
             for (int i = 0; i < t.Length; i++)
             {
+                // With units, a zero digit is left out with its unit, so 20 reads as "two ten".
+                if (hasUnit && t[i] == '0')
+                {
+                    continue;
+                }
                 s += sV[int.Parse(t[i].ToString())];
                 if (hasUnit)
                 {
@@ -579,8 +584,8 @@ namespace GarsaLio.Utility.GarsaLioCore
                 case "M":
                     // Doubling the specifier and parsing drops the leading zero, so "h" at 09:00
                     // gives "9". It also avoids the single-character standard-format meaning of
-                    // "d" or "M".
-                    int val = int.Parse(time.ToString(fmt + fmt));
+                    // "d" or "M". "h" is doubled to 24-hour "HH", as "hh" is above.
+                    int val = int.Parse(time.ToString(fmt == "h" ? "HH" : fmt + fmt));
                     return val.ToString();
                 case "ddd": //Mon
                 case "dddd": //Tuesday
@@ -670,8 +675,9 @@ namespace GarsaLio.Utility.GarsaLioCore
 
                     var t = DateTime.Parse(txt);
                     // The order matters: longer tokens come before their prefixes, such as "mmmm"
-                    // before "mm" before "m", so the longest match is taken first.
-                    string[] getDateTimeStr = new string[] { "mmmmm", "mmmm", "mmm", "mm", "m", "ss", "s", "dddd", "ddd", "dd", "d", "yyyy", "yy", "hh", "h", "ss", "s", ".000", ".00", ".0", "aaaa", "aaa", "上午/下午", "AM/PM", "am/pm", "A/P", "a/p", "MM", "M" };
+                    // before "mm" before "m", so the longest match is taken first; "am/pm" comes
+                    // before them all, so its m letters are not taken for minutes or months.
+                    string[] getDateTimeStr = new string[] { "am/pm", "mmmmm", "mmmm", "mmm", "mm", "m", "ss", "s", "dddd", "ddd", "dd", "d", "yyyy", "yy", "hh", "h", "ss", "s", ".000", ".00", ".0", "aaaa", "aaa", "上午/下午", "AM/PM", "A/P", "a/p", "MM", "M" };
                     var sFmt = fmt;
                     //老管理平台如果用Dictionary将会时间类会丢失顺序，性能有影响
                     var sFmtDic = new SortedList<int, string>();//转换键集合
@@ -750,18 +756,26 @@ namespace GarsaLio.Utility.GarsaLioCore
                     {
                         if (dic.ContainsKey("hh"))
                         {
-                            // With an AM/PM marker present, hours from 12 on are shifted to the
-                            // 12-hour clock, so 13 gives 01. 12 becomes 00.
-                            if (int.Parse(dic["hh"]) >= 12)
+                            // With an AM/PM marker present, hours from 13 on are shifted to the
+                            // 12-hour clock, so 13 gives 01; noon stays 12 and midnight gives 12.
+                            if (int.Parse(dic["hh"]) > 12)
                             {
                                 dic["hh"] = (int.Parse(dic["hh"]) - 12).ToString("00");
+                            }
+                            else if (int.Parse(dic["hh"]) == 0)
+                            {
+                                dic["hh"] = "12";
                             }
                         }
                         if (dic.ContainsKey("h"))
                         {
-                            if (int.Parse(dic["h"]) >= 12)
+                            if (int.Parse(dic["h"]) > 12)
                             {
                                 dic["h"] = (int.Parse(dic["h"]) - 12).ToString();
+                            }
+                            else if (int.Parse(dic["h"]) == 0)
+                            {
+                                dic["h"] = "12";
                             }
                         }
                     }
@@ -874,7 +888,7 @@ namespace GarsaLio.Utility.GarsaLioCore
                 else if (VBFuncs.IsNumeric(sV) && s == "d7")
                 {
                     // 以数字展现的日期
-                    sTxt = VBFuncs.WeekdayName(int.Parse(sV));
+                    sTxt = VBFuncs.WeekdayName((int)double.Parse(sV));
                 }
                 else
                 {
