@@ -160,6 +160,9 @@ namespace ESWebbook8.Tests
             List<List<cell>> cells = page.m_oXlBookData.cells[0];
             Assert.Equal(("Title", "Signer", "", "Qty"), (cells[0][0].v, cells[0][2].v, cells[0][3].v ?? "", cells[5][1].v));
             Assert.NotEmpty(page.m_oXlBookData.cssLst);
+            string sql = "update rt set cssXml = replace(cssXml, '<rows/>', '')";
+            DBHelper.CreateDba(st).ExecSql(ref sql);
+            Assert.True(page.NewBookForPreview("1"), page.ErrDescription);
             Assert.False(page.NewBookForPreview("9"));
             Assert.NotEqual("", page.ErrDescription);
         }

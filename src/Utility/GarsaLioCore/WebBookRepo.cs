@@ -337,9 +337,7 @@ namespace GarsaLio.Utility.ESWebCore
                 string ht = "18";
                 if (!isHide && shNode.ChildNodes.Count > 0)
                 {
-                    // The sheet is assumed to have an "att" child whenever it has any child nodes;
-                    // otherwise this dereferences null.
-                    statusNode = (XmlElement)shNode.SelectSingleNode("att").SelectSingleNode("standard");
+                    statusNode = (XmlElement)shNode.SelectSingleNode("att/standard");
                     if (statusNode != null)
                     {
                         shD.displayHeader = statusNode.GetAttribute("header") == "1" ? true : false;
@@ -349,10 +347,12 @@ namespace GarsaLio.Utility.ESWebCore
                         ht = statusNode.GetAttribute("height");
 
                         shD.fontname = statusNode.GetAttribute("fontname");
-                        int fontsize = 10;
-                        // A missing or bad font size parses to 0, not 10, because TryParse
-                        // overwrites the initial value.
-                        Int32.TryParse(statusNode.GetAttribute("fontsize"), out fontsize);
+                        int fontsize;
+                        // A missing or bad font size gives 10.
+                        if (!Int32.TryParse(statusNode.GetAttribute("fontsize"), out fontsize))
+                        {
+                            fontsize = 10;
+                        }
                         fontsize = (int)base.Pt2Px(fontsize);
                         shD.fontsize = fontsize + "px";
                         
@@ -414,8 +414,7 @@ namespace GarsaLio.Utility.ESWebCore
                     }
                 }
                 rowStatus = (XmlElement)shNode.SelectSingleNode("att/rows");
-                // Assumes every sheet has an att/rows node.
-                if (rowStatus.HasAttribute("useStandardHeight"))
+                if (rowStatus != null && rowStatus.HasAttribute("useStandardHeight"))
                 {
                     var attr = rowStatus.GetAttribute("useStandardHeight");
                     if (!string.IsNullOrEmpty(attr))
