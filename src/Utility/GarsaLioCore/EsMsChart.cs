@@ -185,7 +185,7 @@ namespace GarsaLio.Utility.GarsaLioCore
             // non-numeric chartType leaves the type at 0.
             if (ChartNode.HasAttribute("ChartType"))
             {
-                iChartType = ConvertHelper.ToInt32(ChartNode.Attributes["ChartType"]);
+                iChartType = ConvertHelper.ToInt32(ChartNode.Attributes["ChartType"].Value);
             }
             else
             {
@@ -347,7 +347,7 @@ namespace GarsaLio.Utility.GarsaLioCore
                 int totalPercent = 100;
                 if (oChartSeri.ChartType == SeriesChartType.Doughnut)
                 {
-                    XmlElement oChartGroupNode = seriesNode.ParentNode.ParentNode.SelectSingleNode("ChartGroups/ChartGroup[@type=" + (oChartSeri.ChartType == SeriesChartType.Pie ? XlChartGroupsType.PieGroups : XlChartGroupsType.DoughnutGroups) + "]") as XmlElement;
+                    XmlElement oChartGroupNode = seriesNode.ParentNode.ParentNode.SelectSingleNode("ChartGroups/ChartGroup[@type=" + (oChartSeri.ChartType == SeriesChartType.Pie ? (int)XlChartGroupsType.PieGroups : (int)XlChartGroupsType.DoughnutGroups) + "]") as XmlElement;
                     totalPercent = 100 - Util.GetXmlAttrInt(oChartGroupNode, "DoughnutHoleSize", 0);
                 }
                 // totalPercent and seriesCount are integers, so this is integer division. With 3
@@ -1974,12 +1974,12 @@ namespace GarsaLio.Utility.GarsaLioCore
                     break;
 
                 case XlChartType.xlXYScatterLines:
-                    chartType = SeriesChartType.Spline;
+                    chartType = SeriesChartType.Line;
                     showMarker = true;
                     break;
 
                 case XlChartType.xlXYScatterLinesNoMarkers:
-                    chartType = SeriesChartType.Spline;
+                    chartType = SeriesChartType.Line;
                     break;
 
                 case XlChartType.xlXYScatterSmooth:
@@ -1988,7 +1988,7 @@ namespace GarsaLio.Utility.GarsaLioCore
                     break;
 
                 case XlChartType.xlXYScatterSmoothNoMarkers:
-                    chartType = SeriesChartType.Line;
+                    chartType = SeriesChartType.Spline;
                     break;
 
                 case XlChartType.xlStockHLC:
