@@ -29,7 +29,9 @@ namespace GarsaLio
                     // The conditions of sections 0 and 1 are tried in order, and the first match
                     // wins. For example, with "0.00;[红色]0.00" and value "-3", the test [>0] fails
                     // and [<0] matches. Section 1 is then used, the output is "3.00", and the
-                    // colour is left in the style table.
+                    // colour is left in the style table. A format of one section has no negative
+                    // section of its own, so a negative value is shown there with a leading "-".
+                    string sign = formatValue.IndexOf(';') == -1 && double.Parse(value) < 0 ? "-" : "";
                     for (int i = 0; i < 2; i++)//分析是否有表达式
                     {
                         format0 = style["format" + i].ToString();
@@ -37,14 +39,10 @@ namespace GarsaLio
                         if (this.AnalysisExpression(value, expression0))
                         {
                             style.Add("used", i);//指定用哪个格式
-                            value0 = TransFormDouble(value, format0);
-                            if (style.ContainsKey("num2"))
+                            value0 = sign + TransFormDouble(value, format0);
+                            if (style.ContainsKey("num" + i))
                             {
-                                return TransFormChinese(value0, style["num2"].ToString());
-                            }
-                            else if (style.ContainsKey("num1"))
-                            {
-                                return TransFormChinese(value0, style["num1"].ToString());
+                                return TransFormChinese(value0, style["num" + i].ToString());
                             }
                             return value0;
                         }
@@ -53,7 +51,7 @@ namespace GarsaLio
                     // section 2 is used.
                     style.Add("used", 2);
                     format0 = style["format2"].ToString();
-                    return TransFormDouble(value, format0);
+                    return sign + TransFormDouble(value, format0);
                 }
                 else if (this.isDate(value))
                 {
@@ -119,10 +117,11 @@ namespace GarsaLio
                 else if (tmpPostiveFormatValues.Length == 1)//若只有正位的值
                 {
                     // With a single section, all four slots use the same text, and each slot gets
-                    // its own default condition.
+                    // its own default condition; the zero slot, which may hold none, gets the text
+                    // without its condition.
                     for (int i = 0; i < 4; i++)
                     {
-                        AnalysisFormatValue(i, tmpPostiveFormatValues[0], style);
+                        AnalysisFormatValue(i, i == 2 ? Regex.Replace(tmpPostiveFormatValues[0], @"\[(<=|>=|>|<|=)[0-9]+\]", "") : tmpPostiveFormatValues[0], style);
                     }
                 }
                 else if (tmpPostiveFormatValues.Length == 2)
@@ -131,7 +130,7 @@ namespace GarsaLio
                     // If the first section carries an explicit condition, the second section acts
                     // as the alternative and is reused as the fallback. Otherwise the second
                     // section is the negative format and zero falls back to the first section.
-                    if (style.ContainsKey("expression0"))
+                    if (Regex.IsMatch(tmpPostiveFormatValues[0], @"\[(<=|>=|>|<|=)[0-9]+\]"))
                     {
                         AnalysisFormatValue(1, tmpPostiveFormatValues[1], style);
                         AnalysisFormatValue(2, style["format1"].ToString(), style);
@@ -244,7 +243,7 @@ namespace GarsaLio
             #region 是否有颜色
             string[] colors1 = new string[] { "[黑色]", "[白色]", "[红色]", "[青色]", "[蓝色]", "[黄色]", "[洋红]", "[绿色]", 
                 "[black]", "[white]", "[red]", "[cyan]", "[blue]", "[yellow]", "[fuchsia]", "[green]" };
-            for (int j = 0; j < colors1.Length - 1; j++)
+            for (int j = 0; j < colors1.Length; j++)
             {
                 if (formatValue.IndexOf(colors1[j]) > -1)
                 {
@@ -265,9 +264,9 @@ namespace GarsaLio
             else if (mc2.Count == 1)
             {
                 Match mt1 = mc2[0];
-                string tmpNum1 = mt1.Value.Substring(2, mt1.Value.Length - 5);
+                string tmpNum1 = mt1.Value.Substring(3, mt1.Value.Length - 4);
                 int color = 0;
-                if (int.TryParse(tmpNum1, out color))
+                if (!int.TryParse(tmpNum1, out color))
                 {
                     throw new Exception("1");
                 }
@@ -300,7 +299,7 @@ namespace GarsaLio
 
             #region 是否替换掉处理方式
             // Without an AM/PM designator, 'h' is turned into 'H', so hours print in 24-hour form.
-            if (formatValue.IndexOf("tt") == -1)
+            if (formatValue.IndexOf("tt") == -1 && style["culture" + i].ToString() == "")
             {
                 formatValue = formatValue.Replace("h", "H");
             }
@@ -426,7 +425,8 @@ namespace GarsaLio
                 return "";
             }
             // The absolute value is formatted, so the sign never comes from here. A negative
-            // section shows its sign through its own literals, such as parentheses or "-".
+            // section shows its sign through its own literals, such as parentheses or "-", and
+            // TransForm puts "-" before the text of a format of one section.
             return string.Format("{0:" + tmpFormat + "}", Math.Abs(valueNum));
         }
 
@@ -481,6 +481,7 @@ namespace GarsaLio
             if (value.Substring(0, 1) == "-")
             {
                 flag = true;
+                outPutValue = value.Substring(1);
             }
             else
             {
@@ -577,13 +578,15 @@ namespace GarsaLio
                 outputValue = values1[0][values1[0].Length - 11].ToString() + "百" + outputValue;
             }
             // Collapses zero runs. The zeros before 十 and 百 are reduced first, and then before 千
-            // and 万. For example, 1005 gives 一千Ｏ百Ｏ十五, which becomes 一千ＯＯ五 and then 一千Ｏ五.
+            // and 万, which stays unless its whole group is zero. For example, 1005 gives
+            // 一千Ｏ百Ｏ十五, which becomes 一千ＯＯ五 and then 一千Ｏ五; 100000 gives 一十万.
             outputValue = outputValue.Replace("Ｏ十", "Ｏ");
             outputValue = outputValue.Replace("Ｏ百", "Ｏ");
             outputValue = outputValue.Replace("ＯＯＯ", "Ｏ");
             outputValue = outputValue.Replace("ＯＯ", "Ｏ");
             outputValue = outputValue.Replace("Ｏ千", "Ｏ");
-            outputValue = outputValue.Replace("Ｏ万", "Ｏ");
+            outputValue = outputValue.Replace("ＯＯ万", "Ｏ");
+            outputValue = outputValue.Replace("Ｏ万", "万");
             outputValue = outputValue.Replace("ＯＯＯ", "Ｏ");
             outputValue = outputValue.Replace("ＯＯ", "Ｏ");
             // A trailing zero is dropped, so 10 gives 一十 rather than 一十Ｏ. An empty result here
@@ -595,7 +598,7 @@ namespace GarsaLio
             if (values1.Length > 1)//小数点后面
             {
                 outputValue += ".";
-                for (int i = 0; i < values1[1].Length - 1; i++)
+                for (int i = 0; i < values1[1].Length; i++)
                 {
                     outputValue += values1[1][i];
                 }
@@ -676,7 +679,8 @@ namespace GarsaLio
             outputValue = outputValue.Replace("零零零", "零");
             outputValue = outputValue.Replace("零零", "零");
             outputValue = outputValue.Replace("零仟", "零");
-            outputValue = outputValue.Replace("零万", "零");
+            outputValue = outputValue.Replace("零零万", "零");
+            outputValue = outputValue.Replace("零万", "万");
             outputValue = outputValue.Replace("零零零", "零");
             outputValue = outputValue.Replace("零零", "零");
             if (outputValue.Substring(outputValue.Length - 1) == "零")
@@ -686,7 +690,7 @@ namespace GarsaLio
             if (values1.Length > 1)//小数点后面
             {
                 outputValue += ".";
-                for (int i = 0; i < values1[1].Length - 1; i++)
+                for (int i = 0; i < values1[1].Length; i++)
                 {
                     outputValue += values1[1][i];
                 }

@@ -34,6 +34,24 @@ namespace ESWebbook8.Tests
             Assert.Equal("", Custom("abc", "0;-0;0"));
         }
 
+        [Theory]
+        [InlineData("5", "[颜色10]0.00", "5.00")]
+        [InlineData("5", "[green]0.00", "5.00")]
+        [InlineData("100000", "[DBnum1]0", "一十万")]
+        [InlineData("100000", "[DBnum2]0", "壹拾万")]
+        [InlineData("12.35", "[DBnum1]0.00", "一十二.三五")]
+        [InlineData("12.35", "[DBnum2]0.00", "壹拾贰.叁伍")]
+        [InlineData("5", "0;[DBnum1]0", "5")]
+        [InlineData("0", "0.00;(0.00)", "0.00")]
+        [InlineData("150", "[>=100]0.00", "150.00")]
+        [InlineData("2024/3/5 15:04", "h:mm a/p", "3:04 P")]
+        [InlineData("-5", "0.00", "-5.00")]
+        [InlineData("-5", "[DBnum1]0", "负五")]
+        public void CustomFormatRows(string value, string format, string expected)
+        {
+            Assert.Equal(expected, Custom(value, format));
+        }
+
         [Fact]
         public void NumberFormat()
         {
