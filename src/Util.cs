@@ -56,10 +56,9 @@ namespace GarsaLio
         public static int GetAttributeInt(this XmlNode node, string name, int defaultVal = 0)
         {
             var val = GetAttribute(node, name);
-            // The default is lost: TryParse writes 0 to defaultVal when it fails, so unparsable or
-            // missing values give 0.
-            int.TryParse(val, out defaultVal);
-            return defaultVal;
+            // A missing or unparsable value gives the default.
+            int i;
+            return int.TryParse(val, out i) ? i : defaultVal;
         }
 
         public static string GetAttribute(this XmlNode node, string name)
@@ -168,9 +167,9 @@ namespace GarsaLio
         public static int IntVal(this string val, int defaultVal = 0)
         {
             if (val == null) { return defaultVal; }
-            // The same applies here: any non-null string that does not parse gives 0, not
-            // defaultVal.
-            Int32.TryParse(val, out defaultVal); return defaultVal;
+            // A string that does not parse gives the default too.
+            int i;
+            return Int32.TryParse(val, out i) ? i : defaultVal;
         }
         /// <summary>
         /// Deep copy through a JSON round trip, so only members that serialize survive.
@@ -456,13 +455,13 @@ namespace GarsaLio
             {
                 var oriR = serializer.ContractResolver as DefaultContractResolver;
                 // DataTable columns are written with a DefaultContractResolver, so their names are
-                // not camel-cased. The original resolver is put back afterwards.
+                // not camel-cased. A serializer of its own, with the same converters, writes them,
+                // since the given one may be shared by other threads.
                 if (oriR.GetType() != typeof(DefaultContractResolver))
                 {
-                    serializer.ContractResolver = ContractResolver;
+                    serializer = JsonSerializer.Create(new JsonSerializerSettings { NullValueHandling = serializer.NullValueHandling, Converters = serializer.Converters, ContractResolver = ContractResolver });
                 }
                 base.WriteJson(writer, value, serializer);
-                serializer.ContractResolver = oriR;
 
             }
         }
@@ -1136,6 +1135,7 @@ namespace GarsaLio
             while (text.Length > 0)
             {
                 var match = System.Text.RegularExpressions.Regex.Match(text, reg);
+                if (!match.Success) { break; }
                 var cond = doc.CreateElement("cond");
                 cond.SetAttribute("f", match.Result("${f}"));
                 cond.SetAttribute("op", "=");
@@ -1198,6 +1198,7 @@ namespace GarsaLio
                             ss.Close();
                         }
                     }
+                    z.Close();
                     // An archive with no file content, or an empty file, gives "", not a hash.
                     if(stream.Length==0)
                     {
@@ -1270,15 +1271,15 @@ namespace GarsaLio
         /// </summary>
         /// <param name="size"></param>
         /// <returns></returns>
-        public static int GetFileSizeLimit(string size)
+        public static long GetFileSizeLimit(string size)
         {
-            var iSize = 0;
+            long iSize = 0;
             if (!string.IsNullOrEmpty(size))
             {
                 var r = Regex.Match(size, @"(?<v>\d+)(?<u>.*?)[Bb]?$");
                 if (r.Success)
                 {
-                    iSize = int.Parse(r.Result("${v}"));
+                    iSize = long.Parse(r.Result("${v}"));
                     switch (r.Result("${u}").ToUpper())
                     {
                         case "K":
@@ -1309,7 +1310,7 @@ namespace GarsaLio
         /// true压缩成功或不需要压缩
         /// false压缩失败，或压缩到某个阈值后仍超过指定大小
         /// </returns>
-        public static bool CompressImage(string path, int fileSizeLimit, int dftWidth = 1080)
+        public static bool CompressImage(string path, long fileSizeLimit, int dftWidth = 1080)
         {
             // Only these extensions are accepted. The file is rewritten as JPEG bytes at the same
             // path, whatever its extension.

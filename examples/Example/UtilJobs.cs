@@ -17,7 +17,7 @@ namespace Example
             jobs["compressimage"] = a =>
             {
                 string path = Path.GetFullPath(a[0]);
-                int limit = Util.GetFileSizeLimit(a[1]);
+                long limit = Util.GetFileSizeLimit(a[1]);
                 long before = new FileInfo(path).Length;
                 bool ok = Util.CompressImage(path, limit);
                 return "limit " + limit + ": " + before + " -> " + new FileInfo(path).Length + " bytes, " + (ok ? "fits" : "does not fit");

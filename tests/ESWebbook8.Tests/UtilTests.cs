@@ -3,7 +3,9 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using GarsaLio;
+using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -43,7 +45,7 @@ namespace ESWebbook8.Tests
         [Fact]
         public void CompressImageShrinksAJpegUnderTheLimit()
         {
-            int limit = Util.GetFileSizeLimit("100KB");
+            long limit = Util.GetFileSizeLimit("100KB");
             string big = Jpeg("big.jpg", 1600, 1200), small = Jpeg("small.jpg", 200, 150);
             byte[] smallBytes = File.ReadAllBytes(small);
             Assert.True(new FileInfo(big).Length > limit);
@@ -57,6 +59,7 @@ namespace ESWebbook8.Tests
                 Assert.Equal(ImageFormat.Jpeg.Guid, img.RawFormat.Guid);
             }
             Assert.Equal(smallBytes, File.ReadAllBytes(small));
+            Assert.Equal(2L << 30, Util.GetFileSizeLimit("2GB"));
         }
 
         [Fact]
@@ -67,6 +70,25 @@ namespace ESWebbook8.Tests
 
             Assert.Equal("b1946ac92492d2347c6235b4d2611184", Util.ComputeMd5(path));
             Assert.Throws<FileNotFoundException>(() => Util.ComputeMd5(Path.Combine(dir, "missing.txt")));
+
+            string zip = Path.Combine(dir, "hello.zip");
+            using (var zos = new ZipOutputStream(File.Create(zip)))
+            {
+                zos.PutNextEntry(new ZipEntry("hello.txt"));
+                zos.Write(File.ReadAllBytes(path), 0, 6);
+            }
+            Assert.Equal("b1946ac92492d2347c6235b4d2611184", Util.ComputeMd5(zip, true));
+            File.Open(zip, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
+        [Fact]
+        public void GetAttributeIntKeepsTheDefault()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<r x='7' y='a'/>");
+            Assert.Equal(7, doc.DocumentElement.GetAttributeInt("x", 1));
+            Assert.Equal(1, doc.DocumentElement.GetAttributeInt("y", 1));
+            Assert.Equal(1, doc.DocumentElement.GetAttributeInt("z", 1));
         }
 
         [Fact]
