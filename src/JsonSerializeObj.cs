@@ -54,10 +54,11 @@ namespace GarsaLio
 
             Type t = this.GetType();
 
-            // A member name absent from info, or a property without a setter, makes this loop
-            // throw.
+            // A member name absent from info makes this loop throw. A property without a setter
+            // is skipped; an auto-property's value comes back through its backing field.
             foreach (PropertyInfo field in t.GetProperties(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public))
             {
+                if (!field.CanWrite) continue;
                 field.SetValue(this, JsonConvert.DeserializeObject(info.GetString(field.Name), field.PropertyType, JsonSetting), null);
             }
             foreach (FieldInfo field in t.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public))

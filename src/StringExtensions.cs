@@ -22,7 +22,7 @@ namespace GarsaLio
             // two places with the current culture's separator, so 3.456 gives "3.46".
             if (value == Math.Truncate(value))
             {
-                return ((int)value).ToString();
+                return value.ToString("0");
             }
 
             return value.ToString("f2");

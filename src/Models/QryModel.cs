@@ -656,18 +656,18 @@ namespace GarsaLio.Models
                 XmlElement xe0 = doc.CreateElement("option");
                 xe0.SetAttribute("name", k);
                 string tp = Items[k];
-                // Writing maps 2 to N and 3 to D, the reverse of reading; other codes are written
-                // as they stand.
+                // Writing maps 2 to D and 3 to N, as reading does; other codes are written as they
+                // stand.
                 switch (Items[k])
                 {
                     case "1":
                         tp = "S";
                         break;
                     case "2":
-                        tp = "N";
+                        tp = "D";
                         break;
                     case "3":
-                        tp = "D";
+                        tp = "N";
                         break;
                 }
 
