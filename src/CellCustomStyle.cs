@@ -589,9 +589,9 @@ namespace GarsaLio
             outputValue = outputValue.Replace("Ｏ万", "万");
             outputValue = outputValue.Replace("ＯＯＯ", "Ｏ");
             outputValue = outputValue.Replace("ＯＯ", "Ｏ");
-            // A trailing zero is dropped, so 10 gives 一十 rather than 一十Ｏ. An empty result here
-            // would throw on Substring.
-            if (outputValue.Substring(outputValue.Length - 1) == "Ｏ")
+            // A trailing zero is dropped, so 10 gives 一十 rather than 一十Ｏ, but a lone zero, as
+            // in 0.5, stays.
+            if (outputValue.Length > 1 && outputValue.Substring(outputValue.Length - 1) == "Ｏ")
             {
                 outputValue = outputValue.Substring(0, outputValue.Length - 1);
             }
@@ -683,7 +683,7 @@ namespace GarsaLio
             outputValue = outputValue.Replace("零万", "万");
             outputValue = outputValue.Replace("零零零", "零");
             outputValue = outputValue.Replace("零零", "零");
-            if (outputValue.Substring(outputValue.Length - 1) == "零")
+            if (outputValue.Length > 1 && outputValue.Substring(outputValue.Length - 1) == "零")
             {
                 outputValue = outputValue.Substring(0, outputValue.Length - 1);
             }

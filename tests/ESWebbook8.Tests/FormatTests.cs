@@ -41,6 +41,7 @@ namespace ESWebbook8.Tests
         [InlineData("100000", "[DBnum2]0", "壹拾万")]
         [InlineData("12.35", "[DBnum1]0.00", "一十二.三五")]
         [InlineData("12.35", "[DBnum2]0.00", "壹拾贰.叁伍")]
+        [InlineData("0.5", "[DBnum2]0.0", "零.伍")]
         [InlineData("5", "0;[DBnum1]0", "5")]
         [InlineData("0", "0.00;(0.00)", "0.00")]
         [InlineData("150", "[>=100]0.00", "150.00")]
