@@ -6,6 +6,7 @@
 --   A2 Amount B2 [Amount]     A6 Item    B6 Qty
 --   A3 Day    B3 [Day]        A7:A9 [Item] (a dropdown)  B7:B9 [Qty]
 --   A4 No     B4 [No]         A10 Total  B10 =SUM(B7:B9)
+--   A11:E11 Plans by month (one merged cell)
 --   A12 Month B12:D12 [Month] and A13 Plan B13:D13 [Plan]: a table that repeats by column
 --   E12 Sum   E13 =SUM(B13:D13)
 -- Amount over 100 takes style 2 (red text); Amount must be a number from 0 to 1000; No gets the
@@ -28,7 +29,7 @@ update rt set cssXml = '<WebContent ver="1.1">'
     || '<bk><sh i="1" n="Sheet1" r1="1" c1="1" rn="13" cn="5"><att><standard header="1" gridline="1" width="60" height="18" fontname="Arial" fontsize="10"/><rows/><cols/></att></sh></bk>'
     || '<cs><cssh i="1">'
     || '<c r1="1" c1="1"><val v="Title">Title</val></c><c r1="2" c1="1"><val v="Amount">Amount</val></c><c r1="3" c1="1"><val v="Day">Day</val></c><c r1="4" c1="1"><val v="No">No</val></c>'
-    || '<c r1="5" c1="1"><val v="Double">Double</val></c><c r1="5" c1="2" fs="1"/><c r1="6" c1="1"><val v="Item">Item</val></c><c r1="6" c1="2"><val v="Qty">Qty</val></c><c r1="10" c1="1"><val v="Total">Total</val></c><c r1="10" c1="2" fs="1"/><c r1="12" c1="1"><val v="Month">Month</val></c><c r1="13" c1="1"><val v="Plan">Plan</val></c>'
+    || '<c r1="5" c1="1"><val v="Double">Double</val></c><c r1="5" c1="2" fs="1"/><c r1="6" c1="1"><val v="Item">Item</val></c><c r1="6" c1="2"><val v="Qty">Qty</val></c><c r1="10" c1="1"><val v="Total">Total</val></c><c r1="10" c1="2" fs="1"/><c r1="11" c1="1" c2="5"><val v="Plans by month">Plans by month</val></c><c r1="12" c1="1"><val v="Month">Month</val></c><c r1="13" c1="1"><val v="Plan">Plan</val></c>'
     || '<c r1="12" c1="5"><val v="Sum">Sum</val></c><c r1="13" c1="5" fs="1"/>'
     || '</cssh></cs>'
     || '<css><xl id="1"/><xl id="2" color="#FF0000"/></css><options/>'

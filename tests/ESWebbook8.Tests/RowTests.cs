@@ -65,7 +65,11 @@ namespace ESWebbook8.Tests
         public void ColumnsInsertedIntoATableRepeatingByColumnMoveTheColumnsToTheRight()
         {
             WebBookRepo repo = CaseTests.OpenSaved("addcol", "<d><f i='Title' v='Cols'/><f i='Month' v='Jan'/><f i='Plan' v='1'/><f i='Month' v='Apr'/><f i='Plan' v='4'/><f i='Month' v='May'/><f i='Plan' v='5'/></d>", out CESTypeConnState st);
+            // A11:E11 is one merged cell; the inserted columns widen it, a deleted one narrows it.
+            string Merge() => repo.m_oXlBookData.cells[0][10][0].colSpan + ":" + string.Join(",", repo.m_oXlBookData.cells[0][10].Skip(1).Select(cell => cell.mergedC));
+            Assert.Equal("5:1,2,3,4,", Merge());
             repo.ExpandRowCol("addcol", 2, 0, 11, 2);
+            Assert.Equal("7:1,2,3,4,5,6,", Merge());
             CalcTests.Edit(repo, 11, 2, "Feb");
             CalcTests.Edit(repo, 11, 3, "Mar");
             Assert.True(CaseTests.Save(repo, st));
@@ -73,6 +77,7 @@ namespace ESWebbook8.Tests
             const string months = "select group_concat(Month, '|') from (select Month from sample_months order by rn)";
             Assert.Equal("Jan|Feb|Mar|Apr|May", CaseTests.Value(st, months));
             repo.ExpandRowCol("delcol", 1, 0, 11, 3);
+            Assert.Equal("6:1,2,3,4,5,", Merge());
             Assert.True(CaseTests.Save(repo, st));
             Assert.Equal("Jan|Feb|Apr|May", CaseTests.Value(st, months));
         }

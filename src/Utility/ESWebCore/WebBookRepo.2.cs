@@ -1213,9 +1213,9 @@ namespace GarsaLio.Utility.ESWebCore
 
 					// 跟合并单元格关联
 					if( hasmergeinfo ) {
-						// mergedC is a string, so += j appends digits instead of adding, e.g. "1"
-						// with j=2 gives "12".
-						cell.mergedC += j ;
+						// mergedC is a string, so it is parsed and j added, e.g. "1" with j=2
+						// gives "3".
+						cell.mergedC = (int.Parse(cell.mergedC) + j) + "";
 					}
                     //注意卡片式的表格如何插入列的问题，被插入的cell所在的行xx数量，要影响位于此行上其他的格子的强制插入， update2022-10-20插入右侧一个新列后右侧的数据丢失问题
 					Util.InsertCell( row, m ,cell ) ; 

@@ -418,7 +418,7 @@ namespace GarsaLio.Utility.ESWebCore
             {
                 if ((baseRC - 1) >= 0 && minR1 > 0)
                 {
-                    for (int r = minR1; r <= maxR2; r++)
+                    for (int r = minR1 - 1; r < maxR2; r++)
                     {
                         if (arrRow.Contains(r)) continue;
                         List<cell> row = oArr[r];
@@ -456,7 +456,7 @@ namespace GarsaLio.Utility.ESWebCore
                                     {
                                         for (int jj = 0; jj <= rest - 1; jj++)
                                         {
-                                            oCell = oArr[r + ii][baseRC + delNum + jj];
+                                            oCell = oArr[r + ii][baseRC - 1 + delNum + jj];
                                             oCell.mergedC = (Util.IntVal(oCell.mergedC) 
                                                 - delNum).ToString();
                                         }
@@ -471,7 +471,7 @@ namespace GarsaLio.Utility.ESWebCore
             {
                 if ((baseRC + delNum) <= oArr[minR1].Count - 1 && minR1 > 0)
                 {
-                    for (int r = minR1; r <= maxR2; r++)
+                    for (int r = minR1 - 1; r < maxR2; r++)
                     {
                         if (arrRow2.Contains(r)) continue;
                         List<cell> row = oArr[r];

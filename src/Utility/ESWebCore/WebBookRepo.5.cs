@@ -358,8 +358,8 @@ namespace GarsaLio.Utility.ESWebCore
             else
             {
                 rowIdx = r - oCell.mergedR.ToInt32();
-                startCell = arrTab[rowIdx][c - oCell.mergedC.ToInt32()];
-                if (string.IsNullOrWhiteSpace(oCell.colSpan))
+                startCell = Util.GetCell(arrTab[rowIdx], c - oCell.mergedC.ToInt32());
+                if (string.IsNullOrWhiteSpace(startCell.colSpan))
                 {
                     return false;
                 }
