@@ -880,9 +880,9 @@ namespace GarsaLio.Utility.ESWebCore
             for (r = 0; r <= (r2 - r1); r++)
             {
                 r3 = r1 + r;
-                // r3 is 1-based while arrtab.Count is a 0-based bound, so a merge running past the
-                // sheet ends the whole method early, and the last existing row is never marked.
-                if (r3 >= arrtab.Count) { return; }
+                // r3 is 1-based, so a merge running past the last row of the sheet ends the
+                // method there.
+                if (r3 > arrtab.Count) { return; }
 
                 row = arrtab[r3-1];
                 for (c = 0; c <= (c2 - c1); c++)
@@ -895,9 +895,9 @@ namespace GarsaLio.Utility.ESWebCore
                     {
                         c3 = c1 + c;
 
-                        // Same 1-based check for columns: once c3 reaches row.Count the rest of
+                        // Same 1-based check for columns: once c3 passes row.Count the rest of
                         // this row is skipped, but later rows are still processed.
-                        if (c3 >= row.Count) { break; }
+                        if (c3 > row.Count) { break; }
 
                         //原有的相对关系,分别按照是否首行、右侧是否存在来做以来关系
                         relTo = Util.GetCell(arrtab, r3, c3);
