@@ -369,10 +369,8 @@ namespace GarsaLio.Utility.ESWebCore{
                 {
                     if (i >= arrTab[oR1].Count) { break; }
                     oTmpCell = Util.GetCell(arrTab, oR1, i);
-                    // Only colSpan "" counts as unmerged here. A null colSpan would reach
-                    // Convert.ToInt32, which returns 0 for null, and mergeToC would then come out
-                    // as i - 1.
-                    if (oTmpCell.colSpan != "")
+                    // A null or empty colSpan counts as unmerged, as rowSpan does above.
+                    if (!string.IsNullOrEmpty(oTmpCell.colSpan))
                     {
                         mergeToC = i + Convert.ToInt32(oTmpCell.colSpan) - 1;
                         xl_UnMerge_Cell(ref oTmpCell, flag, sheetIdx, oR1, i, ref arrTab);
@@ -584,7 +582,7 @@ namespace GarsaLio.Utility.ESWebCore{
                 }
                 // The last run is closed here, because the loop only closes a run when the value
                 // changes.
-                if (toR > fromR && newVal.Length > 0)
+                if (toR > fromR && !string.IsNullOrEmpty(newVal))
                 {
                     setMergeCell(sheetIdx, fromR, oC1, toR, oC2);
                 }
@@ -623,7 +621,7 @@ namespace GarsaLio.Utility.ESWebCore{
                     oldValByMergeDepend = newValByMergeDepend;
                     fromC = roodIndex; toC = roodIndex;
                 }
-                if (toC > fromC && newVal.Length > 0)
+                if (toC > fromC && !string.IsNullOrEmpty(newVal))
                 {
                     setMergeCell(sheetIdx, oR1, fromC, oR2, toC);
                 }
