@@ -893,10 +893,10 @@ namespace GarsaLio.Utility.ESWebCore
                     var allF = m_hAllFormula[key];
                     var protectedS = m_oXlBookData.sheets
                         .Exists(t => t.protect && t.index == allF.sh - 1);
-                    // Once any formula lies on an unprotected sheet, trigerOpenF stays false for
-                    // the rest of the loop, so remaining formulas queue only when blank.
-                    trigerOpenF = !protectedS?false:trigerOpenF;
-                    GetNeedCalOnRCNode(allF.sh, allF.r, allF.c, !trigerOpenF);
+                    // A formula on an unprotected sheet queues only when blank; each formula is
+                    // judged by its own sheet.
+                    bool trigerF = !protectedS?false:trigerOpenF;
+                    GetNeedCalOnRCNode(allF.sh, allF.r, allF.c, !trigerF);
                 }
             }
         }
