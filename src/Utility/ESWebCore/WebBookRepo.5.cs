@@ -781,7 +781,7 @@ namespace GarsaLio.Utility.ESWebCore
                 // Commas wrap both the list and the id, so sheet 1 does not match inside "12".
                 string exceptShCond = "[contains(',"+partSheets+",',concat(',',@sh,','))]";
                 nodes = tpRoot.SelectNodes("ts/t" + exceptShCond);
-                foreach (XmlElement tNode in nodes)
+                foreach (XmlElement tNode in nodes.Cast<XmlElement>().ToList())
                 {
                     tNode.ParentNode.RemoveChild(tNode);
                     XmlNode dNode = DNode.SelectSingleNode("t[@i=" + tNode.GetAttribute("i") + "]");
@@ -792,12 +792,12 @@ namespace GarsaLio.Utility.ESWebCore
                 }
                 exceptShCond = "[contains(',"+partSheets+",',concat(',',@i,','))]";
                 nodes = tpRoot.SelectNodes("WebContent/bk/sh"+ exceptShCond);
-                foreach (XmlElement sheetNodeInWc in nodes)
+                foreach (XmlElement sheetNodeInWc in nodes.Cast<XmlElement>().ToList())
                 {
                     sheetNodeInWc.ParentNode.RemoveChild(sheetNodeInWc);
                 }
                 nodes = tpRoot.SelectNodes("WebContent/cs/cssh" + exceptShCond);
-                foreach (XmlElement csshNodeInWc in nodes)
+                foreach (XmlElement csshNodeInWc in nodes.Cast<XmlElement>().ToList())
                 {
                     csshNodeInWc.ParentNode.RemoveChild(csshNodeInWc);
                 }
