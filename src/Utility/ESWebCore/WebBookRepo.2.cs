@@ -155,7 +155,7 @@ namespace GarsaLio.Utility.ESWebCore
 
 		                if (String.IsNullOrEmpty(oCell.sOld) && !String.IsNullOrEmpty(oCell.s))
 		                {
-		                    oCell.sOld = oCell.s;
+		                    oCell.sOld = tds + "";
 		                }
 
 		                doChStyle = true;
@@ -979,10 +979,9 @@ namespace GarsaLio.Utility.ESWebCore
 			int bRC = baseRC;
 			int eRC = baseRC + delNum - 1;
 
-            // Refuses the delete if either end of the 1-based range [baseRC, baseRC+delNum-1] lies
-            // in a table repeating the other way. A table lying wholly inside the range is not
-            // caught by this test.
-            string exprXPath = "t[@sh={0} and @s={1} and ((@{2}1<={3} and {3}<=@{2}2) or (@{2}1<={4} and {4}<=@{2}2)) ]";
+            // Refuses the delete if the 1-based range [baseRC, baseRC+delNum-1] overlaps a table
+            // repeating the other way, including one lying wholly inside the range.
+            string exprXPath = "t[@sh={0} and @s={1} and @{2}1<={4} and {3}<=@{2}2 ]";
             exprXPath = String.Format(exprXPath,
 			    sh+1,					//当前插入数据块所在的sheet的编号sheet
 			    insertAt == "r" ? 3 : 2,// 3标识按行重复
