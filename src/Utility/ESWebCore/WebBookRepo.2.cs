@@ -155,7 +155,7 @@ namespace GarsaLio.Utility.ESWebCore
 
 		                if (String.IsNullOrEmpty(oCell.sOld) && !String.IsNullOrEmpty(oCell.s))
 		                {
-		                    oCell.sOld = oCell.s;
+		                    oCell.sOld = tds + "";
 		                }
 
 		                doChStyle = true;
@@ -880,9 +880,9 @@ namespace GarsaLio.Utility.ESWebCore
             for (r = 0; r <= (r2 - r1); r++)
             {
                 r3 = r1 + r;
-                // r3 is 1-based while arrtab.Count is a 0-based bound, so a merge running past the
-                // sheet ends the whole method early, and the last existing row is never marked.
-                if (r3 >= arrtab.Count) { return; }
+                // r3 is 1-based, so a merge running past the last row of the sheet ends the
+                // method there.
+                if (r3 > arrtab.Count) { return; }
 
                 row = arrtab[r3-1];
                 for (c = 0; c <= (c2 - c1); c++)
@@ -895,9 +895,9 @@ namespace GarsaLio.Utility.ESWebCore
                     {
                         c3 = c1 + c;
 
-                        // Same 1-based check for columns: once c3 reaches row.Count the rest of
+                        // Same 1-based check for columns: once c3 passes row.Count the rest of
                         // this row is skipped, but later rows are still processed.
-                        if (c3 >= row.Count) { break; }
+                        if (c3 > row.Count) { break; }
 
                         //原有的相对关系,分别按照是否首行、右侧是否存在来做以来关系
                         relTo = Util.GetCell(arrtab, r3, c3);
@@ -979,10 +979,9 @@ namespace GarsaLio.Utility.ESWebCore
 			int bRC = baseRC;
 			int eRC = baseRC + delNum - 1;
 
-            // Refuses the delete if either end of the 1-based range [baseRC, baseRC+delNum-1] lies
-            // in a table repeating the other way. A table lying wholly inside the range is not
-            // caught by this test.
-            string exprXPath = "t[@sh={0} and @s={1} and ((@{2}1<={3} and {3}<=@{2}2) or (@{2}1<={4} and {4}<=@{2}2)) ]";
+            // Refuses the delete if the 1-based range [baseRC, baseRC+delNum-1] overlaps a table
+            // repeating the other way, including one lying wholly inside the range.
+            string exprXPath = "t[@sh={0} and @s={1} and @{2}1<={4} and {3}<=@{2}2 ]";
             exprXPath = String.Format(exprXPath,
 			    sh+1,					//当前插入数据块所在的sheet的编号sheet
 			    insertAt == "r" ? 3 : 2,// 3标识按行重复
@@ -1213,9 +1212,9 @@ namespace GarsaLio.Utility.ESWebCore
 
 					// 跟合并单元格关联
 					if( hasmergeinfo ) {
-						// mergedC is a string, so += j appends digits instead of adding, e.g. "1"
-						// with j=2 gives "12".
-						cell.mergedC += j ;
+						// mergedC is a string, so it is parsed and j added, e.g. "1" with j=2
+						// gives "3".
+						cell.mergedC = (int.Parse(cell.mergedC) + j) + "";
 					}
                     //注意卡片式的表格如何插入列的问题，被插入的cell所在的行xx数量，要影响位于此行上其他的格子的强制插入， update2022-10-20插入右侧一个新列后右侧的数据丢失问题
 					Util.InsertCell( row, m ,cell ) ; 
