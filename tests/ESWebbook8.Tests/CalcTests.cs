@@ -95,6 +95,8 @@ namespace ESWebbook8.Tests
             Assert.Equal(("Cy", "42"), (changed["B1"]["v"], changed["B2"]["v"]));
             changed = Edit(repo, 1, 3, "Dan");
             Assert.Equal(("Dan", ""), (changed["B1"]["v"], changed["B2"]["v"]));
+            changed = Edit(repo, 1, 3, ";7");
+            Assert.Equal(("", "7"), (changed["B1"]["v"], changed["B2"]["v"]));
         }
 
         [Fact]

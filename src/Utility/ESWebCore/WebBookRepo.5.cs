@@ -702,10 +702,9 @@ namespace GarsaLio.Utility.ESWebCore
                 {
                     throw (new Exception(std2dBarRepo.ErrDescription));
                 }
-                // Empty pieces are dropped, so a doubled separator moves every later value one
-                // bound field forward.
+                // Empty pieces are kept, so each value goes to the bound field of its place.
                 string[] rsBark = barcode.Split(new string[] { barCode.SplitChars },
-                        StringSplitOptions.RemoveEmptyEntries);
+                        StringSplitOptions.None);
             int fCnt = fld.m_oFldIdBinds.Count;
                 int rCnt = rsBark.Length;
                 if (fCnt != 0)
