@@ -69,6 +69,7 @@ namespace ESWebbook8.Tests
             Assert.Equal("Fill:0", Value(st, "select group_concat(wft.name || ':' || wi.state) from wi join wft on wft.id = wi.wftId"));
             Assert.False(book.NewCase(st.db, "1", 1, ref msg, "<d><f i='Amount' v='3'/></d>", 0, true, false, true));
             Assert.NotEqual("", book.errDesc());
+            Assert.False(book.NewCase(st.db, "1", 1, ref msg, "<d><f i='Title' v='Bo'/><f i='Item' v='fig'/><f i='Item' v='kiwi'/><f i='Qty' v='1'/></d>", 0, false, false, true));
         }
 
         [Fact]

@@ -237,9 +237,12 @@ namespace GarsaLio.Utility.ESWebCore
           {
             continue;
           }
-          // A key that matches no field makes fld null, which throws on fld.Id and rolls back
-          // every write made so far.
+          // A key that matches no field is skipped, as an empty key is.
           ESRtField fld = this.GetFldObj(key, m_oESTabs, ref tab);
+          if (fld == null)
+          {
+            continue;
+          }
           object s = TransPara[key][0];
           string sTabId = "T" + tab.Id;
           string sFldId = "F" + fld.Id;
@@ -294,7 +297,7 @@ namespace GarsaLio.Utility.ESWebCore
           tab = m_oESTabs.Item(sTableName);
           string[] tmpKeys = hMultiKeys[key].Split(',');
           // The number of rows comes from the first key's value list. A shorter list for a later
-          // key throws out of range, and the whole call rolls back.
+          // key throws out of range, and the whole call rolls back and throws.
           int m = TransPara[tmpKeys[0]].Count;
 
           //首先处理需要插入数据的值
@@ -344,10 +347,11 @@ namespace GarsaLio.Utility.ESWebCore
       }
       catch (Exception err)
       {
-        // Errors are swallowed after the rollback, so the caller cannot tell a failed write from a
-        // successful one.
+        // Errors are thrown on after the rollback, so the caller does not go on as if the values
+        // were stored.
         if (bTrans)
           m_oLocalDba.RollbackTrans();
+        throw;
       }
     }
     // new version. ts=all, case.
