@@ -65,7 +65,7 @@ namespace GarsaLio.Utility.ESWebCore
                   {
                     // A single-row field is copied only when the old record holds a non-empty
                     // value, so an empty old value never overwrites the new record.
-                    if (re.get_fields(0) != "")
+                    if (Convert.ToString(re.get_fields(0)) != "")
                     {
                       s2 = "update @t set @f=(select @f from @t where kk='@kk0') where kk='@kk1' ";
                       s2 = s2.Replace("@t", sTable);
@@ -93,13 +93,13 @@ namespace GarsaLio.Utility.ESWebCore
               int count = tab.Style == CESEnum_TabStyle.eStMulRow ? 2 : 0;
               for (int i = 0; i <= count; i++)
               {
+                string sPartTable = sTable;
                 if (tab.Style == CESEnum_TabStyle.eStMulRow)
                 {
                   fs = aFlds[i];
-                  // The suffix is appended to the running name, so passes produce T5_0, then
-                  // T5_0_1, then T5_0_1_2. It is also appended on passes skipped by the empty-list
-                  // check, and the hFld key below receives the suffixed name.
-                  sTable = sTable + "_" + i;
+                  // Each pass targets its own part, T5_0, T5_1, T5_2, while the hFld key below
+                  // stays the table's name, T5.
+                  sPartTable = sTable + "_" + i;
                 }
                 if (string.IsNullOrEmpty(fs))
                   continue;
@@ -114,7 +114,7 @@ namespace GarsaLio.Utility.ESWebCore
                 // INSERT…SELECT duplicates every detail row of the old record under the new kk.
                 // This adds rows and does not replace any rows already stored under kk.
                 string s2 = "insert into @t (kk,@f) select '@kk1',@f from @t where kk='@kk0' ";
-                s2 = s2.Replace("@t", sTable);
+                s2 = s2.Replace("@t", sPartTable);
                 s2 = s2.Replace("@f", fs);
                 s2 = s2.Replace("@kk0", SqlStr(sLastKK));
                 s2 = s2.Replace("@kk1", SqlStr(kk));
