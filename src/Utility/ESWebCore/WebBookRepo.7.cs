@@ -71,27 +71,29 @@ namespace GarsaLio.Utility.ESWebCore
                             // UpdateTable calls in this loop, so each bound single-value field is
                             // written into the record located here.
                             primary.SetInt(1, oTargetTab.Style == CESEnum_TabStyle.ListInCol ? "rn" : "cn", recno);
-                            IESRecordset recordset = localDba.SelectTable(targetTab, flds[targetTab], primary);
-                            // An empty result means the located record does not exist yet. It is
-                            // inserted with mark=1 so the update below has a row to write into.
-                            if (recordset.rowCount == 0)
+                            using (IESRecordset recordset = localDba.SelectTable(targetTab, flds[targetTab], primary))
                             {
-                                cESParams recordM = new cESParams();
-                                recordM.SetText(0, "kk", thisBook.kk);
-                                recordM.SetInt(1, "mark", 1);
-                                if (oTargetTab.Style == CESEnum_TabStyle.ListInCol)
+                                // An empty result means the located record does not exist yet. It is
+                                // inserted with mark=1 so the update below has a row to write into.
+                                if (recordset.rowCount == 0)
                                 {
-                                    recordM.SetInt(recordM.count, "rn", recno);
+                                    cESParams recordM = new cESParams();
+                                    recordM.SetText(0, "kk", thisBook.kk);
+                                    recordM.SetInt(1, "mark", 1);
+                                    if (oTargetTab.Style == CESEnum_TabStyle.ListInCol)
+                                    {
+                                        recordM.SetInt(recordM.count, "rn", recno);
+                                    }
+                                    else if (oTargetTab.Style == CESEnum_TabStyle.ListInRow)
+                                    {
+                                        recordM.SetInt(recordM.count, "cn", recno);
+                                    }
+                                    else
+                                    {
+                                        throw new Exception("交叉表暂未实现。");
+                                    }
+                                    localDba.InsertTable(targetTab, recordM);
                                 }
-                                else if (oTargetTab.Style == CESEnum_TabStyle.ListInRow)
-                                {
-                                    recordM.SetInt(recordM.count, "cn", recno);
-                                }
-                                else
-                                {
-                                    throw new Exception("交叉表暂未实现。");
-                                }
-                                localDba.InsertTable(targetTab, recordM);
                             }
                         }
                     }
@@ -99,21 +101,25 @@ namespace GarsaLio.Utility.ESWebCore
                     // OCR中为命中的信息不会保存
                     if (oBind.BindRtfId != 0)
                     {
-                        if (oBind.OCRPartType == 0)
+                        // A content key that the recognised result lacks was not hit, and is not
+                        // written.
+                        if (oBind.OCRPartType == 0 && oInfo.Infos.ContainsKey(oBind.Content))
                         {
                             cESParams primaryM = new cESParams();
                             ESDataTypes bDtIntMain = dbType_(oBindFld.BaseType);
                             switch (bDtIntMain)
                             {
                                 case ESDataTypes.dt_Date_Ver3:
-                                    // DateTime.Parse and Double.Parse throw on text they cannot
-                                    // read, and the dictionary lookup throws when the recognised
-                                    // result has no entry for this content key. Any of these ends
-                                    // the whole method.
-                                    primaryM.SetDate(0, oBindFld.LocalName, DateTime.Parse(oInfo.Infos[oBind.Content]));
+                                    // Text that is no date or number is written as null, as the
+                                    // multi-row fill below does.
+                                    DateTime dtMain;
+                                    bool bDtMain = DateTime.TryParse(oInfo.Infos[oBind.Content], out dtMain);
+                                    primaryM.SetDate(0, oBindFld.LocalName, dtMain, !bDtMain);
                                     break;
                                 case ESDataTypes.dt_Double_Ver3:
-                                    primaryM.SetDouble(0, oBindFld.LocalName, Double.Parse(oInfo.Infos[oBind.Content]));
+                                    double dMain;
+                                    bool bDMain = Double.TryParse(oInfo.Infos[oBind.Content], out dMain);
+                                    primaryM.SetDouble(0, oBindFld.LocalName, dMain, !bDMain);
                                     break;
                                 case ESDataTypes.dt_Text_Ver3:
                                     primaryM.SetText(0, oBindFld.LocalName, oInfo.Infos[oBind.Content]);
@@ -534,6 +540,10 @@ namespace GarsaLio.Utility.ESWebCore
             }
         }
 
+        // The last number given to a copied picture, link or file, so that copies made within
+        // one tick of the clock still get numbers of their own.
+        private long m_lastFileNo;
+
         private string GetPicOrLinkFile(string no, CESEnum_PicOrLink type)
         {
             string ext = "";
@@ -556,9 +566,9 @@ namespace GarsaLio.Utility.ESWebCore
                 // the file name. A name without an underscore is kept whole.
                 fileName = fileName.Substring(fileName.IndexOf("_") + 1);
             }
-            // The ticks prefix gives each copy a new name, so File.Copy does not hit an existing
-            // file.
-            string newfile = m_conn.loginInfo.workDir + "\\" + DateTime.Now.Ticks + "_" + fileName;
+            // The ticks prefix, one more than the last number where the clock has not moved on,
+            // gives each copy a new name, so File.Copy does not hit an existing file.
+            string newfile = m_conn.loginInfo.workDir + "\\" + (m_lastFileNo = Math.Max(DateTime.Now.Ticks, m_lastFileNo + 1)) + "_" + fileName;
             File.Copy(file, newfile);
             return newfile;
         }
@@ -698,15 +708,18 @@ namespace GarsaLio.Utility.ESWebCore
                                     if (fld1.BaseType == CESEnum_BaseType.Picture) // 照片
                                     {
                                         // Pictures and links get a new ticks-based number as their
-                                        // value, so the copy gets its own file record and does not
-                                        // share the source's.
-                                        cell1.v = DateTime.Now.Ticks.ToString();
+                                        // value (one more than the last where the clock has not
+                                        // moved on), so the copy gets its own file record and does
+                                        // not share the source's. A picture without a source path
+                                        // has no file to record.
+                                        cell1.v = (m_lastFileNo = Math.Max(DateTime.Now.Ticks, m_lastFileNo + 1)).ToString();
                                         cell1.src = cell2.src;
-                                        CopyFile(CESEnum_PicOrLink.Picture, MapCellSrc(Server, cell1.src),thisBook.kk,cell1.v,fld.fldId,fld.sheetId,fld.Rng.r1+r,fld.Rng.c1+c); 
+                                        if (!string.IsNullOrEmpty(cell2.src))
+                                            CopyFile(CESEnum_PicOrLink.Picture, MapCellSrc(Server, cell1.src),thisBook.kk,cell1.v,fld.fldId,fld.sheetId,fld.Rng.r1+r,fld.Rng.c1+c); 
                                     }
                                     if (fld1.BaseType == CESEnum_BaseType.Link)
                                     {
-                                        cell1.v = DateTime.Now.Ticks.ToString();
+                                        cell1.v = (m_lastFileNo = Math.Max(DateTime.Now.Ticks, m_lastFileNo + 1)).ToString();
                                         cell1.src = cell2.src;
                                         if (!string.IsNullOrEmpty(cell2.src))
                                         {
@@ -722,8 +735,11 @@ namespace GarsaLio.Utility.ESWebCore
                                         else if (!(string.IsNullOrEmpty(cell2.v) || !string.IsNullOrEmpty(cell2.src)))
                                         {
                                             var path = GetPicOrLinkFile(cell2.v, CESEnum_PicOrLink.Link);
-                                            CopyFile(CESEnum_PicOrLink.Link, path, thisBook.kk, cell1.v, fld.fldId, fld.sheetId, fld.Rng.r1 + r, fld.Rng.c1 + c, cell1.txt);
-                                            cell1.src = Util.MakeRelative(path);
+                                            if (!string.IsNullOrEmpty(path))
+                                            {
+                                                CopyFile(CESEnum_PicOrLink.Link, path, thisBook.kk, cell1.v, fld.fldId, fld.sheetId, fld.Rng.r1 + r, fld.Rng.c1 + c, cell1.txt);
+                                                cell1.src = Util.MakeRelative(path);
+                                            }
                                         }
                                     }
                                 }
