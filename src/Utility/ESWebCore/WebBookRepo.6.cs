@@ -384,7 +384,7 @@ namespace GarsaLio.Utility.ESWebCore
                 para.val = GetVal(rtFld, rtTab.Style, r, c);
 
                 //新版本
-                if (pairs.Length >= 2)
+                if (pairs.Length >= 3)
                 {
                     para.cond = int.Parse(pairs[1]);
                     para.fill = int.Parse(pairs[2]);
@@ -582,10 +582,14 @@ namespace GarsaLio.Utility.ESWebCore
                 switch (dbType_(fldBind.BaseType))
                 {
                     case ESDataTypes.dtDateTime:
-                        pmOut.SetDate(0, fldBind.LocalName, DateTime.Parse(o.ToString()));
+                        DateTime dt;
+                        bool bDt = DateTime.TryParse(o.ToString(), out dt);
+                        pmOut.SetDate(0, fldBind.LocalName, dt, !bDt);
                         break;
                     case ESDataTypes.dtNumeric:
-                        pmOut.SetDouble(0, fldBind.LocalName, double.Parse(o.ToString()));
+                        double d;
+                        bool bD = double.TryParse(o.ToString(), out d);
+                        pmOut.SetDouble(0, fldBind.LocalName, d, !bD);
                         break;
                     case ESDataTypes.dtString:
                         pmOut.SetText(0, fldBind.LocalName, o.ToString());
@@ -726,10 +730,14 @@ namespace GarsaLio.Utility.ESWebCore
                 switch (dbType_(fldBind.BaseType))
                 {
                     case ESDataTypes.dtDateTime:
-                        pmOut.SetDate(0, fldBind.LocalName, DateTime.Parse(o.ToString()));
+                        DateTime dt;
+                        bool bDt = DateTime.TryParse(o.ToString(), out dt);
+                        pmOut.SetDate(0, fldBind.LocalName, dt, !bDt);
                         break;
                     case ESDataTypes.dtNumeric:
-                        pmOut.SetDouble(0, fldBind.LocalName, double.Parse(o.ToString()));
+                        double d;
+                        bool bD = double.TryParse(o.ToString(), out d);
+                        pmOut.SetDouble(0, fldBind.LocalName, d, !bD);
                         break;
                     case ESDataTypes.dtString:
                         pmOut.SetText(0, fldBind.LocalName, o.ToString());
