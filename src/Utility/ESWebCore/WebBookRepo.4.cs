@@ -440,7 +440,7 @@ namespace GarsaLio.Utility.ESWebCore{
             if (s.Length > 0) { Util.AppendProp(oCh, "s", s); }
             if (rowSpan >= 0) { Util.AppendProp(oCh, "rowSpan", rowSpan); }
             if (colSpan >= 0) { Util.AppendProp(oCh, "colSpan", colSpan); }
-            if (css.Length > 0) { Util.AppendProp(oCh, "xl", css); }
+            if (!string.IsNullOrEmpty(css)) { Util.AppendProp(oCh, "xl", css); }
             if (!string.IsNullOrEmpty(mergedR)) { Util.AppendProp(oCh, "mergedR", mergedR); }
             if (!string.IsNullOrEmpty(mergedC)) { Util.AppendProp(oCh, "mergedC", mergedC); }
         }
