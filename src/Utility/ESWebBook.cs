@@ -306,6 +306,7 @@ namespace GarsaLio.Utility
         /// <returns></returns>
         public bool InitData(string db, int userId, string rtId, string xmlData, int appId = 0, bool needResave = false)
         {
+            cESM repo = null;
             try
             {
                 const string strErrFmt_ = @"Error in ESWebBook.InitData:{0}-{1}-{2},{3}";
@@ -320,7 +321,7 @@ namespace GarsaLio.Utility
                 st.loginInfo.userId = userId;
                 #endregion
 
-                cESM repo = new cESM();
+                repo = new cESM();
                 repo.Connect(st, "", Util.localDbKey(st));
 
                 #region 获取表定义
@@ -406,6 +407,7 @@ namespace GarsaLio.Utility
                             {
                                 if (!tt.Add2DB())
                                 {
+                                    repo.dba.RollbackTrans();
                                     pushErr_(tt.ErrInfo.ErrNumber, String.Format(strErrFmt_, "InitData", db, rtId, tt.ErrInfo.ErrDescription));
                                     return false;
                                 }
@@ -443,6 +445,10 @@ namespace GarsaLio.Utility
                                             }
                                         }
                                     }
+                                    if (repo.dba.inTrans)
+                                    {
+                                        repo.dba.RollbackTrans();
+                                    }
                                     pushErr_(-1, string.Format(strErrFmt_, "InitData", db, rtId, string.Join("", errMsg)));
                                     return false;
                                 }
@@ -461,7 +467,15 @@ namespace GarsaLio.Utility
                 if (isBatch == 0)
                 {
                     int totalCount = 0;
-                    IESRecordset rs = repo.dba.ExecQuery(string.Format("select count(1) from {0}", Pubfunc.getNodeAttr(paraNode, "mt", "")));
+                    // mt names the server table of one of the template's tables; only such a name goes into the SQL
+                    string mtName = Pubfunc.getNodeAttr(paraNode, "mt", "");
+                    ESRtTable mtTable = rtts.FirstOrDefault(x => string.Equals(x.RefName, mtName, StringComparison.OrdinalIgnoreCase));
+                    if (mtTable == null)
+                    {
+                        pushErr_(-1, string.Format(strErrFmt_, "InitData", db, rtId, "No table of the template is kept in " + mtName + "."));
+                        return false;
+                    }
+                    IESRecordset rs = repo.dba.ExecQuery(string.Format("select count(1) from {0}", mtTable.RefName));
                     using (rs)
                     {
                         if (!rs.eof)
@@ -521,6 +535,11 @@ namespace GarsaLio.Utility
             }
             catch (Exception e)
             {
+                // a statement of a batch that throws leaves its transaction open
+                if (repo != null && repo.dba.inTrans)
+                {
+                    repo.dba.RollbackTrans();
+                }
                 pushErr_(-124, e.Message);
                 return false;
             }

@@ -111,6 +111,20 @@ namespace ESWebbook8.Tests
         }
 
         [Fact]
+        public void SaveLimitedToOneRowKeepsTheOtherRows()
+        {
+            WebBookRepo repo = OpenSaved("rowsave", "<d><f i='Item' v='apple'/><f i='Qty' v='3'/><f i='Item' v='pear'/><f i='Qty' v='5'/><f i='Item' v='plum'/><f i='Qty' v='7'/></d>", out CESTypeConnState st);
+            repo.UpdateArrV(new List<PostCell> { new PostCell { t = 0, r = 7, c = 1, v = "6", txt = "" } }, true);
+            XlRng row = new XlRng();
+            row.SetRng(8, 1, 8, 2, 1);
+            Assert.True(repo.moBaseBook.xl_2_localDb(row, "T2", true), repo.moBaseBook.ErrDescription);
+            cESParams kk = new cESParams();
+            kk.SetText(0, "", repo.GetBookProp.kk);
+            using (IESRecordset rs = repo.localDba.ExecQuery("select group_concat(F21 || ' ' || cast(F22 as integer), ',') from (select * from T2 where kk=? order by cast(rn as integer))", kk))
+                Assert.Equal("apple 3,pear 6,plum 7", rs.get_fieldsText(0));
+        }
+
+        [Fact]
         public void LinkAndFingerprintFieldsShowTheirKinds()
         {
             List<List<cell>> cells = OpenSaved("kinds", "<d><f i='Title' v='Hello'/></d>", out _).m_oXlBookData.cells[0];

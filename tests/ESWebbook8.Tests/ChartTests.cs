@@ -65,6 +65,17 @@ namespace ESWebbook8.Tests
         }
 
         [Fact]
+        public void SeriesCaptionWithoutItsCellIsSkippedAsTheBookOpens()
+        {
+            CESTypeConnState st = Open("chartcaption", "<d><f i='Item' v='apple'/><f i='Qty' v='3'/></d>").m_conn;
+            string sql = "update rt set cssXml = replace(cssXml, '<caption type=\"0\" sheet=\"1\" r1=\"6\" c1=\"2\"/>', '<caption type=\"0\"/>')";
+            ESBasic.Helpers.DBHelper.CreateDba(st).ExecSql(ref sql);
+            WebBookRepo repo = new WebBookRepo(st);
+            Assert.True(repo.CaseOpen("1", IsReadOnly: false), repo.ErrDescription);
+            Assert.Equal("4", repo.m_oXlBookData.cells[0][6][1].auto);
+        }
+
+        [Fact]
         public void EmptyDataRangeGivesAnImageWithoutPoints()
         {
             WebBookRepo repo = Open("chartempty", "<d><f i='Title' v='Nothing yet'/></d>");

@@ -95,6 +95,14 @@ namespace ESWebbook8.Tests
         }
 
         [Fact]
+        public void FailedImportEndsItsTransaction()
+        {
+            ESWebBook book = Book(out CESTypeConnState st);
+            Assert.False(book.InitData(st.db, 1, "1", Doc("ds='1' mt='Main'", "<t name='Items'><f pk='Title' fk='Item'/></t>", Table(2, new[] { 22 }, "5"))));
+            Assert.False(DBHelper.CreateDba(st).inTrans);
+        }
+
+        [Fact]
         public void CasesAreMadeOfMainRowsThatAreInNoCase()
         {
             ESWebBook book = Book(out CESTypeConnState st);

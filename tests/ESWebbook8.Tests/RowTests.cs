@@ -92,6 +92,32 @@ namespace ESWebbook8.Tests
             Assert.Equal(months, CaseTests.Value(st, "select group_concat(Month, '|') from (select Month from sample_months order by rn)"));
         }
 
+        /// <summary>
+        /// A range that starts right after the deleted row (or column) moves up (or left) whole: the formula =SUM(RANGE)
+        /// added to the template in cell (r, c) over rows r1..r2 and columns c1..c2 (all from 1), in cell moved after the
+        /// deletion, still sums both of its cells, 4 at its end and 6 at its start.
+        /// </summary>
+        [Theory]
+        [InlineData("delrow", 6, 0, 10, 3, 8, 2, 9, 2, "C9")]
+        [InlineData("delcol", 11, 1, 11, 1, 13, 3, 13, 4, "A11")]
+        public void RangeStartingRightAfterTheDeletedBlockMovesWhole(string op, int atR, int atC, int r, int c, int r1, int c1, int r2, int c2, string moved)
+        {
+            CaseTests.OpenSaved("delafter", "<d><f i='Item' v='apple'/><f i='Qty' v='3'/><f i='Item' v='pear'/><f i='Qty' v='5'/><f i='Item' v='plum'/><f i='Qty' v='7'/>"
+                + "<f i='Month' v='Jan'/><f i='Plan' v='1'/><f i='Month' v='Feb'/><f i='Plan' v='2'/><f i='Month' v='Mar'/><f i='Plan' v='4'/></d>", out CESTypeConnState st);
+            string A(int row, int col) => (char)('A' + col - 1) + row.ToString();
+            string fm = "=SUM(" + A(r1, c1) + ":" + A(r2, c2) + ")";
+            string sql = string.Format("update rt set cssXml = replace(replace(cssXml, '</fs>', '<fm t=\"0\"><txt>{0}</txt><txt1>{0}</txt1><rcs><rc sh=\"1\" r1=\"{1}\" c1=\"{2}\">"
+                + "<pc i=\"1\" sh=\"1\" r1=\"{3}\" c1=\"{4}\" r2=\"{5}\" c2=\"{6}\"/></rc></rcs><pas><pa r1=\"{3}\" c1=\"{4}\" r2=\"{5}\" c2=\"{6}\"/></pas></fm></fs>'),"
+                + " '</cssh>', '<c r1=\"{1}\" c1=\"{2}\" fs=\"1\"/></cssh>')", fm, r, c, r1, c1, r2, c2);
+            ESBasic.Helpers.DBHelper.CreateDba(st).ExecSql(ref sql);
+            WebBookRepo repo = CaseTests.Page(st);
+            Assert.True(repo.CaseOpen("1", IsReadOnly: false), repo.ErrDescription);
+            Assert.Contains(A(r, c), CalcTests.Edit(repo, r2 - 1, c2 - 1, "4").Keys);
+            repo.ExpandRowCol(op, 1, 0, atR, atC);
+            int up = op == "delrow" ? 1 : 0;
+            Assert.Equal("10", CalcTests.Edit(repo, r1 - 1 - up, c1 - 2 + up, "6")[moved]["v"]);
+        }
+
         [Fact]
         public void ColumnDeletionReachingATableRepeatingByRowIsRefused()
         {

@@ -138,6 +138,21 @@ namespace ESWebbook8.Tests
         }
 
         [Fact]
+        public void PostedCaseWithoutRecordsEndsItsTransaction()
+        {
+            CESTypeConnState st = Session("localempty");
+            IDBAccessor local = localDB.NewDB(st);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<root/>");
+            localDB.RcXml2LocalDB(doc.DocumentElement, "1", "k1", local, Util.localDbKey(st));
+            Assert.False(local.inTrans);
+            doc.LoadXml("<root><d><t i='1'><r n='1'/></t><t i='2'><r n='1'><f i='21' bt='2' v='fig'/></r></t></d></root>");
+            localDB.RcXml2LocalDB(doc.DocumentElement, "1", "k1", local, Util.localDbKey(st));
+            Assert.False(local.inTrans);
+            Assert.Equal("fig", local.ExecQuery("select F21 from T2 where kk='k1'").get_fieldsText(0));
+        }
+
+        [Fact]
         public void MessagesReachTheServer()
         {
             CESTypeConnState st = Session("msg");

@@ -233,9 +233,10 @@ namespace GarsaLio.Utility.ESWebCore
         /// <param name="upd">是否更新单元格的“自动标识”状态</param>
         private void pushInHashTable(int sSheet, int r, int c, int boundType = 1, bool upd = false)
         {
-            // The sheet, row and column are 1-based, so each index is compared with Count before 1
-            // is subtracted. Cells outside the book are skipped without error.
-            if (sSheet <= m_oXlBookData.cells.Count &&
+            // The sheet, row and column are 1-based, so each index is compared with 1 and Count
+            // before 1 is subtracted. Cells outside the book are skipped without error.
+            if (sSheet >= 1 && r >= 1 && c >= 1 &&
+                sSheet <= m_oXlBookData.cells.Count &&
                 r <= m_oXlBookData.cells[sSheet - 1].Count &&
                 c <= m_oXlBookData.cells[sSheet - 1][r - 1].Count)
             {
@@ -356,8 +357,7 @@ namespace GarsaLio.Utility.ESWebCore
             int r2;
             int c2;
             // Series captions bound to a cell (type 0) mark one cell each. Attributes that are
-            // missing fall back to 0, and a row or column of 0 is then out of range in
-            // pushInHashTable.
+            // missing fall back to 0, and pushInHashTable skips a sheet, row or column of 0.
             foreach (XmlNode moChart in this.moChartsRoot.SelectNodes("chart/datasource/series/caption[@type=0]"))
             {
                 sheet = Util.GetAttributeInt(moChart, "sheet"); 
@@ -524,8 +524,11 @@ namespace GarsaLio.Utility.ESWebCore
                 {
                     if (!this.ValidNotNull_DetailTable(t, this.thisBook.kk, ref errSpec))
                     {
-                        bIsValid = false;
-                        SheetNo = sheet;
+                        if (bIsValid)
+                        {
+                            SheetNo = sheet;
+                            bIsValid = false;
+                        }
                     }
                     continue;
                 }
@@ -1226,11 +1229,17 @@ namespace GarsaLio.Utility.ESWebCore
             }
             catch (Exception)
             {
-                localDba.RollbackTrans();
+                if (localDba != null && localDba.inTrans)
+                {
+                    localDba.RollbackTrans();
+                }
             }
             finally
             {
-                localDba.CommitTrans();
+                if (localDba != null && localDba.inTrans)
+                {
+                    localDba.CommitTrans();
+                }
             }
         }
 

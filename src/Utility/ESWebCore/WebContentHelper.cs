@@ -1329,11 +1329,7 @@ namespace GarsaLio.Utility.ESWebCore
       else
       {
         // Deleting: rows `r+1` through `r-n` go away. For example, with r=5 and n=-2, rows 6 and 7
-        // are removed, and references starting after row 7 move up by 2.
-        sql1 = "update wc_fm_pa set r1_pc=r1_pc+{0},r2_pc=r2_pc+{0} where sh_pc={1} and kk='{2}' and r1_pc>{3}";
-        sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), r + -n);
-        m_oDba.ExecSql(ref sql);
-
+        // are removed.
         //pa引用的单元格在这一行或上一行，移动相对单元格引用的位置
         sql1 = "update wc_fm_pa set r1_pc=r1_pc+{0},r2_pc=r2_pc+{0} where sh_pc={1} and kk='{2}' and r1_pc<={3} and r1_pc - r1_pa >{3} and r1_pa<>0";
         sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), r + -n);
@@ -1355,6 +1351,12 @@ namespace GarsaLio.Utility.ESWebCore
         // With r=5 and n=-2, rows 3..9 become 3..7.
         sql1 = "update wc_fm_pa set r2_pc=r2_pc+{0} where sh_pc={1} and kk='{2}' and r1_pc<={3} and r2_pc>{3} and r2_pc>={4}";
         sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), r, r + -n);
+        m_oDba.ExecSql(ref sql);
+
+        // References starting after row `r-n` move up by -n, last, so that none of the updates
+        // above takes a moved one for a reference into the deleted block.
+        sql1 = "update wc_fm_pa set r1_pc=r1_pc+{0},r2_pc=r2_pc+{0} where sh_pc={1} and kk='{2}' and r1_pc>{3}";
+        sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), r + -n);
         m_oDba.ExecSql(ref sql);
       }
 
@@ -1413,10 +1415,6 @@ namespace GarsaLio.Utility.ESWebCore
       }
       else
       {
-        sql1 = "update wc_fm_pa set c1_pc=c1_pc+{0},c2_pc=c2_pc+{0} where sh_pc={1} and kk='{2}' and c1_pc>{3}";
-        sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), c + -n);
-        m_oDba.ExecSql(ref sql);
-
         // `c1_pc-(c1_pc-(c+1))` sets the start to `c+1`. With c=3 and n=-1, a range 4..6 becomes
         // 4..5.
         sql1 = "update wc_fm_pa set c1_pc=c1_pc-(c1_pc-{0}),c2_pc=c2_pc+{1} where sh_pc={2} and kk='{3}' and c1_pc>{4} and c1_pc<={5} and c2_pc>{5}";
@@ -1433,6 +1431,11 @@ namespace GarsaLio.Utility.ESWebCore
         // With c=3 and n=-2, columns 2..6 become 2..4.
         sql1 = "update wc_fm_pa set c2_pc=c2_pc+{0} where sh_pc={1} and kk='{2}' and c1_pc<={3} and c2_pc>{3} and c2_pc>={4}";
         sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), c, c + -n);
+        m_oDba.ExecSql(ref sql);
+
+        // References starting after column `c-n` move left by -n, last, as in MoveFsByRow.
+        sql1 = "update wc_fm_pa set c1_pc=c1_pc+{0},c2_pc=c2_pc+{0} where sh_pc={1} and kk='{2}' and c1_pc>{3}";
+        sql = string.Format(sql1, n, sh, EscapeSql(m_sKK), c + -n);
         m_oDba.ExecSql(ref sql);
       }
 
@@ -2300,7 +2303,7 @@ namespace GarsaLio.Utility.ESWebCore
         {
           node.SetAttribute(insertAt + "2", (int.Parse(node.GetAttribute(insertAt + "2")) + insertRowNum).ToString());
         }
-        else if (tNode.GetAttribute("s") == "4" && int.Parse(node.GetAttribute(insertAt + "1")) > insertBase)
+        else if (tNode.GetAttribute("s") == "4" && int.Parse(node.GetAttribute(insertAt + "1")) > iBase)
         {
           node.SetAttribute(insertAt + "1", (int.Parse(node.GetAttribute(insertAt + "1")) + insertRowNum).ToString());
           node.SetAttribute(insertAt + "2", (int.Parse(node.GetAttribute(insertAt + "2")) + insertRowNum).ToString());
@@ -2591,7 +2594,7 @@ namespace GarsaLio.Utility.ESWebCore
       {
         delRc_procNode(nodes, insertAt, iOldR2, insertRowNum, "up");
       }
-      nodes = propNode.SelectNodes("c[@" + insertAt + "1>=" + iOldR2 + " and @" + insertAt + "1<" + (iOldR2 + insertRowNum) + " and @" + insertAt + "2>=" + (iOldR2 + insertRowNum) + "]");
+      nodes = propNode.SelectNodes("Prop[@" + insertAt + "1>=" + iOldR2 + " and @" + insertAt + "1<" + (iOldR2 + insertRowNum) + " and @" + insertAt + "2>=" + (iOldR2 + insertRowNum) + "]");
       if (nodes.Count > 0)
       {
         delRc_procNode(nodes, insertAt, iOldR2, insertRowNum, "middle");

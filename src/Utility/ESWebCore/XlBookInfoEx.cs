@@ -60,10 +60,9 @@ namespace GarsaLio.Utility.ESWebCore
                     //主表
                     if (t.Style == CESEnum_TabStyle.SingleRecord0)
                     {
-                        // A false return exits without commit or rollback, so the transaction
-                        // stays open on m_oDba; only the catch path rolls back.
                         if (!xl_2_localDb_1(t))
                         {
+                            m_oDba.RollbackTrans();
                             return false;
                         }
                         continue;
@@ -77,6 +76,7 @@ namespace GarsaLio.Utility.ESWebCore
 
                     if (!xl_2_localDb_nx(t, "", hasMatchRng, rngLimit))
                     {
+                        m_oDba.RollbackTrans();
                         return false;
                     }
                 }
@@ -236,8 +236,23 @@ namespace GarsaLio.Utility.ESWebCore
                 dbku.SetText(0, "kk", thisBook.kk);
                 // Multi-record tables are replaced wholesale: all rows for kk are deleted first,
                 // then the non-empty rows are reinserted, so rows left blank in the sheet
-                // disappear.
-                m_oDba.DeleteTable(tabFullName, dbku);
+                // disappear. A save limited to rngLimit replaces only the records (rn) of the rows
+                // or columns it covers, as xl_2_localDb_n reinserts only those.
+                if (hasMatchRng && t.Style != CESEnum_TabStyle.BiComplex)
+                {
+                    XlRng rng = getFinalRng(t, t.Fld(0), hasMatchRng, rngLimit);
+                    bool byRow = t.Style == CESEnum_TabStyle.NRrecordsFiledYdirection;
+                    var dbRn = new cESParams();
+                    dbRn.SetText(0, "kk", thisBook.kk);
+                    dbRn.SetInt(1, "rn1", byRow ? rng.r1 - t.Fld(0).Rng.r1 + 1 : rng.c1 - t.Fld(0).Rng.c1 + 1);
+                    dbRn.SetInt(2, "rn2", byRow ? rng.r2 - t.Fld(0).Rng.r1 + 1 : rng.c2 - t.Fld(0).Rng.c1 + 1);
+                    string sDel = "delete from " + tabFullName + " where kk=@kk and cast(rn as integer) between @rn1 and @rn2";
+                    m_oDba.ExecSql(ref sDel, dbRn);
+                }
+                else
+                {
+                    m_oDba.DeleteTable(tabFullName, dbku);
+                }
 
                 cESParams oCols = null;
                 int recNum = 0;
@@ -355,14 +370,14 @@ namespace GarsaLio.Utility.ESWebCore
             //占据单元格的特殊值，处理为''
             try
             {
-                // A single tab or this one placeholder character holds a cell without content and
-                // is treated as empty text.
+                // A single tab or a full-width space holds a cell without content and is treated
+                // as empty text.
                 if (v.ToString() == '\t'.ToString())
                 {
                     v = "";
                 }
 
-                if (v.ToString() == 'ꆡ'.ToString())
+                if (v.ToString() == '\u3000'.ToString())
                 {
                     v = "";
                 }
@@ -662,8 +677,9 @@ namespace GarsaLio.Utility.ESWebCore
                     bMath = false;
                     if (v != null)
                     {
-                        // A zero in a numeric cell that comes from a formula is kept as 0 rather
-                        // than null, so computed zeros survive the save.
+                        // A zero in a numeric cell that comes from a formula counts as null
+                        // (bMath is passed as zeroIsNull), so a blank row whose formulas give 0 is
+                        // no record; a zero typed in is kept.
                         if (cellStyle == 1 && Util.IsNumeric(v.ToString()))
                         {
                             if (double.TryParse(v.ToString(), out vnum))

@@ -194,10 +194,11 @@ namespace GarsaLio.Utility.ESWebCore
 
                 // Accepts either the "d" element itself or a parent that holds it.
                 System.Xml.XmlElement rcXmlRoot = (root.Name != "d") ? (System.Xml.XmlElement)root.SelectSingleNode("d") : root;
-                // This return happens after BeginTrans but skips both CommitTrans and
-                // RollbackTrans.
                 if (rcXmlRoot == null)
+                {
+                    conn.RollbackTrans();
                     return;
+                }
                 foreach (System.Xml.XmlElement oTNode in rcXmlRoot.ChildNodes)
                 {
                     if (oTNode.Name != "t" || oTNode.ChildNodes.Count == 0)
@@ -211,10 +212,10 @@ namespace GarsaLio.Utility.ESWebCore
                     {
                         if (t.Style == CESEnum_TabStyle.esTabStyle_1)
                         {
-                            // An empty first row in a single-row table ends the whole save at this
-                            // point, without committing, and any later tables are not processed.
+                            // An empty first row in a single-row table is skipped like an empty
+                            // table; the later tables are still written.
                             if (oTNode.FirstChild.ChildNodes.Count == 0)
-                                return;
+                                continue;
                             RcXml2LocalDB_1(conn, t, (System.Xml.XmlElement)oTNode.FirstChild,kk,onSaveByXl);
                         }
                         else if (t.Style == CESEnum_TabStyle.esTabStyle_x)
@@ -638,7 +639,7 @@ namespace GarsaLio.Utility.ESWebCore
         {
             if (v == "\t")
                 v = "";
-            if (v == "\uA1A1")
+            if (v == "\u3000")
                 v = "";
             // Once a value has already been found non-empty, the rest is skipped; only the text
             // clean-up above still runs.
