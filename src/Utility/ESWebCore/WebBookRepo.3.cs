@@ -306,7 +306,7 @@ namespace GarsaLio.Utility.ESWebCore
                 if ((baseRC - 1) >= 0 && minC1 > 0)
                 {
                     List<cell> row = oArr[baseRC - 1];
-                    for (var c = minC1; c <= maxC2; c++)
+                    for (var c = minC1 - 1; c < maxC2; c++)
                     {
                         if (arrCol.Contains(c)) continue;
                         cell oCell = row[c];
@@ -331,9 +331,9 @@ namespace GarsaLio.Utility.ESWebCore
 
                             int rowSpan = Util.IntVal(oCell2.rowSpan, 0);
                             // Rows of the merge still left after the deleted band. Example:
-                            // rowSpan 5, offset 1, delNum 2 gives 5-1-2-1 = 1 row, whose offset
-                            // drops by 2.
-                            int rest = rowSpan - Util.IntVal(oCell.mergedR, 0) - delNum - 1;
+                            // rowSpan 5, offset 1, delNum 2 gives 5-1-2 = 2 rows, whose offsets
+                            // drop by 2.
+                            int rest = rowSpan - Util.IntVal(oCell.mergedR, 0) - delNum;
                             rowSpan -= delNum;
                             oCell2.rowSpan = rowSpan > 1 ? rowSpan.ToString() : null;
 
@@ -345,7 +345,7 @@ namespace GarsaLio.Utility.ESWebCore
                                 {
                                     for (int jj = 0; jj <= colSpan; jj++)
                                     {
-                                        oArr[baseRC + delNum + ii][c + jj].mergedR = (Util.IntVal(oCell.mergedR, 0) - delNum).ToString();
+                                        oArr[baseRC - 1 + delNum + ii][c + jj].mergedR = (Util.IntVal(oCell.mergedR, 0) - delNum).ToString();
                                     }
                                 }
                             }
@@ -358,10 +358,10 @@ namespace GarsaLio.Utility.ESWebCore
                 // Second pass: a merge that begins above and continues into the first row after
                 // the band is split there. A cleared copy of the anchor becomes the new anchor,
                 // and the rows below get offsets from it.
-                if ((baseRC + delNum) <= oArr.Count - 1 && minC1 > 0)
+                if ((baseRC - 1 + delNum) <= oArr.Count - 1 && minC1 > 0)
                 {
-                    List<cell> row = oArr[baseRC + delNum];
-                    for (var c = minC1; c <= maxC2; c++)
+                    List<cell> row = oArr[baseRC - 1 + delNum];
+                    for (var c = minC1 - 1; c < maxC2; c++)
                     {
                         // Columns already fixed in the first pass are skipped so a merge is not
                         // adjusted twice.
@@ -369,7 +369,7 @@ namespace GarsaLio.Utility.ESWebCore
                         cell oCell0 = row[c];
                         if (string.IsNullOrEmpty(oCell0.mergedR)) continue;
 
-                        cell oCell = oArr[(baseRC + delNum - Util.IntVal(oCell0.mergedR, 0))][c];
+                        cell oCell = oArr[(baseRC - 1 + delNum - Util.IntVal(oCell0.mergedR, 0))][c];
                         int colSpan = Util.IntVal(oCell.colSpan, 1) - 1;
                         for (int jj = 0; jj <= colSpan; jj++)
                             arrCol2.Add(c + jj);
@@ -390,7 +390,7 @@ namespace GarsaLio.Utility.ESWebCore
                         {
                             for (int jj = 0; jj <= colSpan; jj++)
                             {
-                                oArr[baseRC + delNum + ii][c + jj].mergedR = ii == 0 ? null : ii.ToString();
+                                oArr[baseRC - 1 + delNum + ii][c + jj].mergedR = ii == 0 ? null : ii.ToString();
                             }
                         }
                     }
@@ -469,16 +469,16 @@ namespace GarsaLio.Utility.ESWebCore
             }
 
             {
-                if ((baseRC + delNum) <= oArr[minR1].Count - 1 && minR1 > 0)
+                if ((baseRC - 1 + delNum) <= oArr[minR1].Count - 1 && minR1 > 0)
                 {
                     for (int r = minR1 - 1; r < maxR2; r++)
                     {
                         if (arrRow2.Contains(r)) continue;
                         List<cell> row = oArr[r];
-                        cell oCell0 = oArr[r][baseRC + delNum];
+                        cell oCell0 = oArr[r][baseRC - 1 + delNum];
                         if (!string.IsNullOrEmpty(oCell0.mergedC))
                         {
-                            cell oCell = row[baseRC + delNum - Util.IntVal(oCell0.mergedC)];
+                            cell oCell = row[baseRC - 1 + delNum - Util.IntVal(oCell0.mergedC)];
                             int rowSpan = Util.IntVal(oCell.rowSpan, 1) - 1;
                             for (int ii = 0; ii <= rowSpan; ii++)
                                 arrRow2.Add(r + ii);
@@ -492,13 +492,13 @@ namespace GarsaLio.Utility.ESWebCore
                             oCell0.v = "";
                             oCell0.txt = "";
                             oCell0.src = null;
-                            row.Insert(baseRC + delNum, oCell0);
+                            row.Insert(baseRC - 1 + delNum, oCell0);
                             for (int ii = 0; ii <= rowSpan; ii++)
                             {
                                 List<cell> row_ = oArr[r + ii];
                                 for (int jj = 0; jj < rest; jj++)
                                 {
-                                    oCell0 = row_[baseRC + delNum + jj];
+                                    oCell0 = row_[baseRC - 1 + delNum + jj];
                                     oCell0.mergedC = jj == 0 ? null : jj.ToString();
                                 }
                             }
