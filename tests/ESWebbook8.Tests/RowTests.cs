@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using CLDBCommon;
 using GarsaLio.Models;
 using GarsaLio.Utility;
@@ -41,8 +42,13 @@ namespace ESWebbook8.Tests
             WebBookRepo repo = Open("delrow", out _);
             string err = "";
             Assert.True(repo.CanDelRC(0, "r", 8, 1, ref err));
+            // Notes beside rows 7 and 8 and print props over rows 7..9 and 8..9: row 7's stay, row 8's go.
+            repo.GetTpRoot().SelectSingleNode("WebContent/cs/cssh").InnerXml += "<c r1='7' c1='3'><val>seven</val></c><c r1='8' c1='3'><val>eight</val></c>";
+            repo.GetBookProp.PrintProp = "<p><RT><Sheet sh='1'><Prop r1='7' r2='9'/><Prop r1='8' r2='9'/></Sheet></RT></p>";
             repo.ExpandRowCol("delrow", 1, 0, 7, 0);
             Assert.Equal(("apple,plum,Total", "3,7,10"), (Column(repo, 1, 7, 9), Column(repo, 2, 7, 9)));
+            Assert.Equal("9 Total,7 seven", string.Join(",", repo.GetTpRoot().SelectNodes("WebContent/cs/cssh/c[val and @r1>6 and @r1<10]").Cast<XmlElement>().Select(c => c.GetAttribute("r1") + " " + c.InnerText)));
+            Assert.Contains("<Prop r1=\"7\" r2=\"8\" /><Prop r1=\"8\" />", repo.GetBookProp.PrintProp);
             Assert.False(repo.CanDelRC(0, "r", 9, 3, ref err));
             Assert.Contains("[Months]", err);
         }

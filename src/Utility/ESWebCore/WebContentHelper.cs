@@ -2438,10 +2438,12 @@ namespace GarsaLio.Utility.ESWebCore
         }
       }
       //单元格样式
+      // On delete, styles and print props are given the first deleted row or column, `iBase + 1`,
+      // from which their deletion branches and `delRc_procNode` count.
       XmlElement csNode = (XmlElement)tpRoot.SelectSingleNode("WebContent/cs/cssh[@i=" + sSh + "]");
       if (csNode != null)
       {
-        ExpandTable0_cs(csNode, insertAt, sSh, iBase, insertRowNum, ref tpRoot, ref DNode);
+        ExpandTable0_cs(csNode, insertAt, sSh, insertRowNum < 0 ? iBase + 1 : iBase, insertRowNum, ref tpRoot, ref DNode);
       }
       //打印设置
       if (printProp != null)
@@ -2449,7 +2451,7 @@ namespace GarsaLio.Utility.ESWebCore
         node = (XmlElement)printProp.SelectSingleNode("RT/Sheet[@sh=" + sSh + "]");
         if (node != null)
         {
-          ExpandTable0_print(node, insertAt, sSh, iBase, insertRowNum);
+          ExpandTable0_print(node, insertAt, sSh, insertRowNum < 0 ? iBase + 1 : iBase, insertRowNum);
         }
       }
       if (useForPrint)
@@ -2706,7 +2708,7 @@ namespace GarsaLio.Utility.ESWebCore
           }
           else
           {
-            node.SetAttribute(insertAt + "2", oldR2.ToString());
+            node.SetAttribute(insertAt + "2", (oldR2 - 1).ToString());
             if (int.Parse(node.GetAttribute(insertAt + "2")) <= int.Parse(node.GetAttribute(insertAt + "1")))
             {
               node.RemoveAttribute(insertAt + "2");
@@ -2726,7 +2728,7 @@ namespace GarsaLio.Utility.ESWebCore
           }
           else
           {
-            node.SetAttribute(insertAt + "1", (oldR2 + 1).ToString());
+            node.SetAttribute(insertAt + "1", oldR2.ToString());
             node.SetAttribute(insertAt + "2", (int.Parse(node.GetAttribute(insertAt + "2")) - insertRowNum).ToString());
             if (int.Parse(node.GetAttribute(insertAt + "2")) <= int.Parse(node.GetAttribute(insertAt + "1")))
             {
