@@ -6,6 +6,9 @@ namespace GarsaLio
 {
     public class CellCustomStyle
     {
+        // A section's condition, such as [>=100]: only integer thresholds are recognised.
+        private const string ConditionPattern = @"\[(<=|>=|>|<|=)[0-9]+\]";
+
         /// <summary>
         /// Applies a spreadsheet-style custom format. The style table is rebuilt on every call.
         /// Sections are 0 for positive, 1 for negative, 2 for zero or fallback, and 3 for text.
@@ -121,7 +124,7 @@ namespace GarsaLio
                     // without its condition.
                     for (int i = 0; i < 4; i++)
                     {
-                        AnalysisFormatValue(i, i == 2 ? Regex.Replace(tmpPostiveFormatValues[0], @"\[(<=|>=|>|<|=)[0-9]+\]", "") : tmpPostiveFormatValues[0], style);
+                        AnalysisFormatValue(i, i == 2 ? Regex.Replace(tmpPostiveFormatValues[0], ConditionPattern, "") : tmpPostiveFormatValues[0], style);
                     }
                 }
                 else if (tmpPostiveFormatValues.Length == 2)
@@ -130,7 +133,7 @@ namespace GarsaLio
                     // If the first section carries an explicit condition, the second section acts
                     // as the alternative and is reused as the fallback. Otherwise the second
                     // section is the negative format and zero falls back to the first section.
-                    if (Regex.IsMatch(tmpPostiveFormatValues[0], @"\[(<=|>=|>|<|=)[0-9]+\]"))
+                    if (Regex.IsMatch(tmpPostiveFormatValues[0], ConditionPattern))
                     {
                         AnalysisFormatValue(1, tmpPostiveFormatValues[1], style);
                         AnalysisFormatValue(2, style["format1"].ToString(), style);
@@ -212,7 +215,7 @@ namespace GarsaLio
             #region 是否有表达式
             // Only integer thresholds are recognised, for example [>=100]. A section may hold at
             // most one condition.
-            MatchCollection mc1 = Regex.Matches(formatValue, @"\[(<=[0-9]+|>=[0-9]+|>[0-9]+|<[0-9]+|=[0-9]+)\]");
+            MatchCollection mc1 = Regex.Matches(formatValue, ConditionPattern);
             if (mc1.Count > 1)
             {
                 throw new Exception("1");
