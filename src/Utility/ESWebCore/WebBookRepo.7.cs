@@ -544,6 +544,11 @@ namespace GarsaLio.Utility.ESWebCore
         // one tick of the clock still get numbers of their own.
         private long m_lastFileNo;
 
+        private long NextFileNo()
+        {
+            return m_lastFileNo = Math.Max(DateTime.Now.Ticks, m_lastFileNo + 1);
+        }
+
         private string GetPicOrLinkFile(string no, CESEnum_PicOrLink type)
         {
             string ext = "";
@@ -568,7 +573,7 @@ namespace GarsaLio.Utility.ESWebCore
             }
             // The ticks prefix, one more than the last number where the clock has not moved on,
             // gives each copy a new name, so File.Copy does not hit an existing file.
-            string newfile = m_conn.loginInfo.workDir + "\\" + (m_lastFileNo = Math.Max(DateTime.Now.Ticks, m_lastFileNo + 1)) + "_" + fileName;
+            string newfile = m_conn.loginInfo.workDir + "\\" + NextFileNo() + "_" + fileName;
             File.Copy(file, newfile);
             return newfile;
         }
@@ -712,14 +717,14 @@ namespace GarsaLio.Utility.ESWebCore
                                         // moved on), so the copy gets its own file record and does
                                         // not share the source's. A picture without a source path
                                         // has no file to record.
-                                        cell1.v = (m_lastFileNo = Math.Max(DateTime.Now.Ticks, m_lastFileNo + 1)).ToString();
+                                        cell1.v = NextFileNo().ToString();
                                         cell1.src = cell2.src;
                                         if (!string.IsNullOrEmpty(cell2.src))
                                             CopyFile(CESEnum_PicOrLink.Picture, MapCellSrc(Server, cell1.src),thisBook.kk,cell1.v,fld.fldId,fld.sheetId,fld.Rng.r1+r,fld.Rng.c1+c); 
                                     }
                                     if (fld1.BaseType == CESEnum_BaseType.Link)
                                     {
-                                        cell1.v = (m_lastFileNo = Math.Max(DateTime.Now.Ticks, m_lastFileNo + 1)).ToString();
+                                        cell1.v = NextFileNo().ToString();
                                         cell1.src = cell2.src;
                                         if (!string.IsNullOrEmpty(cell2.src))
                                         {
