@@ -44,7 +44,7 @@ namespace GarsaLio
         {
             // 96 px per inch and 72 pt per inch, rounded to 2 decimals. Example: 100 px gives 75
             // pt.
-            return (float)Math.Round((v) / 96f * 72, 2);
+            return (float)Math.Round(v / kDpi * kPtPerInch, 2);
         }
 
         public static int Pt2Px(float v)
