@@ -903,7 +903,7 @@ namespace GarsaLio
                 {
                     // Moves the block start past the previous _rcId's rows and its hm0cnt header
                     // rows, so each _rcId fills its own band of rows.
-                    fromZeroRow += ((int)htbyrcid[prevRcId] + hm0cnt);
+                    fromZeroRow += (htbyrcid[prevRcId] + hm0cnt);
                 }
                 var cn = rs.get_fieldsInt("_cn"); //B1记录所在列
                 priIndRetCellColum = -1;
