@@ -644,16 +644,16 @@ namespace GarsaLio
                 // cursor position changes.
                 rs.MoveLast();
 
-                var timeType = rs.get_fieldType(c);
+                var fieldType = rs.get_fieldType(c);
                 rs.MoveFirst();
                 // Walks from the first record r times. r ends at -1 only if row r exists,
                 // otherwise an empty string is returned.
                 while (!rs.eof && (r--) > 0) { rs.MoveNext(); }
                 if (r != -1) { return string.Empty; }
-                if (timeType == ESDataTypes.ESDataDateTime) return (rs.get_fieldsDate(c));
-                if (timeType == ESDataTypes.ESDataInt) return rs.get_fieldsInt(c);
-                if (timeType == ESDataTypes.ESDataDouble) return rs.get_fieldsDouble(c);
-                if (timeType == ESDataTypes.ESDataText) return (rs.get_fieldsText(c));
+                if (fieldType == ESDataTypes.ESDataDateTime) return (rs.get_fieldsDate(c));
+                if (fieldType == ESDataTypes.ESDataInt) return rs.get_fieldsInt(c);
+                if (fieldType == ESDataTypes.ESDataDouble) return rs.get_fieldsDouble(c);
+                if (fieldType == ESDataTypes.ESDataText) return (rs.get_fieldsText(c));
                 return rs.get_fields(c, Missing.Value);
             }
             catch
@@ -789,7 +789,7 @@ namespace GarsaLio
             }
             DataTable retTab = new DataTable();
             DataColumn dc = null;
-            var timeType = ESDataTypes.ESDataText;
+            var fieldType = ESDataTypes.ESDataText;
             var caption = string.Empty;
             var timecolindex = new List<int>();
             var htFmap = new Dictionary<string, string>();
@@ -806,9 +806,9 @@ namespace GarsaLio
                     htFmap.Add(fName, $"{retTab.Columns.Count.ToString()}:-1");
                     dc = new DataColumn();
                     dc.ColumnName = fName;
-                    timeType = rs.get_fieldType(jj);
-                    dc.DataType = Util.AdoType(timeType);
-                    if (timeType == ESDataTypes.ESDataDouble)
+                    fieldType = rs.get_fieldType(jj);
+                    dc.DataType = Util.AdoType(fieldType);
+                    if (fieldType == ESDataTypes.ESDataDouble)
                     {
                         caption = new String('#', rs.get_fieldScale(jj));
                         if (string.IsNullOrEmpty(caption))
@@ -821,7 +821,7 @@ namespace GarsaLio
                         }
                     }
 
-                    if (timeType == ESDataTypes.ESDataDateTime)
+                    if (fieldType == ESDataTypes.ESDataDateTime)
                     {
                         timecolindex.Add(jj);
                     }
@@ -841,9 +841,9 @@ namespace GarsaLio
                     htFmap.Add(fName, $"{retTab.Columns.Count.ToString()}:{fld.HeadMark.ToString()}");
                     dc = new DataColumn();
                     dc.ColumnName = fName;
-                    timeType = rs.get_fieldType(jj);
-                    dc.DataType = Util.AdoType(timeType);
-                    if (timeType == ESDataTypes.ESDataDouble)
+                    fieldType = rs.get_fieldType(jj);
+                    dc.DataType = Util.AdoType(fieldType);
+                    if (fieldType == ESDataTypes.ESDataDouble)
                     {
                         caption = new String('#', rs.get_fieldScale(jj));
                         if (string.IsNullOrEmpty(caption))
@@ -856,7 +856,7 @@ namespace GarsaLio
                         }
                     }
 
-                    if (timeType == ESDataTypes.ESDataDateTime)
+                    if (fieldType == ESDataTypes.ESDataDateTime)
                     {
                         timecolindex.Add(jj);
                     }
@@ -1002,10 +1002,9 @@ namespace GarsaLio
         {
             if (string.IsNullOrEmpty(text)) { return string.Empty; }
             text = text.Trim();
-            var isFomula = true;
-            isFomula = !text.StartsWith("=");
+            var isKeyword = !text.StartsWith("=");
             // Text starting with "=" is returned unchanged, without any % wildcards.
-            if (!isFomula) { return text; }
+            if (!isKeyword) { return text; }
             // A leading backslash before "=" or "\" is an escape and is removed. Example: "\=a"
             // becomes "%=a%", and then gets "\" put back in front.
             if (text.StartsWith("\\=") || text.StartsWith("\\\\")) { text = text.Substring(1); }
@@ -1097,24 +1096,24 @@ namespace GarsaLio
                 text = text.Substring(match.Groups["n"].Index + 1);
             }
             string v2 = "";
-            List<string> tanArr;
+            List<string> values;
             bool hasSpace = false;
             string onlySpliter = "";
             foreach (string k in dic.Keys)
             {
-                v2 = ""; tanArr = dic[k];
-                hasSpace = tanArr.Exists(t => t.Contains(" "));
-                if (tanArr.Count > 1)
+                v2 = ""; values = dic[k];
+                hasSpace = values.Exists(t => t.Contains(" "));
+                if (values.Count > 1)
                 {
                     // Multiple values are joined with a space. When any value itself contains a
                     // space, the special separator is used instead, and a single such value is
                     // quoted.
                     onlySpliter = hasSpace ? "|*1+|-0|" : " ";
-                    v2 = string.Join(onlySpliter, tanArr);
+                    v2 = string.Join(onlySpliter, values);
                 }
                 else
                 {
-                    v2 = hasSpace ? ("\"" + tanArr[0] + "\"") : tanArr[0];
+                    v2 = hasSpace ? ("\"" + values[0] + "\"") : values[0];
                 }
                 var one = new CESType_DataFilterCondItem();
                 one.FName = std.ListFld(k.Substring(1)).RealName;
@@ -1332,14 +1331,14 @@ namespace GarsaLio
                 width = Math.Max((int)(width * 0.8), dftWidth);
                 height = (int)(width * unit);
                 var k = new Bitmap(width, height);
-                var gFoo = Graphics.FromImage(k);
-                gFoo.InterpolationMode = InterpolationMode.High;
-                gFoo.SmoothingMode = SmoothingMode.HighQuality;
-                gFoo.DrawImage(oImage, 0, 0, width, height);
-                gFoo.Flush();
+                var graphics = Graphics.FromImage(k);
+                graphics.InterpolationMode = InterpolationMode.High;
+                graphics.SmoothingMode = SmoothingMode.HighQuality;
+                graphics.DrawImage(oImage, 0, 0, width, height);
+                graphics.Flush();
                 ms.SetLength(0);
                 k.Save(ms, ImageFormat.Jpeg);
-                gFoo.Dispose();
+                graphics.Dispose();
                 k.Dispose();
                 if (ms.Length < fileSizeLimit)
                 {
