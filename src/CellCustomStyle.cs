@@ -112,54 +112,54 @@ namespace GarsaLio
                 }
                 // Sections are split on ';' and at most four are allowed. Missing sections are
                 // filled in from the ones given.
-                string[] tmpPostiveFormatValues = formatValue.Split(';');
-                if (tmpPostiveFormatValues.Length > 4)
+                string[] sections = formatValue.Split(';');
+                if (sections.Length > 4)
                 {
                     throw new Exception("1");
                 }
-                else if (tmpPostiveFormatValues.Length == 1)//若只有正位的值
+                else if (sections.Length == 1)//若只有正位的值
                 {
                     // With a single section, all four slots use the same text, and each slot gets
                     // its own default condition; the zero slot, which may hold none, gets the text
                     // without its condition.
                     for (int i = 0; i < 4; i++)
                     {
-                        AnalysisFormatValue(i, i == 2 ? Regex.Replace(tmpPostiveFormatValues[0], ConditionPattern, "") : tmpPostiveFormatValues[0], style);
+                        AnalysisFormatValue(i, i == 2 ? Regex.Replace(sections[0], ConditionPattern, "") : sections[0], style);
                     }
                 }
-                else if (tmpPostiveFormatValues.Length == 2)
+                else if (sections.Length == 2)
                 {
-                    AnalysisFormatValue(0, tmpPostiveFormatValues[0], style);
+                    AnalysisFormatValue(0, sections[0], style);
                     // If the first section carries an explicit condition, the second section acts
                     // as the alternative and is reused as the fallback. Otherwise the second
                     // section is the negative format and zero falls back to the first section.
-                    if (Regex.IsMatch(tmpPostiveFormatValues[0], ConditionPattern))
+                    if (Regex.IsMatch(sections[0], ConditionPattern))
                     {
-                        AnalysisFormatValue(1, tmpPostiveFormatValues[1], style);
+                        AnalysisFormatValue(1, sections[1], style);
                         AnalysisFormatValue(2, style["format1"].ToString(), style);
                         AnalysisFormatValue(3, "", style);
                     }
                     else
                     {
-                        AnalysisFormatValue(1, tmpPostiveFormatValues[1], style);
-                        AnalysisFormatValue(2, tmpPostiveFormatValues[0], style);
+                        AnalysisFormatValue(1, sections[1], style);
+                        AnalysisFormatValue(2, sections[0], style);
                         AnalysisFormatValue(3, "", style);
                     }
                 }
-                else if (tmpPostiveFormatValues.Length == 3)
+                else if (sections.Length == 3)
                 {
-                    AnalysisFormatValue(0, tmpPostiveFormatValues[0], style);
-                    AnalysisFormatValue(1, tmpPostiveFormatValues[1], style);
-                    AnalysisFormatValue(2, tmpPostiveFormatValues[2], style);
+                    AnalysisFormatValue(0, sections[0], style);
+                    AnalysisFormatValue(1, sections[1], style);
+                    AnalysisFormatValue(2, sections[2], style);
                     // When the text section is missing it is stored as empty, and TransFormText
                     // then returns "".
                     AnalysisFormatValue(3, "", style);
                 }
-                else if (tmpPostiveFormatValues.Length == 4)
+                else if (sections.Length == 4)
                 {
                     for (int i = 0; i < 4; i++)
                     {
-                        AnalysisFormatValue(i, tmpPostiveFormatValues[i], style);
+                        AnalysisFormatValue(i, sections[i], style);
                     }
                 }
             }
@@ -479,16 +479,16 @@ namespace GarsaLio
                 return "";
             }
             string outPutValue = value;
-            bool flag;
+            bool negative;
             // A leading '-' becomes the prefix "负".
             if (value.Substring(0, 1) == "-")
             {
-                flag = true;
+                negative = true;
                 outPutValue = value.Substring(1);
             }
             else
             {
-                flag = false;
+                negative = false;
             }
             if (formatValue == "[DBnum1]")
             {
@@ -498,7 +498,7 @@ namespace GarsaLio
             {
                 outPutValue = this.TransFormChinese2(outPutValue);
             }
-            if (flag)
+            if (negative)
             {
                 outPutValue = "负" + outPutValue;
             }
@@ -703,8 +703,7 @@ namespace GarsaLio
 
         private string ChangeNum(string value)
         {
-            string outputValue = value;
-            switch (outputValue)
+            switch (value)
             {
                 case "0": return "零";
                 case "1": return "壹";
