@@ -620,10 +620,9 @@ namespace GarsaLio.Models
             foreach (XmlNode node in doc.DocumentElement.ChildNodes)
             {
                 string t = "1";
-                string tp;
                 // The type letter is read from the trailing "[X]" of syntax; S maps to 1, D to 2,
                 // N to 3, and unknown letters to 1.
-                switch ((tp = System.Text.RegularExpressions.Regex.Match(Util.GetAttribute(node, "syntax"), @"\[(?<t>\w)\]$").Result("${t}")))
+                switch (System.Text.RegularExpressions.Regex.Match(Util.GetAttribute(node, "syntax"), @"\[(?<t>\w)\]$").Result("${t}"))
                 {
                     case "S":
                         t = "1";
