@@ -1,5 +1,3 @@
-using System.Collections.Concurrent;
-using System.Web;
 public interface ICache
 {
     T Get<T>();

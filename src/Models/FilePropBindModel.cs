@@ -1,5 +1,3 @@
-using System;
-
 namespace GarsaLio.Models
 {
     public class FilePropBindModel

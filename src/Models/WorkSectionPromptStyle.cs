@@ -1,4 +1,3 @@
-using System.Web;
 using System.Xml;
 
 namespace GarsaLio.Models {
