@@ -1,7 +1,4 @@
-using CESTBase;
-using CLDBCommon;
 using GarsaLio.Models;
-using GarsaLio.Utility.ESWebCore;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

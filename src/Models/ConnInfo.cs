@@ -1,5 +1,3 @@
-using CLDBCommon;
-using GarsaLio.Utility.ESWebCore;
 using System;
 
 namespace GarsaLio.Models

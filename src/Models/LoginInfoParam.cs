@@ -1,4 +1,3 @@
-using GarsaLio.Utility.GarsaLioCore;
 using System.Collections.Generic;
 
 namespace GarsaLio.Models

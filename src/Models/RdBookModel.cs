@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
-using System.Web;
-using GarsaLio.Utility.GarsaLioCore;
 
 namespace GarsaLio.Models
 {
