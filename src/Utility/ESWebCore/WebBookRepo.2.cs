@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Xml;
-using System.Resources;
 
-using CLDBCommon;
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json;
 using GarsaLio.Models;
 
 namespace GarsaLio.Utility.ESWebCore

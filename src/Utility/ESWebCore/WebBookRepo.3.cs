@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web;
 using System.Xml;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json;
-using CLDBCommon;
 using GarsaLio.Models;
 
 namespace GarsaLio.Utility.ESWebCore

@@ -1,18 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
-using System.Web;
 using System.Xml;
 using GarsaLio.Models;
 using System.Drawing;
-using System.Web.UI.HtmlControls;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization;
 using System.IO;
-using Newtonsoft.Json.Linq;
-using CLDBCommon;
-using ICSharpCode.SharpZipLib.Zip;
 namespace GarsaLio.Utility.ESWebCore{
     public partial class WebBookRepo:ESBaseObj  
     {

@@ -1,15 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Xml; //XmlElement;
-using CLDBCommon;
-using GarsaLio.Utility.ESWebCore;
 using GarsaLio.Models;
-using System.Web;
-using Newtonsoft.Json;
 using System.Linq;
-using System.Web.UI;
-using System.Resources;
 
 
 namespace GarsaLio.Utility.ESWebCore

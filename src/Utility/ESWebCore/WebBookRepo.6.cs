@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using GarsaLio.Models;
-using CLDBCommon;
-using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;

@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
-using System.Web.Configuration;
 using System.Xml;
 using System.IO;
-using System.Reflection;
-using System.Resources;
 
-using CLDBCommon;
 using Newtonsoft.Json;
 using GarsaLio.Models;
 

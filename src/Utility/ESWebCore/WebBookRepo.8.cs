@@ -2,11 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic; 
 using System.Xml;
-using System.Web.UI.DataVisualization.Charting;
 using System.Linq;
-using System.Data;
-using CLDBCommon;
-using Newtonsoft.Json.Linq;
 using GarsaLio.Models;
 
 namespace GarsaLio.Utility.ESWebCore

@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
-using System.Resources;
-using CLDBCommon;
 using System.Xml;
 using GarsaLio.Models;
 using Newtonsoft.Json;

@@ -1,11 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data;
-using System.Text;
-using System.Web;
 using System.Xml;
-using CLDBCommon;
 using GarsaLio.Models;
 
 namespace GarsaLio.Utility.ESWebCore
