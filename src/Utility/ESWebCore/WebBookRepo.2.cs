@@ -42,7 +42,7 @@ namespace GarsaLio.Utility.ESWebCore
                 return;
             }
 
-		    Boolean SSsetCellVal = false;
+		    Boolean setCellVal = false;
 
             //签名不能录入自定义值必须使用系统签名的账户签名
             if ((v != "") && (f.IsSignature == true) && !validSign(f))
@@ -51,14 +51,14 @@ namespace GarsaLio.Utility.ESWebCore
             }
 
             //先处理值
-            ProcOneCell_SetV_(ref v, ref SSsetCellVal, oCell, f, CallOnOpenCase, sh, r, c,
+            ProcOneCell_SetV_(ref v, ref setCellVal, oCell, f, CallOnOpenCase, sh, r, c,
                     createdropdown, mia, sn);
-		    valChged = SSsetCellVal;
+		    valChged = setCellVal;
 		    // Decode calls force re-formatting and a push even when the stored value did not
 		    // change.
 		    if( callForDecode != false ) 
 		    {
-		        SSsetCellVal = true;
+		        setCellVal = true;
 		    }
 
 		    if( !thisBook.Visible ) { return; }
@@ -164,12 +164,12 @@ namespace GarsaLio.Utility.ESWebCore
 			// 格式化计算结果
 			String v1 = v;
 			//当筛选时如果通过 EBbind 改值时此处调用时需要重新格式化
-			String txt = SSsetCellVal ? v1 : oCell.v;
+			String txt = setCellVal ? v1 : oCell.v;
             int fid = f.fldId;
 		    CESEnum_BaseType bt= f.BaseType;
 
             String src = "";
-			if( CallOnOpenCase || SSsetCellVal)
+			if( CallOnOpenCase || setCellVal)
 			{
 			    if( isBarcodeTd ) 
 			    {
@@ -235,7 +235,7 @@ namespace GarsaLio.Utility.ESWebCore
 			
             if (mhResult != null && !m_oXlBookData.sheets[sh].isHide)
             {
-                if (SSsetCellVal || doChStyle)
+                if (setCellVal || doChStyle)
                 {
                     //计算和工单影响到了cell的场合，开始将更改结果推送到前台，前台负责空刷所有cell.
                     m_oPushResult.PushCell(ref mhResult, sh, r, c,
@@ -319,37 +319,37 @@ namespace GarsaLio.Utility.ESWebCore
 
             // 格式化保存的格式
 		    string vTemp = v;
-		    CESEnum_BaseType bbttBt = f.BaseType;
+		    CESEnum_BaseType bt = f.BaseType;
 
-		    if( !String.IsNullOrEmpty(vTemp) && bbttBt!=CESEnum_BaseType.esTypeImg
-		        && bbttBt!=CESEnum_BaseType.esTypeLink 
+		    if( !String.IsNullOrEmpty(vTemp) && bt!=CESEnum_BaseType.esTypeImg
+		        && bt!=CESEnum_BaseType.esTypeLink 
 		       ) 
 		    {
                 // Midnight time parts are removed from dates, e.g. "2020/1/5 00:00:00" becomes
                 // "2020/1/5 ".
-                if( bbttBt == CESEnum_BaseType.esTypeDate && vTemp.IndexOf("00:00:00") != -1 )
+                if( bt == CESEnum_BaseType.esTypeDate && vTemp.IndexOf("00:00:00") != -1 )
 		        {
 		            vTemp = vTemp.Replace("00:00:00", "");
 		        }
 
-                if ( bbttBt == CESEnum_BaseType.esTypeDate && vTemp.IndexOf(" 0:00:00") != -1)
+                if ( bt == CESEnum_BaseType.esTypeDate && vTemp.IndexOf(" 0:00:00") != -1)
                 {
                     vTemp = vTemp.Replace(" 0:00:00", "");
                 }
 
                 DateTime dt2 = DateTime.Now;
-                if (bbttBt == CESEnum_BaseType.esTypeDate && f.SpecialBaseType == Convert.ToInt32(ES.Enum_SpecialBaseType.esSTypeTJ_Time) && DateTime.TryParse(vTemp, out dt2))
+                if (bt == CESEnum_BaseType.esTypeDate && f.SpecialBaseType == Convert.ToInt32(ES.Enum_SpecialBaseType.esSTypeTJ_Time) && DateTime.TryParse(vTemp, out dt2))
                 {
                     vTemp = dt2.ToLongTimeString();
                 }
 
                 DateTime dt3 = DateTime.Now;
-                if (bbttBt == CESEnum_BaseType.esTypeDate && f.SpecialBaseType == Convert.ToInt32(ES.Enum_SpecialBaseType.esSTypeTJ_Date) && DateTime.TryParse(vTemp, out dt3))
+                if (bt == CESEnum_BaseType.esTypeDate && f.SpecialBaseType == Convert.ToInt32(ES.Enum_SpecialBaseType.esSTypeTJ_Date) && DateTime.TryParse(vTemp, out dt3))
                 {
                     vTemp = dt3.ToShortDateString();
                 }
 
-                if( bbttBt == CESEnum_BaseType.esTypeDate )
+                if( bt == CESEnum_BaseType.esTypeDate )
 		        {
 		            double td = 0;
 		            // A date stored as a number is an OLE Automation date, e.g. 1.5 becomes
@@ -359,7 +359,7 @@ namespace GarsaLio.Utility.ESWebCore
 		                vTemp = DateTime.FromOADate(td).ToString();
 		            }
 		        } 
-		        else if( bbttBt == CESEnum_BaseType.esTypeReal ) 
+		        else if( bt == CESEnum_BaseType.esTypeReal ) 
 		        {
 		            double td = 0;
 		            if( Double.TryParse(vTemp,out td ) ) 

@@ -523,7 +523,7 @@ namespace GarsaLio.Utility.ESWebCore{
             string newValByMergeDepend = "";
             string oldValByMergeDepend = "";
 
-            int roodIndex, mergedIdx, mergedIdxDepend;
+            int c, mergedIdx, mergedIdxDepend;
             int mergeLimitR = 0, mergeLimitC = 0, mergeLimitR2 = 0, mergeLimitC2 = 0;
             if (xlRngMerge != null)
             {
@@ -586,21 +586,21 @@ namespace GarsaLio.Utility.ESWebCore{
                 oldVal = "";
                 oldValByMergeDepend = "";
                 fromC = oC1; toC = oC1;
-                for (roodIndex = oC1; roodIndex <= oC2; roodIndex++)
+                for (c = oC1; c <= oC2; c++)
                 {
-                    if (roodIndex >= arrTab[oR1].Count) { break; }
-                    cell oCell = Util.GetCell(arrTab, oR1, roodIndex);
+                    if (c >= arrTab[oR1].Count) { break; }
+                    cell oCell = Util.GetCell(arrTab, oR1, c);
                     mergedIdx = string.IsNullOrEmpty(oCell.mergedC) ? -1 : Convert.ToInt32(oCell.mergedC);
                     if (mergedIdx < 0) { newVal = oCell.v; }
                     if (hasMergeDepend)
                     {
-                        cell oCell2 = Util.GetCell(arrTab, mergeLimitR, roodIndex);
+                        cell oCell2 = Util.GetCell(arrTab, mergeLimitR, c);
                         mergedIdxDepend = string.IsNullOrEmpty(oCell2.mergedC) ? -1 : Convert.ToInt32(oCell2.mergedC);
                         if (mergedIdxDepend < 0) { newValByMergeDepend = oCell2.v; }
                     }
                     if (String.Compare(newVal, oldVal)==0 && (!hasMergeDepend || (hasMergeDepend && String.Compare(newValByMergeDepend,oldValByMergeDepend) == 0)))
                     {
-                        toC = roodIndex; continue;
+                        toC = c; continue;
                     }
 
                     if (toC > fromC)
@@ -613,7 +613,7 @@ namespace GarsaLio.Utility.ESWebCore{
 
                     oldVal = newVal;
                     oldValByMergeDepend = newValByMergeDepend;
-                    fromC = roodIndex; toC = roodIndex;
+                    fromC = c; toC = c;
                 }
                 if (toC > fromC && !string.IsNullOrEmpty(newVal))
                 {

@@ -696,10 +696,10 @@ namespace GarsaLio.Utility.ESWebCore
                     throw (new Exception(std2dBarRepo.ErrDescription));
                 }
                 // Empty pieces are kept, so each value goes to the bound field of its place.
-                string[] rsBark = barcode.Split(new string[] { barCode.SplitChars },
+                string[] barcodeParts = barcode.Split(new string[] { barCode.SplitChars },
                         StringSplitOptions.None);
             int fCnt = fld.m_oFldIdBinds.Count;
-                int rCnt = rsBark.Length;
+                int rCnt = barcodeParts.Length;
                 if (fCnt != 0)
                 {
                     for (int i = 0; i < fCnt; i++)
@@ -719,7 +719,7 @@ namespace GarsaLio.Utility.ESWebCore
                             }
                             else
                             {
-                                c.v = rsBark[i];
+                                c.v = barcodeParts[i];
                                 moFormat.getValByStyle(c.fid, ref c.v, ref c.txt, ref c.dyns);
                             }
                             m_oPushResult.PushV(ref mhResult, oFBind.sheetId - 1, oFBind.Rng.r1, oFBind.Rng.c1, c.v, c.txt, oFBind.fldId, 1);

@@ -384,7 +384,7 @@ namespace GarsaLio.Utility.ESWebCore
                 cssFonts = new Dictionary<string, cssfont>(),
                 cssBorders = new Dictionary<string, cssborder>()
             };
-            Dictionary<int, string> DeicMergeCss = new Dictionary<int, string>();
+            Dictionary<int, string> hFldsCss = new Dictionary<int, string>();
             //获取案件预览样式数据
             cTmp oTmp = new cTmp();
             cTmpRepo oTmpRp = new cTmpRepo();
@@ -455,7 +455,7 @@ namespace GarsaLio.Utility.ESWebCore
                 m_hAllFormula);
 
             //生成样式简化数据
-            MakeCssInfo(DeicMergeCss);
+            MakeCssInfo(hFldsCss);
             // The preview starts with the old template root equal to the current one, so nothing
             // counts as changed.
             moTpRoot_old = moTpRoot;
@@ -498,7 +498,7 @@ namespace GarsaLio.Utility.ESWebCore
 
             moCalculator.SetXlTables(m_oTabs);
 
-            MakeArrv(DeicMergeCss, "");
+            MakeArrv(hFldsCss, "");
             return true;
         }
 
@@ -698,7 +698,7 @@ namespace GarsaLio.Utility.ESWebCore
                                 }
                                 // The change is measured before the value is overwritten. Only
                                 // changed cells with an auto setting are queued for recalculation.
-                                bool hashasChanged = cell1.v != cell2.v;
+                                bool hasChanged = cell1.v != cell2.v;
                                 cell1.v = cell2.v;
                                 cell1.txt = cell2.txt;
 
@@ -744,7 +744,7 @@ namespace GarsaLio.Utility.ESWebCore
                                     }
                                 }
 
-                                if (hashasChanged && !string.IsNullOrEmpty(cell1.auto))
+                                if (hasChanged && !string.IsNullOrEmpty(cell1.auto))
                                 {
                                     CalParamModel calParam = new CalParamModel
                                     {

@@ -688,11 +688,11 @@ namespace GarsaLio.Utility.ESWebCore
       // and userTmpAcl may then be null when it is read below.
       if (userTmpAcl == null)
       {
-        cACMgr xxacMgr = new cACMgr();
-        xxacMgr.Connect(m_conn);
-        if (!xxacMgr.UserTmpAcl(m_conn.loginInfo.userId, thisBook.RtId, out userTmpAcl))
+        cACMgr acMgr = new cACMgr();
+        acMgr.Connect(m_conn);
+        if (!acMgr.UserTmpAcl(m_conn.loginInfo.userId, thisBook.RtId, out userTmpAcl))
         {
-          EchoErr(xxacMgr);
+          EchoErr(acMgr);
         }
       }
       thisBook.canPrintCase = userTmpAcl.print;
