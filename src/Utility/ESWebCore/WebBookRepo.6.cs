@@ -107,27 +107,27 @@ namespace GarsaLio.Utility.ESWebCore
 
                 Rules rules = new Rules(this, this.m_conn);
                 rules.Rule_TriggerRule(fldIds, fld.Parent);
-                Triggers testList = rules.TriggerList;
-                if (testList.AutoIds.Count > 0)
+                Triggers triggers = rules.TriggerList;
+                if (triggers.AutoIds.Count > 0)
                 {
-                    string rids = string.Join(",", testList.AutoIds);
-                    string rtids = string.Join(",", testList.AutoIds.Select(t => t.Split('.')[0]).Distinct());
+                    string rids = string.Join(",", triggers.AutoIds);
+                    string rtids = string.Join(",", triggers.AutoIds.Select(t => t.Split('.')[0]).Distinct());
                     this.MakeAutoIdOnFldChged(rids, rtids, bRowTable, rngScoped);
                 }
-                if (testList.Brcodes.Count > 0)
+                if (triggers.Brcodes.Count > 0)
                 {
-                    string rids = string.Join(",", testList.Brcodes);
-                    string rtids = string.Join(",", testList.Brcodes.Select(t => t.Split('.')[0]).Distinct());
+                    string rids = string.Join(",", triggers.Brcodes);
+                    string rtids = string.Join(",", triggers.Brcodes.Select(t => t.Split('.')[0]).Distinct());
                     this.EncodeOnFldChged(rids, rtids, rngScoped, bRowTable);
                 }
 
                 if (rulesOniEsweb2 != null)
                 {
-                    rulesOniEsweb2.AddRange(testList.Rules);
+                    rulesOniEsweb2.AddRange(triggers.Rules);
                 }
                 else
                 {
-                    object obj2 = ApplyRules("", testList.Rules, null, sh, r, c, false, false);
+                    object obj2 = ApplyRules("", triggers.Rules, null, sh, r, c, false, false);
                     return obj2;
                 }
             }

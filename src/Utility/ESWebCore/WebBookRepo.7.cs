@@ -326,27 +326,27 @@ namespace GarsaLio.Utility.ESWebCore
         public bool Undo(string rcId, string wiId)
         {
             // 登记旧的案件数据(DataCopyURL)
-            cESM m_oESM = new cESM();
-            m_oESM.Connect(this.m_conn, "", "");
+            cESM oESM = new cESM();
+            oESM.Connect(this.m_conn, "", "");
             bool bCanUndo = false;
 
             // Only process administrators and administrators are checked for completed next steps.
             // For everyone else bCanUndo stays false and Undo is called with true.
             if (m_conn.loginInfo.isProcessAdmin || m_conn.loginInfo.isAdmin)
             {
-                bCanUndo = m_oESM.NextStepsHasCom(wiId);
+                bCanUndo = oESM.NextStepsHasCom(wiId);
             }
 
             string sDataCopyURL = "";
             string info = "";
             cSaveResult dataToSave = new cSaveResult();
-            if (!m_oESM.Undo(wiId, ref sDataCopyURL, ref info, ref dataToSave, !bCanUndo))
+            if (!oESM.Undo(wiId, ref sDataCopyURL, ref info, ref dataToSave, !bCanUndo))
             {
                 // A failure without an error number is reported as the next step having already
                 // been handled.
-                if (m_oESM.ErrNumber != 0)
+                if (oESM.ErrNumber != 0)
                 {
-                    SetErr(m_oESM.ErrInfo);
+                    SetErr(oESM.ErrInfo);
                 }
                 else
                 {

@@ -291,9 +291,9 @@ namespace GarsaLio.Utility.ESWebCore
             // saved again.
             if (!string.IsNullOrEmpty(sUpdRuleDone))
             {
-                ESWebBook m_oWebBook = new ESWebBook();
-                m_oWebBook.connect(this.m_conn);
-                m_oWebBook.ReSave(m_conn.db, sUpdRuleDone, 1, this.m_conn.loginInfo.appId);
+                ESWebBook oWebBook = new ESWebBook();
+                oWebBook.connect(this.m_conn);
+                oWebBook.ReSave(m_conn.db, sUpdRuleDone, 1, this.m_conn.loginInfo.appId);
             }
             this.m_oESShareDocUpdStack = updStack;
 
