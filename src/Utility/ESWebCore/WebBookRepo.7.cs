@@ -775,25 +775,25 @@ namespace GarsaLio.Utility.ESWebCore
 
             thisBook.RulesInterval = new List<CaseBookRuleInterval>(reIntervals);
 
-            string strCascLinkFlds = "";
-            // The queued cells are recalculated after merging. strCascLinkFlds collects the
-            // cascading link fields across all calls.
+            string startRules = "";
+            // The queued cells are recalculated after merging. startRules collects the
+            // rules whose start condition passes across all calls.
             foreach (CalParamModel calItem in refCalCells)
             {
-                bool HasValue = false;
-                bool hasCasLinkFlds = false;
-                string strLinkFlds = "";
-                bool hasValueOut = false;
-                ArrayList initFilterLinkFlds = new ArrayList();
+                bool expanded = false;
+                bool hasOps = false;
+                string openIds = "";
+                bool creWord = false;
+                ArrayList arrCharts = new ArrayList();
                 ExecCal(
                     calItem
                     , ""
-                    , initFilterLinkFlds
-                    , ref hasCasLinkFlds
-                    , ref HasValue
-                    , ref strLinkFlds
-                    , ref hasValueOut
-                    , ref strCascLinkFlds
+                    , arrCharts
+                    , ref hasOps
+                    , ref expanded
+                    , ref openIds
+                    , ref creWord
+                    , ref startRules
                     , -1
                     , -1
                 );
