@@ -601,9 +601,9 @@ namespace GarsaLio.Utility.ESWebCore
             // 如果是连接串 链接
             if (oFld.isUrl == true)
             {
-                oCell.bt =  20 + "";
+                oCell.bt =  (int)GarsaLio.Models.Enum_baseType.esTypeUrl + "";
             } else if( oFld.InputFingerPrint ) { 
-                 oCell.bt =  21 + "";
+                 oCell.bt =  (int)GarsaLio.Models.Enum_baseType.esTypeFp + "";
             }else if( oFld.Is2dBarcode ) 
 			{
 				var or = new ESStd2dBarCode(); 
@@ -922,7 +922,7 @@ namespace GarsaLio.Utility.ESWebCore
         private double Pt2Px(double v) //convert point to px
         {
             // 72 points per inch and 96 pixels per inch, so 12pt is 16px.
-            return v / 72 * 96;       //(print point/72)*96; 
+            return v / kPtPerInch * kDpi;       //(print point/72)*96; 
         }
     
 		public void ExpandRowCol(string type, int val, int sh, int r, int c)
