@@ -637,8 +637,7 @@ namespace GarsaLio.Utility.ESWebCore
         {
             // Returns null, not an empty list, when the rule op lacks NeedTrigger.
             if (!Util.HasIntersection(op, ((int)CESEnum_RuleOp.NeedTrigger).ToString())) return null;
-            var triggerFlds = GetSpecPara(ruleSpec);
-            return triggerFlds;
+            return GetSpecPara(ruleSpec);
         }
 
         private void InitRules_()

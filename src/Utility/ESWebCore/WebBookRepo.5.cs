@@ -78,8 +78,7 @@ namespace GarsaLio.Utility.ESWebCore
         /// </summary>
         public void CalFormulas()
         {
-            int cc = m_hFormulaCells.Count;
-            if (cc == 0)
+            if (m_hFormulaCells.Count == 0)
             {
                 return;
             }

@@ -127,8 +127,7 @@ namespace GarsaLio.Utility.ESWebCore
                 }
                 else
                 {
-                    object obj2 = ApplyRules("", triggers.Rules, null, sh, r, c, false, false);
-                    return obj2;
+                    return ApplyRules("", triggers.Rules, null, sh, r, c, false, false);
                 }
             }
             return null;

@@ -631,8 +631,7 @@ namespace GarsaLio.Utility.ESWebCore
             // the cell grid is zero-based while r and c are one-based. Example: r=5, c=3, mergedR
             // "2", mergedC "0" reads tab[2][2], the cell at row 3, column 3. An empty offset
             // counts as 0, so an unmerged cell returns itself.
-            cell fromCell = tab[r - 1 - mergedR][c - 1 - mergedC];
-            return fromCell;
+            return tab[r - 1 - mergedR][c - 1 - mergedC];
         }
 
         internal void CopyFrom(WebBookRepo src)

@@ -265,16 +265,15 @@ namespace GarsaLio.Utility.ESWebCore
               hMultiKeys.Add(sTabId, key);
             }
           }
-          string key1 = sTabId;
-          if (hFld.ContainsKey(key1))
+          if (hFld.ContainsKey(sTabId))
           {
-            string sBefore = hFld[key1];
+            string sBefore = hFld[sTabId];
             Pubfunc.f_appItemToList(sFldId, ref sBefore, ",");
-            hFld[key1] = sBefore;
+            hFld[sTabId] = sBefore;
           }
           else
           {
-            hFld.Add(key1, sFldId);
+            hFld.Add(sTabId, sFldId);
           }
         }
         if (hFld.Count > 0)
