@@ -599,7 +599,7 @@ namespace GarsaLio.Utility.ESWebCore
             string fldIds = "";
             foreach (string key in areas.Keys)
             {
-                Pubfunc.f_appItemToList(key.ToString() + ":" + areas[key], ref fldIds, ";");
+                Pubfunc.f_appItemToList(key + ":" + areas[key], ref fldIds, ";");
             }
             this.showDataOnFlds(fldIds, false, true, false, false, true);
             if (NeedCalFormulas)
