@@ -11,7 +11,7 @@ using System.Collections;
 namespace GarsaLio.Utility.ESWebCore
 {
     /// <summary>
-    /// WebBook_File.cs
+    /// WebBookRepo.FilesAndLinks.cs
     /// 设置文件绑定及非绑定字段的相关操作，如果操作绑定字段，对应该字段可能触发的规则
     /// </summary>
     public partial class WebBookRepo : ESBaseObj

@@ -6,9 +6,9 @@ using System.Xml;
 namespace GarsaLio.Utility.ESWebCore
 {
     /// <summary>
-    /// The steps of WebBookRepo that its other parts call and no part holds: reading the
-    /// template's tables into the book, their records from the local database, their ranges, and
-    /// applying rules.
+    /// The steps of WebBookRepo that read the template's tables into the book, their records from
+    /// the local database and their ranges, and mark the cells with what a change to them sets
+    /// going.
     /// </summary>
     public partial class WebBookRepo
     {
