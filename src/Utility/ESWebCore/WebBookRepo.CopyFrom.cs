@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
-using System.Web.Configuration;
 using System.Xml;
 using System.IO;
-using System.Reflection;
-using System.Resources;
 
-using CLDBCommon;
 using Newtonsoft.Json;
 using GarsaLio.Models;
 
@@ -331,27 +326,27 @@ namespace GarsaLio.Utility.ESWebCore
         public bool Undo(string rcId, string wiId)
         {
             // 登记旧的案件数据(DataCopyURL)
-            cESM m_oESM = new cESM();
-            m_oESM.Connect(this.m_conn, "", "");
+            cESM oESM = new cESM();
+            oESM.Connect(this.m_conn, "", "");
             bool bCanUndo = false;
 
             // Only process administrators and administrators are checked for completed next steps.
             // For everyone else bCanUndo stays false and Undo is called with true.
             if (m_conn.loginInfo.isProcessAdmin || m_conn.loginInfo.isAdmin)
             {
-                bCanUndo = m_oESM.NextStepsHasCom(wiId);
+                bCanUndo = oESM.NextStepsHasCom(wiId);
             }
 
             string sDataCopyURL = "";
             string info = "";
             cSaveResult dataToSave = new cSaveResult();
-            if (!m_oESM.Undo(wiId, ref sDataCopyURL, ref info, ref dataToSave, !bCanUndo))
+            if (!oESM.Undo(wiId, ref sDataCopyURL, ref info, ref dataToSave, !bCanUndo))
             {
                 // A failure without an error number is reported as the next step having already
                 // been handled.
-                if (m_oESM.ErrNumber != 0)
+                if (oESM.ErrNumber != 0)
                 {
-                    SetErr(m_oESM.ErrInfo);
+                    SetErr(oESM.ErrInfo);
                 }
                 else
                 {
@@ -389,7 +384,7 @@ namespace GarsaLio.Utility.ESWebCore
                 cssFonts = new Dictionary<string, cssfont>(),
                 cssBorders = new Dictionary<string, cssborder>()
             };
-            Dictionary<int, string> DeicMergeCss = new Dictionary<int, string>();
+            Dictionary<int, string> hFldsCss = new Dictionary<int, string>();
             //获取案件预览样式数据
             cTmp oTmp = new cTmp();
             cTmpRepo oTmpRp = new cTmpRepo();
@@ -460,7 +455,7 @@ namespace GarsaLio.Utility.ESWebCore
                 m_hAllFormula);
 
             //生成样式简化数据
-            MakeCssInfo(DeicMergeCss);
+            MakeCssInfo(hFldsCss);
             // The preview starts with the old template root equal to the current one, so nothing
             // counts as changed.
             moTpRoot_old = moTpRoot;
@@ -503,7 +498,7 @@ namespace GarsaLio.Utility.ESWebCore
 
             moCalculator.SetXlTables(m_oTabs);
 
-            MakeArrv(DeicMergeCss, "");
+            MakeArrv(hFldsCss, "");
             return true;
         }
 
@@ -636,8 +631,7 @@ namespace GarsaLio.Utility.ESWebCore
             // the cell grid is zero-based while r and c are one-based. Example: r=5, c=3, mergedR
             // "2", mergedC "0" reads tab[2][2], the cell at row 3, column 3. An empty offset
             // counts as 0, so an unmerged cell returns itself.
-            cell fromCell = tab[r - 1 - mergedR][c - 1 - mergedC];
-            return fromCell;
+            return tab[r - 1 - mergedR][c - 1 - mergedC];
         }
 
         internal void CopyFrom(WebBookRepo src)
@@ -703,7 +697,7 @@ namespace GarsaLio.Utility.ESWebCore
                                 }
                                 // The change is measured before the value is overwritten. Only
                                 // changed cells with an auto setting are queued for recalculation.
-                                bool hashasChanged = cell1.v != cell2.v;
+                                bool hasChanged = cell1.v != cell2.v;
                                 cell1.v = cell2.v;
                                 cell1.txt = cell2.txt;
 
@@ -749,7 +743,7 @@ namespace GarsaLio.Utility.ESWebCore
                                     }
                                 }
 
-                                if (hashasChanged && !string.IsNullOrEmpty(cell1.auto))
+                                if (hasChanged && !string.IsNullOrEmpty(cell1.auto))
                                 {
                                     CalParamModel calParam = new CalParamModel
                                     {
@@ -780,25 +774,25 @@ namespace GarsaLio.Utility.ESWebCore
 
             thisBook.RulesInterval = new List<CaseBookRuleInterval>(reIntervals);
 
-            string strCascLinkFlds = "";
-            // The queued cells are recalculated after merging. strCascLinkFlds collects the
-            // cascading link fields across all calls.
+            string startRules = "";
+            // The queued cells are recalculated after merging. startRules collects the
+            // rules whose start condition passes across all calls.
             foreach (CalParamModel calItem in refCalCells)
             {
-                bool HasValue = false;
-                bool hasCasLinkFlds = false;
-                string strLinkFlds = "";
-                bool hasValueOut = false;
-                ArrayList initFilterLinkFlds = new ArrayList();
+                bool expanded = false;
+                bool hasOps = false;
+                string openIds = "";
+                bool creWord = false;
+                ArrayList arrCharts = new ArrayList();
                 ExecCal(
                     calItem
                     , ""
-                    , initFilterLinkFlds
-                    , ref hasCasLinkFlds
-                    , ref HasValue
-                    , ref strLinkFlds
-                    , ref hasValueOut
-                    , ref strCascLinkFlds
+                    , arrCharts
+                    , ref hasOps
+                    , ref expanded
+                    , ref openIds
+                    , ref creWord
+                    , ref startRules
                     , -1
                     , -1
                 );

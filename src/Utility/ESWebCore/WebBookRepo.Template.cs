@@ -1,11 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data;
-using System.Text;
-using System.Web;
 using System.Xml;
-using CLDBCommon;
 using GarsaLio.Models;
 
 namespace GarsaLio.Utility.ESWebCore
@@ -269,16 +265,15 @@ namespace GarsaLio.Utility.ESWebCore
               hMultiKeys.Add(sTabId, key);
             }
           }
-          string key1 = sTabId;
-          if (hFld.ContainsKey(key1))
+          if (hFld.ContainsKey(sTabId))
           {
-            string sBefore = hFld[key1];
+            string sBefore = hFld[sTabId];
             Pubfunc.f_appItemToList(sFldId, ref sBefore, ",");
-            hFld[key1] = sBefore;
+            hFld[sTabId] = sBefore;
           }
           else
           {
-            hFld.Add(key1, sFldId);
+            hFld.Add(sTabId, sFldId);
           }
         }
         if (hFld.Count > 0)
@@ -692,11 +687,11 @@ namespace GarsaLio.Utility.ESWebCore
       // and userTmpAcl may then be null when it is read below.
       if (userTmpAcl == null)
       {
-        cACMgr xxacMgr = new cACMgr();
-        xxacMgr.Connect(m_conn);
-        if (!xxacMgr.UserTmpAcl(m_conn.loginInfo.userId, thisBook.RtId, out userTmpAcl))
+        cACMgr acMgr = new cACMgr();
+        acMgr.Connect(m_conn);
+        if (!acMgr.UserTmpAcl(m_conn.loginInfo.userId, thisBook.RtId, out userTmpAcl))
         {
-          EchoErr(xxacMgr);
+          EchoErr(acMgr);
         }
       }
       thisBook.canPrintCase = userTmpAcl.print;

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web;
 using System.Xml;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json;
-using CLDBCommon;
 using GarsaLio.Models;
 
 namespace GarsaLio.Utility.ESWebCore
@@ -640,8 +637,7 @@ namespace GarsaLio.Utility.ESWebCore
         {
             // Returns null, not an empty list, when the rule op lacks NeedTrigger.
             if (!Util.HasIntersection(op, ((int)CESEnum_RuleOp.NeedTrigger).ToString())) return null;
-            var triggerFlds = GetSpecPara(ruleSpec);
-            return triggerFlds;
+            return GetSpecPara(ruleSpec);
         }
 
         private void InitRules_()

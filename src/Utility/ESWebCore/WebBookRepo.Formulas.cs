@@ -1,15 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Xml; //XmlElement;
-using CLDBCommon;
-using GarsaLio.Utility.ESWebCore;
 using GarsaLio.Models;
-using System.Web;
-using Newtonsoft.Json;
 using System.Linq;
-using System.Web.UI;
-using System.Resources;
 
 
 namespace GarsaLio.Utility.ESWebCore
@@ -85,8 +78,7 @@ namespace GarsaLio.Utility.ESWebCore
         /// </summary>
         public void CalFormulas()
         {
-            int cc = m_hFormulaCells.Count;
-            if (cc == 0)
+            if (m_hFormulaCells.Count == 0)
             {
                 return;
             }
@@ -703,10 +695,10 @@ namespace GarsaLio.Utility.ESWebCore
                     throw (new Exception(std2dBarRepo.ErrDescription));
                 }
                 // Empty pieces are kept, so each value goes to the bound field of its place.
-                string[] rsBark = barcode.Split(new string[] { barCode.SplitChars },
+                string[] barcodeParts = barcode.Split(new string[] { barCode.SplitChars },
                         StringSplitOptions.None);
             int fCnt = fld.m_oFldIdBinds.Count;
-                int rCnt = rsBark.Length;
+                int rCnt = barcodeParts.Length;
                 if (fCnt != 0)
                 {
                     for (int i = 0; i < fCnt; i++)
@@ -726,7 +718,7 @@ namespace GarsaLio.Utility.ESWebCore
                             }
                             else
                             {
-                                c.v = rsBark[i];
+                                c.v = barcodeParts[i];
                                 moFormat.getValByStyle(c.fid, ref c.v, ref c.txt, ref c.dyns);
                             }
                             m_oPushResult.PushV(ref mhResult, oFBind.sheetId - 1, oFBind.Rng.r1, oFBind.Rng.c1, c.v, c.txt, oFBind.fldId, 1);

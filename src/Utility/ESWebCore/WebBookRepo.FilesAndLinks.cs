@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using GarsaLio.Models;
-using CLDBCommon;
-using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;
@@ -13,7 +11,7 @@ using System.Collections;
 namespace GarsaLio.Utility.ESWebCore
 {
     /// <summary>
-    /// WebBook_File.cs
+    /// WebBookRepo.FilesAndLinks.cs
     /// 设置文件绑定及非绑定字段的相关操作，如果操作绑定字段，对应该字段可能触发的规则
     /// </summary>
     public partial class WebBookRepo : ESBaseObj
@@ -109,28 +107,27 @@ namespace GarsaLio.Utility.ESWebCore
 
                 Rules rules = new Rules(this, this.m_conn);
                 rules.Rule_TriggerRule(fldIds, fld.Parent);
-                Triggers testList = rules.TriggerList;
-                if (testList.AutoIds.Count > 0)
+                Triggers triggers = rules.TriggerList;
+                if (triggers.AutoIds.Count > 0)
                 {
-                    string rids = string.Join(",", testList.AutoIds);
-                    string rtids = string.Join(",", testList.AutoIds.Select(t => t.Split('.')[0]).Distinct());
+                    string rids = string.Join(",", triggers.AutoIds);
+                    string rtids = string.Join(",", triggers.AutoIds.Select(t => t.Split('.')[0]).Distinct());
                     this.MakeAutoIdOnFldChged(rids, rtids, bRowTable, rngScoped);
                 }
-                if (testList.Brcodes.Count > 0)
+                if (triggers.Brcodes.Count > 0)
                 {
-                    string rids = string.Join(",", testList.Brcodes);
-                    string rtids = string.Join(",", testList.Brcodes.Select(t => t.Split('.')[0]).Distinct());
+                    string rids = string.Join(",", triggers.Brcodes);
+                    string rtids = string.Join(",", triggers.Brcodes.Select(t => t.Split('.')[0]).Distinct());
                     this.EncodeOnFldChged(rids, rtids, rngScoped, bRowTable);
                 }
 
                 if (rulesOniEsweb2 != null)
                 {
-                    rulesOniEsweb2.AddRange(testList.Rules);
+                    rulesOniEsweb2.AddRange(triggers.Rules);
                 }
                 else
                 {
-                    object obj2 = ApplyRules("", testList.Rules, null, sh, r, c, false, false);
-                    return obj2;
+                    return ApplyRules("", triggers.Rules, null, sh, r, c, false, false);
                 }
             }
             return null;
@@ -602,7 +599,7 @@ namespace GarsaLio.Utility.ESWebCore
             string fldIds = "";
             foreach (string key in areas.Keys)
             {
-                Pubfunc.f_appItemToList(key.ToString() + ":" + areas[key], ref fldIds, ";");
+                Pubfunc.f_appItemToList(key + ":" + areas[key], ref fldIds, ";");
             }
             this.showDataOnFlds(fldIds, false, true, false, false, true);
             if (NeedCalFormulas)
