@@ -1,9 +1,5 @@
-using GarsaLio.Models;
-using GarsaLio.Utility.GarsaLioCore;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
-using System.Web;
 
 namespace GarsaLio.Utility.GarsaLioCore
 {

@@ -1,14 +1,9 @@
 using System;
-using System.Linq;
 using System.Text.RegularExpressions;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Text;
 using System.Xml;
-using Newtonsoft.Json.Linq;
-using CLDBCommon;
-using System.Resources;
 using System.Globalization;
 
 namespace GarsaLio.Utility.GarsaLioCore

@@ -7,7 +7,6 @@ namespace GarsaLio.Utility.GarsaLioCore
     using System.Drawing;
     using System.Resources;
     using System.Web.UI.DataVisualization.Charting;
-    using System.Web.UI.WebControls;
     using System.Xml;
 
     public class EsMsChart

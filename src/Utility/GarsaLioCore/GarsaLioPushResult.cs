@@ -1,6 +1,4 @@
-using GarsaLio.Models;
 using System.Collections.Generic;
-using System.Web;
 
 namespace GarsaLio.Utility.GarsaLioCore
 {

@@ -1,8 +1,6 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using ESBasic;
 
 namespace GarsaLio.Utility.GarsaLioCore
 {

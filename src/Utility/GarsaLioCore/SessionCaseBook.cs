@@ -1,8 +1,4 @@
 using System;
-using System.Web;
-
-
-using Newtonsoft.Json;
 
 using GarsaLio.Models;
 

@@ -1,9 +1,6 @@
-using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using Newtonsoft.Json.Linq;
-using CLDBCommon;
 
 namespace GarsaLio.Utility.GarsaLioCore
 {
