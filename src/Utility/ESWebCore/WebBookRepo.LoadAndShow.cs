@@ -1,30 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CLDBCommon;
 using System.Xml;
-using GarsaLio;
-using System.Web;
 using GarsaLio.Models;
 using Newtonsoft.Json;
-using System.Data;
-using DataTable = System.Data.DataTable;
-using ESBasic.Helpers;
-using System.Net.Mail;
-using ESBasic;
-using System.Web.Security;
-using System.Drawing.Imaging;
-using System.Web.UI.DataVisualization.Charting;
-using System.Web.UI;
-using System.Threading;
-using System.Data.Common;
-using System.Web.UI.WebControls;
-using System.Globalization;
-using ICSharpCode.SharpZipLib.Zip;
-using System.Collections.Concurrent;
-using System.Web.UI.DataVisualization.Charting;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 
 namespace GarsaLio.Utility.ESWebCore
 {
