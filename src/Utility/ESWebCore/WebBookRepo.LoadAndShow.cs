@@ -195,8 +195,7 @@ namespace GarsaLio.Utility.ESWebCore
             string v = fontSize.Substring(0, fontSize.Length - 2);
             double d = 0;
             Double.TryParse(v, out d);
-            fontSize = Math.Round(base.Pt2Px(d)) + "px";
-            return fontSize;
+            return Math.Round(base.Pt2Px(d)) + "px";
         }
         #endregion
 
@@ -278,7 +277,7 @@ namespace GarsaLio.Utility.ESWebCore
                 {
                     // Only visible sheets advance the display index, so a hidden sheet shares the
                     // index of the visible sheet before it, or -1 when it comes first.
-                    index = ++index;
+                    index++;
                 }
                 shD.name = shNode.GetAttribute("n");
                 shD.index = index;
