@@ -466,7 +466,7 @@ namespace GarsaLio.Utility.GarsaLioCore
         private static MarkerStyle XlMarkerStyle2MarkerStyle(XmlElement seriesNode, int idx)
         {
             MarkerStyle markerStyle = MarkerStyle.Diamond;
-            XlMarkerStyle oXlMarkerStyle = (XlMarkerStyle)Util.GetXmlAttrInt(seriesNode, "MarkerStyle", -4105);
+            XlMarkerStyle oXlMarkerStyle = (XlMarkerStyle)Util.GetXmlAttrInt(seriesNode, "MarkerStyle", (int)XlMarkerStyle.xlMarkerStyleAutomatic);
             if (oXlMarkerStyle == XlMarkerStyle.xlMarkerStyleAutomatic)
             {
                 MarkerStyle[] styles = new MarkerStyle[] { MarkerStyle.Diamond, MarkerStyle.Square, MarkerStyle.Triangle, MarkerStyle.Cross, MarkerStyle.Star4, MarkerStyle.Circle, MarkerStyle.Cross, MarkerStyle.None, MarkerStyle.Star5, MarkerStyle.Star6 };
@@ -1474,15 +1474,15 @@ namespace GarsaLio.Utility.GarsaLioCore
             int iValue = -1;
             switch (XlUnitScale)
             {
-                case 0:
+                case (int)XlTimeUnit.xlDays:
                     iValue = 5;
                     break;
 
-                case 1:
+                case (int)XlTimeUnit.xlMonths:
                     iValue = 3;
                     break;
 
-                case 2:
+                case (int)XlTimeUnit.xlYears:
                     iValue = 2;
                     break;
             }
