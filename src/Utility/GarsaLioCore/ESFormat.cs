@@ -690,7 +690,7 @@ namespace GarsaLio.Utility.GarsaLioCore
                             }
                         }
                     }
-                    var arrIndex = new int[sFmtDic.Keys.Count - 1 + 1];
+                    var arrIndex = new int[sFmtDic.Keys.Count];
                     sFmtDic.Keys.CopyTo(arrIndex, 0);
                     //处理minutes
                     for (var i = 0; i <= arrIndex.Length - 1; i++)
@@ -741,7 +741,7 @@ namespace GarsaLio.Utility.GarsaLioCore
                             index++;
                         }
                     }
-                    var arrKey = new string[dic.Keys.Count - 1 + 1];
+                    var arrKey = new string[dic.Keys.Count];
                     dic.Keys.CopyTo(arrKey, 0);
                     foreach (string item in arrKey)
                     {
@@ -785,7 +785,7 @@ namespace GarsaLio.Utility.GarsaLioCore
                             }
                         }
                     }
-                    var vals = new string[dic.Values.Count - 1 + 1];
+                    var vals = new string[dic.Values.Count];
                     dic.Values.CopyTo(vals, 0);
                     fmt = string.Format(fmt1, vals);
 
