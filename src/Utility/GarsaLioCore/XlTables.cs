@@ -92,7 +92,7 @@ namespace GarsaLio.Utility.GarsaLioCore
         System.Collections.IEnumerator IEnumerable.GetEnumerator()
         {
             // 调用List<XlTable>的枚举器
-            return (IEnumerator)m_oSet.GetEnumerator();
+            return m_oSet.GetEnumerator();
         }
         /// <summary>
         /// 新对象项添加到集合中
@@ -202,17 +202,17 @@ namespace GarsaLio.Utility.GarsaLioCore
         /// <returns>以指标字段形式返回的所需数据</returns>
         public XlField FindFldByPos(int sheet, int r, int c)
         {
-            XlField t;
+            XlField fld;
             foreach (XlTable tb in m_oSet)
             {
                 // Only tables on the requested sheet are searched, and the first hit in list order
                 // is returned.
                 if (tb.SheetId == sheet)
                 {
-                    t = tb.FindFldByPos(r, c);
-                    if (t != null)
+                    fld = tb.FindFldByPos(r, c);
+                    if (fld != null)
                     {
-                        return t;
+                        return fld;
                     }
                 }
             }
