@@ -1204,7 +1204,7 @@ namespace GarsaLio.Utility.GarsaLioCore
 
             int ifLen = 0, i = 0;
             string sCurrencySymbol = "";
-            int bEnableLeadingZero = 0;
+            int bThousandsSep = 0;
             string sTempFormat = "";
             string msChartFormat = "";
             #region 百分数
@@ -1264,18 +1264,18 @@ namespace GarsaLio.Utility.GarsaLioCore
                 // Example: "#,##0.00" gives N2, "0.0" gives F1, and "$#,##0" gives C0.
                 if (sNumberFormat.IndexOf(",") > 0)
                 {
-                    bEnableLeadingZero = 1;
+                    bThousandsSep = 1;
                 }
                 else
                 {
-                    bEnableLeadingZero = 0;
+                    bThousandsSep = 0;
                 }
 
                 if (sCurrencySymbol != "")
                 {
                     msChartFormat = "C";
                 }
-                else if (bEnableLeadingZero == 1)
+                else if (bThousandsSep == 1)
                 {
                     msChartFormat = "N";
                 }
