@@ -145,8 +145,8 @@ namespace GarsaLio.Utility.GarsaLioCore
                 if (HasAutos(sFldId))
                 {
                     Hashtable ht = null;
-                    string he1 = "";
-                    new CellCustomStyle().TransForm(sV, m_hFormat[sFldId].nfl, ref ht, ref he1);
+                    string msg = "";
+                    new CellCustomStyle().TransForm(sV, m_hFormat[sFldId].nfl, ref ht, ref msg);
                     if (ht != null && ht.ContainsKey("used"))
                     {
                         string used = ht["used"].ToString();
