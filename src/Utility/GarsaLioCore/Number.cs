@@ -9,13 +9,13 @@ namespace GarsaLio.Utility.GarsaLioCore
 			/// <summary>
 			/// 시트 번호 셀 서식 적용
 			/// </summary>
-			public static string numberFormat(string m_V, string sNfl)
+			public static string numberFormat(string sV, string sNfl)
 			{
 				double val;
 				// Only values that parse under DftFormat.DftCulture are formatted; anything else
 				// comes back unchanged.
-				if (!double.TryParse(m_V, System.Globalization.NumberStyles.Number, DftFormat.DftCulture, out val))
-					return m_V;
+				if (!double.TryParse(sV, System.Globalization.NumberStyles.Number, DftFormat.DftCulture, out val))
+					return sV;
 
 				// Padding and fill markers have no width here, so they are dropped before sections
 				// and digits are read.
@@ -41,7 +41,7 @@ namespace GarsaLio.Utility.GarsaLioCore
 					}
 					else
 					{
-						return numberFormat(m_V, args[0]);
+						return numberFormat(sV, args[0]);
 					}
 				}
 
@@ -56,13 +56,13 @@ namespace GarsaLio.Utility.GarsaLioCore
 					if (val == 0)
 					{
 						// An empty zero section, as in "0;-0;", shows nothing for zero.
-						return args[2] == "" ? "" : numberFormat(m_V, args[2]);
+						return args[2] == "" ? "" : numberFormat(sV, args[2]);
 					}
 
-					return numberFormat(m_V, args[0]);
+					return numberFormat(sV, args[0]);
 				}
 
-				return m_V;
+				return sV;
 			}
 
 			private static string createTerminalFormat(double val, string format)
