@@ -862,7 +862,7 @@ namespace GarsaLio.Utility.ESWebCore
                     return;
                 }
 
-                string j;
+                string fldName;
                 bool isCalculabe, isLocked, isNeedUnLock;
                 XlField fld;
                 string txt;
@@ -873,15 +873,15 @@ namespace GarsaLio.Utility.ESWebCore
                 Dictionary<string, string> hFormulaAuto = new Dictionary<string, string>();  //表字段为自动编号的字段
                 for (i = 0; i < oRs.fieldCount; i++)         // tabs with fields
                 {
-                    j = oRs.get_fieldName(i);
-                    fld = t.Fld(j);
+                    fldName = oRs.get_fieldName(i);
+                    fld = t.Fld(fldName);
                     if (fld != null)
                     {
-                        isCalculabe = Util.ItemExists(formulaFlds, j, ",");
+                        isCalculabe = Util.ItemExists(formulaFlds, fldName, ",");
                         isLocked = false;
                         if (!string.IsNullOrEmpty(lockFlds))
                         {
-                            isLocked = Util.ItemExists(lockFlds, j, ",");
+                            isLocked = Util.ItemExists(lockFlds, fldName, ",");
                         }
                         isNeedUnLock = isUnLock && !isLocked;
                         // Any field not marked unlocked is locked, whatever lockFlds says.
