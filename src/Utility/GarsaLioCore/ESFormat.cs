@@ -1,14 +1,9 @@
 using System;
-using System.Linq;
 using System.Text.RegularExpressions;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Text;
 using System.Xml;
-using Newtonsoft.Json.Linq;
-using CLDBCommon;
-using System.Resources;
 using System.Globalization;
 
 namespace GarsaLio.Utility.GarsaLioCore
@@ -150,8 +145,8 @@ namespace GarsaLio.Utility.GarsaLioCore
                 if (HasAutos(sFldId))
                 {
                     Hashtable ht = null;
-                    string he1 = "";
-                    new CellCustomStyle().TransForm(sV, m_hFormat[sFldId].nfl, ref ht, ref he1);
+                    string msg = "";
+                    new CellCustomStyle().TransForm(sV, m_hFormat[sFldId].nfl, ref ht, ref msg);
                     if (ht != null && ht.ContainsKey("used"))
                     {
                         string used = ht["used"].ToString();
@@ -695,7 +690,7 @@ namespace GarsaLio.Utility.GarsaLioCore
                             }
                         }
                     }
-                    var arrIndex = new int[sFmtDic.Keys.Count - 1 + 1];
+                    var arrIndex = new int[sFmtDic.Keys.Count];
                     sFmtDic.Keys.CopyTo(arrIndex, 0);
                     //处理minutes
                     for (var i = 0; i <= arrIndex.Length - 1; i++)
@@ -746,7 +741,7 @@ namespace GarsaLio.Utility.GarsaLioCore
                             index++;
                         }
                     }
-                    var arrKey = new string[dic.Keys.Count - 1 + 1];
+                    var arrKey = new string[dic.Keys.Count];
                     dic.Keys.CopyTo(arrKey, 0);
                     foreach (string item in arrKey)
                     {
@@ -790,7 +785,7 @@ namespace GarsaLio.Utility.GarsaLioCore
                             }
                         }
                     }
-                    var vals = new string[dic.Values.Count - 1 + 1];
+                    var vals = new string[dic.Values.Count];
                     dic.Values.CopyTo(vals, 0);
                     fmt = string.Format(fmt1, vals);
 

@@ -7,7 +7,6 @@ namespace GarsaLio.Utility.GarsaLioCore
     using System.Drawing;
     using System.Resources;
     using System.Web.UI.DataVisualization.Charting;
-    using System.Web.UI.WebControls;
     using System.Xml;
 
     public class EsMsChart
@@ -467,7 +466,7 @@ namespace GarsaLio.Utility.GarsaLioCore
         private static MarkerStyle XlMarkerStyle2MarkerStyle(XmlElement seriesNode, int idx)
         {
             MarkerStyle markerStyle = MarkerStyle.Diamond;
-            XlMarkerStyle oXlMarkerStyle = (XlMarkerStyle)Util.GetXmlAttrInt(seriesNode, "MarkerStyle", -4105);
+            XlMarkerStyle oXlMarkerStyle = (XlMarkerStyle)Util.GetXmlAttrInt(seriesNode, "MarkerStyle", (int)XlMarkerStyle.xlMarkerStyleAutomatic);
             if (oXlMarkerStyle == XlMarkerStyle.xlMarkerStyleAutomatic)
             {
                 MarkerStyle[] styles = new MarkerStyle[] { MarkerStyle.Diamond, MarkerStyle.Square, MarkerStyle.Triangle, MarkerStyle.Cross, MarkerStyle.Star4, MarkerStyle.Circle, MarkerStyle.Cross, MarkerStyle.None, MarkerStyle.Star5, MarkerStyle.Star6 };
@@ -1205,7 +1204,7 @@ namespace GarsaLio.Utility.GarsaLioCore
 
             int ifLen = 0, i = 0;
             string sCurrencySymbol = "";
-            int bEnableLeadingZero = 0;
+            int bThousandsSep = 0;
             string sTempFormat = "";
             string msChartFormat = "";
             #region 百分数
@@ -1265,18 +1264,18 @@ namespace GarsaLio.Utility.GarsaLioCore
                 // Example: "#,##0.00" gives N2, "0.0" gives F1, and "$#,##0" gives C0.
                 if (sNumberFormat.IndexOf(",") > 0)
                 {
-                    bEnableLeadingZero = 1;
+                    bThousandsSep = 1;
                 }
                 else
                 {
-                    bEnableLeadingZero = 0;
+                    bThousandsSep = 0;
                 }
 
                 if (sCurrencySymbol != "")
                 {
                     msChartFormat = "C";
                 }
-                else if (bEnableLeadingZero == 1)
+                else if (bThousandsSep == 1)
                 {
                     msChartFormat = "N";
                 }
@@ -1475,15 +1474,15 @@ namespace GarsaLio.Utility.GarsaLioCore
             int iValue = -1;
             switch (XlUnitScale)
             {
-                case 0:
+                case (int)XlTimeUnit.xlDays:
                     iValue = 5;
                     break;
 
-                case 1:
+                case (int)XlTimeUnit.xlMonths:
                     iValue = 3;
                     break;
 
-                case 2:
+                case (int)XlTimeUnit.xlYears:
                     iValue = 2;
                     break;
             }

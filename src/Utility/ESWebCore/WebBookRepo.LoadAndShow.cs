@@ -1,30 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CLDBCommon;
 using System.Xml;
-using GarsaLio;
-using System.Web;
 using GarsaLio.Models;
 using Newtonsoft.Json;
-using System.Data;
-using DataTable = System.Data.DataTable;
-using ESBasic.Helpers;
-using System.Net.Mail;
-using ESBasic;
-using System.Web.Security;
-using System.Drawing.Imaging;
-using System.Web.UI.DataVisualization.Charting;
-using System.Web.UI;
-using System.Threading;
-using System.Data.Common;
-using System.Web.UI.WebControls;
-using System.Globalization;
-using ICSharpCode.SharpZipLib.Zip;
-using System.Collections.Concurrent;
-using System.Web.UI.DataVisualization.Charting;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 
 namespace GarsaLio.Utility.ESWebCore
 {
@@ -216,8 +195,7 @@ namespace GarsaLio.Utility.ESWebCore
             string v = fontSize.Substring(0, fontSize.Length - 2);
             double d = 0;
             Double.TryParse(v, out d);
-            fontSize = Math.Round(base.Pt2Px(d)) + "px";
-            return fontSize;
+            return Math.Round(base.Pt2Px(d)) + "px";
         }
         #endregion
 
@@ -299,7 +277,7 @@ namespace GarsaLio.Utility.ESWebCore
                 {
                     // Only visible sheets advance the display index, so a hidden sheet shares the
                     // index of the visible sheet before it, or -1 when it comes first.
-                    index = ++index;
+                    index++;
                 }
                 shD.name = shNode.GetAttribute("n");
                 shD.index = index;
@@ -884,7 +862,7 @@ namespace GarsaLio.Utility.ESWebCore
                     return;
                 }
 
-                string j;
+                string fldName;
                 bool isCalculabe, isLocked, isNeedUnLock;
                 XlField fld;
                 string txt;
@@ -895,15 +873,15 @@ namespace GarsaLio.Utility.ESWebCore
                 Dictionary<string, string> hFormulaAuto = new Dictionary<string, string>();  //表字段为自动编号的字段
                 for (i = 0; i < oRs.fieldCount; i++)         // tabs with fields
                 {
-                    j = oRs.get_fieldName(i);
-                    fld = t.Fld(j);
+                    fldName = oRs.get_fieldName(i);
+                    fld = t.Fld(fldName);
                     if (fld != null)
                     {
-                        isCalculabe = Util.ItemExists(formulaFlds, j, ",");
+                        isCalculabe = Util.ItemExists(formulaFlds, fldName, ",");
                         isLocked = false;
                         if (!string.IsNullOrEmpty(lockFlds))
                         {
-                            isLocked = Util.ItemExists(lockFlds, j, ",");
+                            isLocked = Util.ItemExists(lockFlds, fldName, ",");
                         }
                         isNeedUnLock = isUnLock && !isLocked;
                         // Any field not marked unlocked is locked, whatever lockFlds says.
