@@ -3,9 +3,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Web;
-using CLDBCommon;
-using Newtonsoft.Json;
 
 namespace GarsaLio.Utility
 {

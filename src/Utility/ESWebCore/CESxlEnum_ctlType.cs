@@ -1,12 +1,3 @@
-using System.Web.Security;
-using Microsoft.Win32;
-using System.Windows.Forms;
-using System.Web;
-using System.Drawing.Imaging;
-using System.Data.SqlClient;
-
-
-
 namespace GarsaLio.Utility.ESWebCore
 {
     /// <summary>

@@ -3,13 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 
-using ESBasic;
-using ESBasic.Helpers;
 using System.IO;
-using Newtonsoft.Json;
-using System.Linq;
-using ESCore3;
-using CLDBCommon;
 
 namespace GarsaLio.Utility.ESWebCore
 {

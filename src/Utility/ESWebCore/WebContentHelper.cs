@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using System.Data;
 using System.Xml;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 
 
 namespace GarsaLio.Utility.ESWebCore

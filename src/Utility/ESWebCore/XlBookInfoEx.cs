@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web;
-using CLDBCommon;
 using GarsaLio.Models;
 
 namespace GarsaLio.Utility.ESWebCore

@@ -1,4 +1,3 @@
-using CLDBCommon;
 using System;
 using System.Text;
 
