@@ -130,8 +130,7 @@ namespace GarsaLio.Utility
                     return false;
                 }
 
-                ESWebCore.XlRng xlp = null;
-                if (!ebr.moBaseBook.xl_2_localDb(xlp, "", false))
+                if (!ebr.moBaseBook.xl_2_localDb(null, "", false))
                 {
                     pushErr_(-1, ebr.moBaseBook.ErrDescription);
                     return false;

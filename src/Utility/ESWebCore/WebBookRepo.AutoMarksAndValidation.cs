@@ -862,10 +862,9 @@ namespace GarsaLio.Utility.ESWebCore
                     Pubfunc.f_appItemToList(t.LocalName, ref sheetsStr, ",", false);
                 }
             }
-            XlRng rng = null;
             // The sheet data has to be in the local database before CreAutoIdBeforeSave runs,
             // because the ids are generated from the stored rows.
-            this.moBaseBook.xl_2_localDb(rng, sheetsStr, false);
+            this.moBaseBook.xl_2_localDb(null, sheetsStr, false);
             string fldsIds = "";
             cESM m = new cESM();
             m.Connect(this.m_conn, "", Util.localDbKey(this.m_conn));
