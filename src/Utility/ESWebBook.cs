@@ -254,19 +254,19 @@ namespace GarsaLio.Utility
                             }
                         }
                         string sWiMsg = "";
+                        string savePrompt = "";
                         string sFailMsg = "";
-                        string tempWiMsgToServer = "";
 
                         if (!ebr.CaseSave(
                             false,
                             "",
                             ref sWiMsg,
-                            ref sFailMsg,
+                            ref savePrompt,
                             0,
-                            ref tempWiMsgToServer,
+                            ref sFailMsg,
                             userId))
                         {
-                            pushErr_(ebr.ErrNumber, string.Format(strErrFmt_, "ReSave", db, id, ebr.thisBook.RtName, tempWiMsgToServer));
+                            pushErr_(ebr.ErrNumber, string.Format(strErrFmt_, "ReSave", db, id, ebr.thisBook.RtName, sFailMsg));
                             return false;
                         }
                         #endregion
