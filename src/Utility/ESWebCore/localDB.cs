@@ -136,7 +136,7 @@ namespace GarsaLio.Utility.ESWebCore
                         items = new ArrayList();//添加一个元素""，与服务器条件一致，客户端可以根据这个判断是否从服务器抓取数据
                         items.Add("");
                         dic.Add(cboName, items);
-                        key = cboName.ToString();
+                        key = cboName;
                     }
                     items.Add(V);
 
@@ -363,7 +363,6 @@ namespace GarsaLio.Utility.ESWebCore
             dt.SetTableName("T" + t.Id);
             dt.JoinTrans(conn);
 
-            int count = oRNode.ChildNodes.Count;
             foreach (System.Xml.XmlElement item in oRNode.ChildNodes)
             {
                 string level = item.GetAttribute("i");
@@ -405,8 +404,6 @@ namespace GarsaLio.Utility.ESWebCore
             // The column set comes from the first row only; a field that appears only in later
             // rows is not declared.
             System.Xml.XmlElement r0 = (System.Xml.XmlElement)oTNode.FirstChild;
-
-            int count = r0.ChildNodes.Count;
 
             dt.AddField("kk", ESDataTypes.esTxt3);
             dt.AddField("rn", ESDataTypes.esTxt3);
