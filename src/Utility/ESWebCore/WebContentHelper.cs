@@ -22,7 +22,7 @@ namespace GarsaLio.Utility.ESWebCore
     /// Splits on every ';', so no statement may hold a semicolon inside a literal. The piece after
     /// the last ';' is passed on as well.
     /// </summary>
-    private static void ExcelMultiSql(string sql)
+    private static void ExecMultiSql(string sql)
     {
       if (string.IsNullOrEmpty(sql))
       {
@@ -93,7 +93,7 @@ namespace GarsaLio.Utility.ESWebCore
       oSb.Append(" ,id ");
       oSb.Append(" ,t ");
       oSb.Append(" ); ");
-      ExcelMultiSql(oSb.ToString());
+      ExecMultiSql(oSb.ToString());
     }
 
     /// <summary>
@@ -152,7 +152,7 @@ namespace GarsaLio.Utility.ESWebCore
 
       oSb.Append(" ,primary key (kk,id) ");
       oSb.Append(");");
-      ExcelMultiSql(oSb.ToString());
+      ExecMultiSql(oSb.ToString());
     }
 
     /// <summary>
@@ -186,7 +186,7 @@ namespace GarsaLio.Utility.ESWebCore
       oSb.Append(" kk ");
       oSb.Append(" ,id ");
       oSb.Append(" ); ");
-      ExcelMultiSql(oSb.ToString());
+      ExecMultiSql(oSb.ToString());
     }
 
     /// <summary>
