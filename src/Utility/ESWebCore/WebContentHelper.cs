@@ -1079,8 +1079,7 @@ namespace GarsaLio.Utility.ESWebCore
       CLDBCommon.cESParams oxr = new CLDBCommon.cESParams();
       oxr.SetText(0, "", kk);
 
-      CLDBCommon.IESRecordset rs = dba.ExecQuery(sql, oxr);
-      return rs;
+      return dba.ExecQuery(sql, oxr);
 
     }
 
@@ -1263,8 +1262,7 @@ namespace GarsaLio.Utility.ESWebCore
       CLDBCommon.cESParams oxr = new CLDBCommon.cESParams();
       oxr.SetText(0, "", kk);
 
-      CLDBCommon.IESRecordset rs = dba.ExecQuery(sql, oxr);
-      return rs;
+      return dba.ExecQuery(sql, oxr);
     }
 
 
