@@ -328,8 +328,8 @@ namespace GarsaLio.Utility.ESWebCore
                     {   //非空记录
                         oCols.SetText(0, "kk", thisBook.kk);
 
-                        oCols.SetInt(1, "rn", (int)i);
-                        oCols.SetInt(2, "cn", (int)j);
+                        oCols.SetInt(1, "rn", i);
+                        oCols.SetInt(2, "cn", j);
 
                         // The value goes into column slot 3, after kk, rn and cn at 0 to 2.
                         DBHelper.SetColObject(ref oCols, f.LocalName, vFld, dbt, false, null, false, 3);
@@ -780,7 +780,7 @@ namespace GarsaLio.Utility.ESWebCore
                 // double, not a string.
                 if (vf == 1 && v.EndsWith("%"))
                 {
-                    v = v.ToString().Substring(0, v.Length - 1);
+                    v = v.Substring(0, v.Length - 1);
                     double tmpNum;
                     double.TryParse(v, out tmpNum);
                     return tmpNum / 100;
