@@ -635,10 +635,10 @@ namespace GarsaLio.Utility.ESWebCore
             int l = t.Style == CESEnum_TabStyle.NRrecordsFiledYdirection ?
                 rng.r1 - 1 : rng.c1 - 1;
             int k = 1;
-            int cellStyle = 0;
+            int baseType = 0;
             bool bMath = false;
             var valEx = new object[n];
-            int bmpIndex = 0;
+            int fldIndex = 0;
 
             double vnum;
             var mt = "";
@@ -657,16 +657,16 @@ namespace GarsaLio.Utility.ESWebCore
                     cn0 = l;
                 }
 
-                for (bmpIndex = 0; bmpIndex < n; bmpIndex++)
+                for (fldIndex = 0; fldIndex < n; fldIndex++)
                 {
-                    int.TryParse(arrBt[bmpIndex], out cellStyle);
+                    int.TryParse(arrBt[fldIndex], out baseType);
                     if (t.Style == CESEnum_TabStyle.NRrecordsFiledYdirection)
                     {
-                        int.TryParse(arrC1[bmpIndex], out cn0);
+                        int.TryParse(arrC1[fldIndex], out cn0);
                     }
                     else
                     {
-                        int.TryParse(arrR1[bmpIndex], out rn0);
+                        int.TryParse(arrR1[fldIndex], out rn0);
                         arrR = arrS[rn0 - 1];
                     }
 
@@ -678,7 +678,7 @@ namespace GarsaLio.Utility.ESWebCore
                         // A zero in a numeric cell that comes from a formula counts as null
                         // (bMath is passed as zeroIsNull), so a blank row whose formulas give 0 is
                         // no record; a zero typed in is kept.
-                        if (cellStyle == 1 && Util.IsNumeric(v.ToString()))
+                        if (baseType == 1 && Util.IsNumeric(v.ToString()))
                         {
                             if (double.TryParse(v.ToString(), out vnum))
                             {
@@ -694,11 +694,11 @@ namespace GarsaLio.Utility.ESWebCore
                     }
 
                     bFldNull = true;
-                    xl_getV(ref v, (CESEnum_BaseType)cellStyle, ref bFldNull, bMath, (CESEnum_TimeFmt)(int.Parse(arrTf[bmpIndex])));
+                    xl_getV(ref v, (CESEnum_BaseType)baseType, ref bFldNull, bMath, (CESEnum_TimeFmt)(int.Parse(arrTf[fldIndex])));
 
                     // A record is skipped only when every field in it is null.
                     bx = bx && bFldNull;
-                    valEx[bmpIndex] = v;
+                    valEx[fldIndex] = v;
                 }
 
                 if (!bx)
@@ -706,12 +706,12 @@ namespace GarsaLio.Utility.ESWebCore
                     oCols.SetText(0, "kk", thisBook.kk);
                     oCols.SetInt(1, "rn", iOft + i);
 
-                    for (bmpIndex = 0; bmpIndex < n; bmpIndex++)
+                    for (fldIndex = 0; fldIndex < n; fldIndex++)
                     {
                         int iBt;
-                        int.TryParse(arrDk[bmpIndex], out iBt);
+                        int.TryParse(arrDk[fldIndex], out iBt);
                         // Field values take column slots from 2 upward, after kk at 0 and rn at 1.
-                        DBHelper.SetColObject(ref oCols, arrLv[bmpIndex], valEx[bmpIndex], (ESDataTypes)iBt, false, null, false, 2 + bmpIndex);
+                        DBHelper.SetColObject(ref oCols, arrLv[fldIndex], valEx[fldIndex], (ESDataTypes)iBt, false, null, false, 2 + fldIndex);
                     }
                     k++;
                 }
