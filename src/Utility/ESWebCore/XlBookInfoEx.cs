@@ -678,7 +678,7 @@ namespace GarsaLio.Utility.ESWebCore
                         // A zero in a numeric cell that comes from a formula counts as null
                         // (bMath is passed as zeroIsNull), so a blank row whose formulas give 0 is
                         // no record; a zero typed in is kept.
-                        if (baseType == 1 && Util.IsNumeric(v.ToString()))
+                        if (baseType == ConstVal.esTypeNum && Util.IsNumeric(v.ToString()))
                         {
                             if (double.TryParse(v.ToString(), out vnum))
                             {
@@ -778,7 +778,7 @@ namespace GarsaLio.Utility.ESWebCore
                 int.TryParse(cl.bt, out vf);
                 // Only cells marked bt=1 convert "50%" to 0.5; the returned value is then a
                 // double, not a string.
-                if (vf == 1 && v.EndsWith("%"))
+                if (vf == ConstVal.esTypeNum && v.EndsWith("%"))
                 {
                     v = v.Substring(0, v.Length - 1);
                     double tmpNum;
