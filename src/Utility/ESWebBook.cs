@@ -3,9 +3,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Web;
-using CLDBCommon;
-using Newtonsoft.Json;
 
 namespace GarsaLio.Utility
 {
@@ -133,8 +130,7 @@ namespace GarsaLio.Utility
                     return false;
                 }
 
-                ESWebCore.XlRng xlp = null;
-                if (!ebr.moBaseBook.xl_2_localDb(xlp, "", false))
+                if (!ebr.moBaseBook.xl_2_localDb(null, "", false))
                 {
                     pushErr_(-1, ebr.moBaseBook.ErrDescription);
                     return false;
@@ -258,19 +254,19 @@ namespace GarsaLio.Utility
                             }
                         }
                         string sWiMsg = "";
+                        string savePrompt = "";
                         string sFailMsg = "";
-                        string tempWiMsgToServer = "";
 
                         if (!ebr.CaseSave(
                             false,
                             "",
                             ref sWiMsg,
-                            ref sFailMsg,
+                            ref savePrompt,
                             0,
-                            ref tempWiMsgToServer,
+                            ref sFailMsg,
                             userId))
                         {
-                            pushErr_(ebr.ErrNumber, string.Format(strErrFmt_, "ReSave", db, id, ebr.thisBook.RtName, tempWiMsgToServer));
+                            pushErr_(ebr.ErrNumber, string.Format(strErrFmt_, "ReSave", db, id, ebr.thisBook.RtName, sFailMsg));
                             return false;
                         }
                         #endregion

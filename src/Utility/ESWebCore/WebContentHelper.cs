@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using System.Data;
 using System.Xml;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 
 
 namespace GarsaLio.Utility.ESWebCore
@@ -24,7 +22,7 @@ namespace GarsaLio.Utility.ESWebCore
     /// Splits on every ';', so no statement may hold a semicolon inside a literal. The piece after
     /// the last ';' is passed on as well.
     /// </summary>
-    private static void ExcelMultiSql(string sql)
+    private static void ExecMultiSql(string sql)
     {
       if (string.IsNullOrEmpty(sql))
       {
@@ -95,7 +93,7 @@ namespace GarsaLio.Utility.ESWebCore
       oSb.Append(" ,id ");
       oSb.Append(" ,t ");
       oSb.Append(" ); ");
-      ExcelMultiSql(oSb.ToString());
+      ExecMultiSql(oSb.ToString());
     }
 
     /// <summary>
@@ -154,7 +152,7 @@ namespace GarsaLio.Utility.ESWebCore
 
       oSb.Append(" ,primary key (kk,id) ");
       oSb.Append(");");
-      ExcelMultiSql(oSb.ToString());
+      ExecMultiSql(oSb.ToString());
     }
 
     /// <summary>
@@ -188,7 +186,7 @@ namespace GarsaLio.Utility.ESWebCore
       oSb.Append(" kk ");
       oSb.Append(" ,id ");
       oSb.Append(" ); ");
-      ExcelMultiSql(oSb.ToString());
+      ExecMultiSql(oSb.ToString());
     }
 
     /// <summary>
@@ -1081,8 +1079,7 @@ namespace GarsaLio.Utility.ESWebCore
       CLDBCommon.cESParams oxr = new CLDBCommon.cESParams();
       oxr.SetText(0, "", kk);
 
-      CLDBCommon.IESRecordset rs = dba.ExecQuery(sql, oxr);
-      return rs;
+      return dba.ExecQuery(sql, oxr);
 
     }
 
@@ -1265,8 +1262,7 @@ namespace GarsaLio.Utility.ESWebCore
       CLDBCommon.cESParams oxr = new CLDBCommon.cESParams();
       oxr.SetText(0, "", kk);
 
-      CLDBCommon.IESRecordset rs = dba.ExecQuery(sql, oxr);
-      return rs;
+      return dba.ExecQuery(sql, oxr);
     }
 
 
